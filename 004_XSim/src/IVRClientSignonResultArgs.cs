@@ -1,0 +1,4 @@
+namespace XSim
+{
+    public delegate void IvrClientSignonResultHandler(XSimIvrClient sender, IvrClientSignonResultArgs e);
+}

@@ -1,0 +1,7 @@
+namespace LMAX.Common
+{
+    static public class ServerSide
+    {
+        static public bool Value = false;
+    }
+}

@@ -1,0 +1,4 @@
+namespace PowerLanguage
+{
+    public delegate void LoadDataCallback(IDataLoaderResult Result);
+}

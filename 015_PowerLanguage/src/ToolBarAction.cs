@@ -1,0 +1,4 @@
+namespace PowerLanguage {
+    public delegate
+    void ToolBarAction(System.Windows.Forms.ToolStrip tb);
+}
