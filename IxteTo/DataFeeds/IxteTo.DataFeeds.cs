@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using ElsaVia;
-using kwTallaLio64ProxyInterop;
 
 namespace IxteTo.DataFeeds
 {
@@ -146,6 +144,10 @@ namespace IxteTo.DataFeeds
         eBS_BAR_TRADE_ABOVE_ASK = 0x00002000,
         eBS_BAR_TRADE_BELOW_BID = 0x00004000,
         eBS_BAR_TRADE_BETWEEN_ASK_BID=0x00008000,
+        eBS_COMPLETE = 0x00000040,
+        eBS_FORMING = 0x00000080,
+        eBS_DERIVED_DATA = 0x00000100,
+        eBS_UPDATE = 0x00000200,
     }
 
     // keep this packed in 8 bytes divisable fields
@@ -223,30 +225,4 @@ namespace IxteTo.DataFeeds
     };
     
     
-    // Definition of the SymbolInfo
-    // The definition is version specific so you must always use the 
-    // defines to reference fields of the structure.
-
-	[StructLayout(LayoutKind.Sequential,Pack=1)]
-    public unsafe struct SymbolInfo 
-    {
-	    public fixed sbyte root[32];
-	    public fixed sbyte description[80];
-	    public fixed sbyte secType[10];
-	    public fixed sbyte expiry[32];
-        public fixed sbyte interval[32];
-        public Double		strike;      
-        public fixed sbyte option_type[16];
-        public fixed sbyte exchange[32];
-	    public fixed sbyte currency[10];
-	    public fixed sbyte symbol_name[32];
-	    public fixed sbyte market_name[32];
-	    public fixed byte __sessions[396];
-        public int		priceScale;      
-        public Double 	pointValue;
-        public Double		minMovement;
-        public int		dailyLimit;
-        public fixed sbyte scusip[15];
-        public fixed sbyte country[16];
-	};
 }
