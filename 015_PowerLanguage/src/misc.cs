@@ -511,7 +511,7 @@ namespace PowerLanguage
                                BigPointValue = BigPointValue,
                                MinMove = (int) MinMove,
                                PriceScale = PriceScale,
-                               SymbolCategory = Category,
+                               SymbolCategory = (MTPA_MCSymbolCategories)Category,
                                SymbolDescription = Description,
                                SymbolExchange = Exchange,
                                SymbolName = Name,
