@@ -98,7 +98,7 @@ namespace PRILEDEX
 
         string GetServerUUID()
 		{
-            if (Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductName.Contains(".NET") && 
+            if ((Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductName ?? "").Contains(".NET") && 
                 !ConnParams.m_Login.StartsWith("MultiCharts"))
             {
                 Log(".NET Ver");
@@ -1715,18 +1715,18 @@ namespace PRILEDEX
 
 		private void RequestAllContracts()
 		{
-			RequestFutureContracts("");
-			RequestForexContracts("");
+			RequestFutureContracts(SYMLIST_ALL);
+			RequestForexContracts(SYMLIST_ALL);
             if (bOptListRequested)
             {
-            	RequestOptionContracts("");
+            	RequestOptionContracts(SYMLIST_ALL);
             }
 		}
 
 		private void RequestAllFutures()
 		{
 			oecFutureContractList.Clear();
-			RequestFutureContracts("");
+			RequestFutureContracts(SYMLIST_ALL);
 		}
 
 
@@ -1743,10 +1743,10 @@ namespace PRILEDEX
 			}
 			ContrInfoRequested = true;
 			RequestAllFutures();
-			RequestForexContracts("");
+			RequestForexContracts(SYMLIST_ALL);
             if (bOptListRequested)
             {
-                RequestOptionContracts("");
+                RequestOptionContracts(SYMLIST_ALL);
             }
 		}
 
@@ -1812,6 +1812,7 @@ namespace PRILEDEX
 			bLoginCompleted = false;
             oecLookupContractList.Clear();
             SubscrRTContr.Clear();
+            if (OnDisconnected != null) OnDisconnected(Unexpected);
             OnRemotingClosed();
         }
 

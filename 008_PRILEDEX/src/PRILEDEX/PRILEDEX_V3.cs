@@ -41,21 +41,21 @@ namespace PRILEDEX
 
         void OnPriceChanged(OECRTDataArr RTData);
 
-        void OnTicksReceived(TORLAFENDataInfo DataInfo, TORLAFENTickData TickData);
+        void OnTicksReceived(OECDataInfo DataInfo, OECTickData TickData);
 
-        void OnBarsReceived(TORLAFENDataInfo DataInfo, TORLAFENBarData BarData);
+        void OnBarsReceived(OECDataInfo DataInfo, OECBarData BarData);
 
         void OnError(string strMessage);
 
-        void OnContractData(TORLAFENContractData ContractData);
+        void OnContractData(OECContractData ContractData);
 
-        void OnOrderState(TORLAFENOrderStateEvent OrderStateEvent);
+        void OnOrderState(OECOrderStateEvent OrderStateEvent);
 
-        void OnOrderFilled(TORLAFENOrderFilledEvent OrderFilledEvent);
+        void OnOrderFilled(OECOrderFilledEvent OrderFilledEvent);
 
-        void OnOrderConfirmed(TORLAFENOrderConfirmedEvent OrderConfirmedEvent);
+        void OnOrderConfirmed(OECOrderConfirmedEvent OrderConfirmedEvent);
 
-        void OnAvgPositionChanged(TORLAFENAvgPositionChangedEvent AvgPositionChangedEvent);
+        void OnAvgPositionChanged(OECAvgPositionChangedEvent AvgPositionChangedEvent);
 
         void OnDOMChanged(string Contr, OECDOMRowArr DOMData);
 
@@ -65,7 +65,7 @@ namespace PRILEDEX
     [Guid("a98657a2-ac01-4445-b946-9b6cb81bc79b")]
     public interface ITS_APIInterface
     {
-        int Initialize(TORLAFENConnectParams ConnectParams);
+        int Initialize(OECConnectParams ConnectParams);
 
         int UnInitialize();
 
@@ -77,19 +77,19 @@ namespace PRILEDEX
 
         int IsContractReady(string strContract);
 
-        int Subscribe(TORLAFENDataInfo SubscrInfo);
+        int Subscribe(OECDataInfo SubscrInfo);
 
-        int Unsubscribe(TORLAFENDataInfo SubscrInfo);
+        int Unsubscribe(OECDataInfo SubscrInfo);
 
-        int RequestHistory(TORLAFENHistoryRequestParams HistoryRequestParams);
+        int RequestHistory(OECHistoryRequestParams HistoryRequestParams);
 
         int RequestSymbolList();
 
-        int RequestContractList(TORLAFENContractData ContractData);
+        int RequestContractList(OECContractData ContractData);
 
-        int PlaceOrder(string strContract, TORLAFENOrderParams OrderParams);
+        int PlaceOrder(string strContract, OECOrderParams OrderParams);
 
-        int PlaceOrderColl(string strContract, TORLAFENOrderCollParams OrderCollParams);
+        int PlaceOrderColl(string strContract, OECOrderCollParams OrderCollParams);
 
         int CancelOrder(int IntOrderID);
 
@@ -97,7 +97,7 @@ namespace PRILEDEX
 
         int SendCurrentPrices();
 
-        int StartReplay(TORLAFENReplayType ReplayType);
+        int StartReplay(OECReplayType ReplayType);
 
         int SetReconnectPeriod(int ReconnectPeriod);
 
@@ -109,7 +109,7 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [ComVisible(true)]
     [Guid("f433c5af-7134-495d-ab73-16bce1e236d0")]
-    public struct TORLAFENAvgPositionChangedEvent
+    public struct OECAvgPositionChangedEvent
     {
         [MarshalAs(UnmanagedType.BStr)]
         public string m_Contract;
@@ -141,7 +141,7 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [ComVisible(true)]
     [Guid("f467d29f-cf58-4222-82bf-acaddaa8e4e6")]
-    public struct TORLAFENBarData
+    public struct OECBarData
     {
         public DateTime[] m_Time;
 
@@ -169,7 +169,7 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [ComVisible(true)]
     [Guid("658bdc0a-aeab-4767-90aa-f1ef66208917")]
-    public struct TORLAFENConnectParams
+    public struct OECConnectParams
     {
         [MarshalAs(UnmanagedType.BStr)]
         public string m_Server;
@@ -187,7 +187,7 @@ namespace PRILEDEX
 
     [ComVisible(true)]
     [Guid("d2a86fd4-71a9-4715-b5f7-234673f49712")]
-    public enum TORLAFENContractType
+    public enum OECContractType
     {
         BaseContract,
         FutureContract,
@@ -200,9 +200,9 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [Guid("b3f9cd84-7442-43c1-87c6-216cec03e81f")]
     [ComVisible(true)]
-    public struct TORLAFENContractData
+    public struct OECContractData
     {
-        public TORLAFENContractType m_Type;
+        public OECContractType m_Type;
 
         [MarshalAs(UnmanagedType.BStr)]
         public string m_Symbol;
@@ -273,9 +273,9 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [Guid("32e81240-c348-4d0f-a1d1-cc40120d9a8d")]
     [ComVisible(true)]
-    public struct TORLAFENDataInfo
+    public struct OECDataInfo
     {
-        public TORLAFENHistoryType m_Type;
+        public OECHistoryType m_Type;
 
         [MarshalAs(UnmanagedType.BStr)]
         public string m_Contract;
@@ -292,7 +292,7 @@ namespace PRILEDEX
         [MarshalAs(UnmanagedType.I4)]
         public int m_Interv;
 
-        public TORLAFENSubscrType m_SubscrType;
+        public OECSubscrType m_SubscrType;
 
         [MarshalAs(UnmanagedType.I4)]
         public int m_Field;
@@ -301,11 +301,11 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [ComVisible(true)]
     [Guid("978db005-f123-4587-b454-9c878b43298c")]
-    public struct TORLAFENHistoryRequestParams
+    public struct OECHistoryRequestParams
     {
         public int m_ID;
 
-        public TORLAFENHistoryType m_Type;
+        public OECHistoryType m_Type;
 
         [MarshalAs(UnmanagedType.BStr)]
         public string m_Contract;
@@ -317,7 +317,7 @@ namespace PRILEDEX
 
     [ComVisible(true)]
     [Guid("f8bf709a-3b98-43d7-9946-eb47f6b0f9d5")]
-    public enum TORLAFENHistoryType
+    public enum OECHistoryType
     {
         TickHistory,
         MinuteHistory,
@@ -333,9 +333,9 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [Guid("8d48ae6f-01a9-4048-8ce9-2951e635dced")]
     [ComVisible(true)]
-    public struct TORLAFENOrderAddParams
+    public struct OECOrderAddParams
     {
-        public TORLAFENOrderTIF m_Flags;
+        public OECOrderTIF m_Flags;
 
         [MarshalAs(UnmanagedType.BStr)]
         public string m_Account;
@@ -346,7 +346,7 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [ComVisible(true)]
     [Guid("8b36b9c5-c8a8-4fa2-8d1d-9f6a0b233938")]
-    public struct TORLAFENOrderBaseData
+    public struct OECOrderBaseData
     {
         [MarshalAs(UnmanagedType.I4)]
         public int m_IntOrderID;
@@ -372,13 +372,13 @@ namespace PRILEDEX
 
         public bool m_IsBuy;
 
-        public TORLAFENOrderType m_Type;
+        public OECOrderType m_Type;
 
         public double m_Price;
 
         public double m_Price2;
 
-        public TORLAFENOrderTIF m_Flags;
+        public OECOrderTIF m_Flags;
 
         public DateTime m_Expiry;
     }
@@ -386,16 +386,16 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [ComVisible(true)]
     [Guid("22e403e2-cd79-4eda-8d4b-44fb5ca4649c")]
-    public struct TORLAFENOrderCollParams
+    public struct OECOrderCollParams
     {
-        public TORLAFENOrderCollType m_CollType;
+        public OECOrderCollType m_CollType;
 
-        public TORLAFENOrderParams[] m_Params;
+        public OECOrderParams[] m_Params;
     }
 
     [ComVisible(true)]
     [Guid("51a1e03a-f201-4675-b2f8-49a96fc6e503")]
-    public enum TORLAFENOrderCollType
+    public enum OECOrderCollType
     {
         OrderBatch,
         OCOBatch,
@@ -404,9 +404,9 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [ComVisible(true)]
     [Guid("02e9dfe4-7d8f-4119-a186-8425dc4821c6")]
-    public struct TORLAFENOrderConfirmedEvent
+    public struct OECOrderConfirmedEvent
     {
-        public TORLAFENOrderBaseData m_BaseData;
+        public OECOrderBaseData m_BaseData;
 
         [MarshalAs(UnmanagedType.I4)]
         public int m_OldOrderID;
@@ -415,7 +415,7 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [Guid("621ad5c7-d039-4b5a-a709-09815b16ce47")]
     [ComVisible(true)]
-    public struct TORLAFENOrderFill
+    public struct OECOrderFill
     {
         public bool m_Active;
 
@@ -434,22 +434,22 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [ComVisible(true)]
     [Guid("e8b40bdd-4053-4f6e-9c74-c0f26ec4e961")]
-    public struct TORLAFENOrderFilledEvent
+    public struct OECOrderFilledEvent
     {
-        public TORLAFENOrderBaseData m_BaseData;
+        public OECOrderBaseData m_BaseData;
 
-        public TORLAFENOrderFill m_OrderFill;
+        public OECOrderFill m_OrderFill;
     }
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [ComVisible(true)]
     [Guid("d4bfb85c-0b32-40fd-9142-b67543f4adca")]
-    public struct TORLAFENOrderParams
+    public struct OECOrderParams
     {
         [MarshalAs(UnmanagedType.I4)]
         public int m_IntOrderID;
 
-        public TORLAFENOrderType m_Type;
+        public OECOrderType m_Type;
 
         public bool m_bBuy;
 
@@ -460,7 +460,7 @@ namespace PRILEDEX
         [MarshalAs(UnmanagedType.I4)]
         public int m_Quantity;
 
-        public TORLAFENOrderAddParams m_AddParams;
+        public OECOrderAddParams m_AddParams;
 
         public bool m_bEntry;
 
@@ -469,7 +469,7 @@ namespace PRILEDEX
 
     [ComVisible(true)]
     [Guid("53db4a0b-ff8a-4a5d-9116-ce528b93689f")]
-    public enum TORLAFENOrderState
+    public enum OECOrderState
     {
         OrderNone,
         OrderSent,
@@ -485,13 +485,13 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [ComVisible(true)]
     [Guid("83620cbc-72ea-4ba4-96b1-4f2ca2b34572")]
-    public struct TORLAFENOrderStateEvent
+    public struct OECOrderStateEvent
     {
-        public TORLAFENOrderBaseData m_BaseData;
+        public OECOrderBaseData m_BaseData;
 
-        public TORLAFENOrderState m_OrderState;
+        public OECOrderState m_OrderState;
 
-        public TORLAFENOrderState m_OldOrderState;
+        public OECOrderState m_OldOrderState;
 
         [MarshalAs(UnmanagedType.BStr)]
         public string m_Text;
@@ -499,7 +499,7 @@ namespace PRILEDEX
 
     [Guid("456f95d6-4aa0-420b-a954-8d04bab2f1e2")]
     [ComVisible(true)]
-    public enum TORLAFENOrderTIF
+    public enum OECOrderTIF
     {
         OrderDAY,
         OrderGTC,
@@ -511,7 +511,7 @@ namespace PRILEDEX
 
     [ComVisible(true)]
     [Guid("f340be66-1370-47dd-bb61-258c660c26cb")]
-    public enum TORLAFENOrderType
+    public enum OECOrderType
     {
         MarketOrder,
         LimitOrder,
@@ -560,7 +560,7 @@ namespace PRILEDEX
 
         public int m_Interval;
 
-        public TORLAFENSubscrType m_SubscrType;
+        public OECSubscrType m_SubscrType;
 
         public int m_UpVol;
 
@@ -628,7 +628,7 @@ namespace PRILEDEX
 
     [ComVisible(true)]
     [Guid("c7384e93-70a8-4d88-b9fd-199543166bcb")]
-    public enum TORLAFENReplayType
+    public enum OECReplayType
     {
         ReplayType_PnL = 1,
         ReplayType_Orders,
@@ -637,7 +637,7 @@ namespace PRILEDEX
 
     [ComVisible(true)]
     [Guid("9d224b5a-49d8-48d4-ad09-0dca35966573")]
-    public enum TORLAFENSubscrType
+    public enum OECSubscrType
     {
         SubscrType_Status,
         SubscrType_Tick,
@@ -649,7 +649,7 @@ namespace PRILEDEX
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
     [Guid("1abc9b99-ae96-4403-bb73-1421f11e4f38")]
     [ComVisible(true)]
-    public struct TORLAFENTickData
+    public struct OECTickData
     {
         public DateTime[] m_Time;
 
@@ -660,15 +660,15 @@ namespace PRILEDEX
 
     public delegate void OnAccountListDelegate(string[] Accounts, string[] AccountNames);
 
-    public delegate void OnAvgPositionChangedDelegate(TORLAFENAvgPositionChangedEvent AvgPositionChangedEvent);
+    public delegate void OnAvgPositionChangedDelegate(OECAvgPositionChangedEvent AvgPositionChangedEvent);
 
-    public delegate void OnBarsReceivedDelegate(TORLAFENDataInfo DataInfo, TORLAFENBarData BarData);
+    public delegate void OnBarsReceivedDelegate(OECDataInfo DataInfo, OECBarData BarData);
 
     public delegate void OnConnectFailedDelegate(string strReason);
 
     public delegate void OnConnectedDelegate();
 
-    public delegate void OnContractDataDelegate(TORLAFENContractData ContractData);
+    public delegate void OnContractDataDelegate(OECContractData ContractData);
 
     public delegate void OnContractStatusDelegate(string Contr, string FullName, bool bReady);
 
@@ -678,13 +678,13 @@ namespace PRILEDEX
 
     public delegate void OnErrorDelegate(string strMessage);
 
-    public delegate void OnOrderConfirmedDelegate(TORLAFENOrderConfirmedEvent OrderConfirmedEvent);
+    public delegate void OnOrderConfirmedDelegate(OECOrderConfirmedEvent OrderConfirmedEvent);
 
-    public delegate void OnOrderFilledDelegate(TORLAFENOrderFilledEvent OrderFilledEvent);
+    public delegate void OnOrderFilledDelegate(OECOrderFilledEvent OrderFilledEvent);
 
-    public delegate void OnOrderStateDelegate(TORLAFENOrderStateEvent OrderStateEvent);
+    public delegate void OnOrderStateDelegate(OECOrderStateEvent OrderStateEvent);
 
     public delegate void OnPriceChangedDelegate(OECRTDataArr RTData);
 
-    public delegate void OnTicksReceivedDelegate(TORLAFENDataInfo DataInfo, TORLAFENTickData TickData);
+    public delegate void OnTicksReceivedDelegate(OECDataInfo DataInfo, OECTickData TickData);
 }
