@@ -122,11 +122,11 @@ namespace PowerLanguage
                                            {
                                                //Choose a format from http://msdn.microsoft.com/en-us/library/8kb3ddd4.aspx
                                                "yyyyMMdd",	//Day
-                                               "hh:mm:ss",	//Daily
-                                               "hhmmss",	//Minute
-                                               "hhmm",		//Minute very low frequency
-                                               "yyyyMMdd hh:mm:ss",	// Multi day intervals of seconds
-                                               "yyyy.MM.dd hh:mm:ss"
+                                               "HH:mm:ss",	//Daily
+                                               "HHmmss",	//Minute
+                                               "HHmm",		//Minute very low frequency
+                                               "yyyyMMdd HH:mm:ss",	// Multi day intervals of seconds
+                                               "yyyy.MM.dd HH:mm:ss"
                                            };
                 public DateTimeType() : base((val) =>
                 {
@@ -206,7 +206,7 @@ namespace PowerLanguage
 
             public string CustomEdit(IntPtr hwnd)
             {
-                return s_supported_types[Type].DoCustomEdit(hwnd, m_value);
+                return s_supported_types[Type].DoCustomEdit(hwnd, inited_value);
             }
 
 

@@ -130,7 +130,7 @@ namespace PowerLanguage
             double sum = 0.0;
             for (int i = 0; i < length; i++)
             {
-                if (ifSeria[i] == true)
+                if (ifSeria[i + offset] == true)
                 {
                     sum += seria[i + offset];
                 }
@@ -1697,7 +1697,7 @@ namespace PowerLanguage
             var lred = lcolor.R; var lgreen = lcolor.G; var lblue = lcolor.B;
             var rred = rcolor.R; var rgreen = rcolor.G; var rblue = rcolor.B;
 			
-			return System.Drawing.Color.FromArgb(0,
+			return System.Drawing.Color.FromArgb(255,
                 ((int)((val - min) / (max - min) * (rred - lred)) + lred) % 256,
                 ((int)((val - min) / (max - min) * (rgreen - lgreen)) + lgreen) % 256,
                 ((int)((val - min) / (max - min) * (rblue - lblue)) + lblue) % 256);
