@@ -7,8 +7,7 @@ using Com.Lmax.Api.Order;
 using Com.Lmax.Api.Reject;
 
 using LMAX.Common;
-using LMAX.Common.Utils;
-using LMAX.Common.Synchronous;
+using static LMAX.Common.Utils;
 
 using CollectionItems = LMAX.Common.BaseCollectionItems<LMAX.Common.AccountBalance>;
 

@@ -8,8 +8,7 @@ using Com.Lmax.Api.Position;
 using Com.Lmax.Api.Reject;
 
 using LMAX.Common;
-using LMAX.Common.Utils;
-using LMAX.Common.Synchronous;
+using static LMAX.Common.Utils;
 using CollectionItems = LMAX.Common.BaseCollectionItems<LMAX.Common.Position>;
 
 namespace LMAX.Server
@@ -105,8 +104,8 @@ namespace LMAX.Server
 			private void _subscribe(Instrument instr)
 			{
 				m_cur_instrument = instr;
-				m_ctx.Symbology.RT.SubscribeToRT(new RTDataRequest(m_cur_instrument, FieldType.Best_Bid), OnRT);
-				m_ctx.Symbology.RT.SubscribeToRT(new RTDataRequest(m_cur_instrument, FieldType.Current_Price), OnRT);
+				m_ctx.Symbology.RT.SubscribeToRT(new RTDataRequest(m_cur_instrument, FieldType.BID), OnRT);
+				m_ctx.Symbology.RT.SubscribeToRT(new RTDataRequest(m_cur_instrument, FieldType.TRADE), OnRT);
 			}
 			double? m_ask = null;
 			double? m_bid = null;
@@ -121,15 +120,15 @@ namespace LMAX.Server
 			{
 				foreach (RTTick _tick in data)
 				{
-					if (FieldType.Ask == _tick.Data.Field)
+					if (FieldType.ASK == _tick.Data.Field)
 					{
 						m_ask = _tick.Data.Price;
 					}
-					if (FieldType.Bid == _tick.Data.Field)
+					if (FieldType.BID == _tick.Data.Field)
 					{
 						m_bid = _tick.Data.Price;
 					}
-					if (FieldType.Current_Price == _tick.Data.Field)
+					if (FieldType.TRADE == _tick.Data.Field)
 					{
 						if (!m_bid.HasValue)
 						{
@@ -153,8 +152,8 @@ namespace LMAX.Server
 			{
 				if (null != m_cur_instrument)
 				{
-					m_ctx.Symbology.RT.UnSubscribeFromRT(new RTDataRequest(m_cur_instrument, FieldType.Best_Bid), OnRT);
-					m_ctx.Symbology.RT.UnSubscribeFromRT(new RTDataRequest(m_cur_instrument, FieldType.Current_Price), OnRT);
+					m_ctx.Symbology.RT.UnSubscribeFromRT(new RTDataRequest(m_cur_instrument, FieldType.BID), OnRT);
+					m_ctx.Symbology.RT.UnSubscribeFromRT(new RTDataRequest(m_cur_instrument, FieldType.TRADE), OnRT);
 				}
 				m_cur_instrument = null;
 			}
@@ -197,7 +196,7 @@ namespace LMAX.Server
 				{
 					return;
 				}
-				Position _ret = new Position(_instr, position.AccountId, position.OpenQuantity, LMAX.Common.Utils.AvgPrice(position, _instr));
+				Position _ret = new Position(_instr, position.AccountId, position.OpenQuantity, LMAX.Common.Utils.AvgPrice(position, _instr), null);
 				if (_ret.IsFlat)
 				{
 					if (IsExist(_ret.ID))

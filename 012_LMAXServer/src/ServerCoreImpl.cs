@@ -144,7 +144,7 @@ namespace LMAX.Server
                     return;
                 lock (loginControlLocker) // dont want to recover in 2 threads simultaneously, because it's not deterministic scenario. So let's have double-check for that.
                 {
-                    _EConnectionChanged(ConnectionState.Connected, ConnectionState.TryRecover); // we can not declare what kind of fall we had.
+                    _EConnectionChanged(ConnectionState.Connected, ConnectionState.ReConnecting); // we can not declare what kind of fall we had.
                     if (null != m_last_login_params)
                         m_connections_calls.DoAsync(delegate
                         {

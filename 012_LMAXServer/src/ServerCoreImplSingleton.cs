@@ -340,7 +340,7 @@ namespace LMAX.Server
 					OrderExecuted(execution);
 			}
 
-			private void _impl_OrderChanged(Order order)
+			private void _impl_OrderChanged(Com.Lmax.Api.Order.Order order)
 			{
 				if(disposed) return;
 				OnOrderEvent OrderChanged = m_order_changed;

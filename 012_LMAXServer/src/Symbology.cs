@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using Com.Lmax.Api;
 using Com.Lmax.Api.OrderBook;
 using LMAX.Common;
-using LMAX.Server.Properties;
 using IxteTo.ActiveObject;
 using ICSharpCode.SharpZipLib.GZip;
 using Instrument = LMAX.Common.Instrument;
@@ -199,8 +198,8 @@ namespace LMAX.Server
 			{
 				foreach ( var instrument in m_ctx.Symbology.Items )
 				{
-					m_my_requests.Add ( new RTDataRequest ( instrument ) );
-					_added ( new MarketViewData ( instrument.MyID ) );
+					m_my_requests.Add ( new RTDataRequest ( instrument, FieldType.BID_ASK ) );
+					_added ( new MarketViewData ( instrument.MyID, null, null ) );
 				}
 
 				foreach ( var req in m_my_requests )
@@ -478,16 +477,16 @@ namespace LMAX.Server
 				{
 					switch ( _request.Field )
 					{
-					case FieldType.AskBid:
+					case FieldType.BID_ASK:
 						item.Item.SubscribeOnAskBid ( _sink, _dont_fire_cur_state );
 						break;
-					case FieldType.Trade:
+					case FieldType.TRADE:
 						item.Item.SubscribeTrade ( _sink, _dont_fire_cur_state );
 						break;
-					case FieldType.Ask:
+					case FieldType.ASK:
 						item.Item.SubscribeOnAsk ( _sink, _dont_fire_cur_state );
 						break;
-					case FieldType.Bid:
+					case FieldType.BID:
 						item.Item.SubscribeOnBid ( _sink, _dont_fire_cur_state );
 						break;
 					default:
@@ -501,16 +500,16 @@ namespace LMAX.Server
 				var item = get_item ( _request.Instrument );
 				switch ( _request.Field )
 				{
-				case FieldType.Ask:
+				case FieldType.ASK:
 					item.OnAsk -= _sink;
 					break;
-				case FieldType.Bid:
+				case FieldType.BID:
 					item.OnBid -= _sink;
 					break;
-				case FieldType.AskBid:
+				case FieldType.BID_ASK:
 					item.OnAskBid -= _sink;
 					break;
-				case FieldType.Trade:
+				case FieldType.TRADE:
 					item.OnTrade -= _sink;
 					break;
 				default:
@@ -815,7 +814,7 @@ namespace LMAX.Server
 					{
 						if ( 0 < onOrderBookEvent.BidPrices.Count ) 
 						{
-							var bid = new RTTick ( FieldType.Bid, onOrderBookEvent.BidPrices.First (), onOrderBookEvent.Timestamp, m_symbol.MyID );
+							var bid = new RTTick ( FieldType.BID, onOrderBookEvent.BidPrices.First (), onOrderBookEvent.Timestamp, m_symbol.MyID );
 
 							if ( CheckForChanged ( m_last_bid, bid ) )
 							{
@@ -827,7 +826,7 @@ namespace LMAX.Server
 
 						if ( 0 < onOrderBookEvent.AskPrices.Count )
 						{
-							var ask = new RTTick ( FieldType.Ask, onOrderBookEvent.AskPrices.First (), onOrderBookEvent.Timestamp, m_symbol.MyID );
+							var ask = new RTTick ( FieldType.ASK, onOrderBookEvent.AskPrices.First (), onOrderBookEvent.Timestamp, m_symbol.MyID );
 
 							if ( CheckForChanged ( m_last_ask, ask ) )
 							{
@@ -841,7 +840,7 @@ namespace LMAX.Server
 						{
 							if ( onOrderBookEvent.HasLastTradedPrice )
 							{
-								var trade = new RTTick ( FieldType.Trade, onOrderBookEvent.Timestamp, (double) onOrderBookEvent.LastTradedPrice, 0, m_symbol.MyID );
+								var trade = new RTTick ( FieldType.TRADE, onOrderBookEvent.Timestamp, (double) onOrderBookEvent.LastTradedPrice, 0, m_symbol.MyID );
 
 								if ( CheckForChanged ( m_last_trade, trade ) )
 								{

@@ -266,8 +266,11 @@ namespace LMAX.Server.Proxy
 		private static void CreateServer()
 		{
 			Trace.TraceInformation( "Start creating server" );
-			s_com_server = System.Activator.CreateInstance( Type.GetTypeFromCLSID( new Guid( "fadc04c1-2644-4965-986c-743d6f127960" ) ) );
-			configure_net_remoting();
+			if( PlatformID.Win32NT == Environment.OSVersion.Platform ) // no COM host off Windows: the core runs in-process
+			{
+				s_com_server = System.Activator.CreateInstance( Type.GetTypeFromCLSID( new Guid( "fadc04c1-2644-4965-986c-743d6f127960" ) ) );
+				configure_net_remoting();
+			}
 			m_accessor = (ILMAXServerAccessor)System.Activator.CreateInstanceFrom( RootDir + "LMAXServer.dll", "LMAX.Server.CoreAccessor" ).Unwrap();
 			Trace.TraceInformation( "Finish creating server" );
 		}
@@ -281,7 +284,7 @@ namespace LMAX.Server.Proxy
 				if( !object.ReferenceEquals( null, m_accessor ) )
 					((IDisposable)m_accessor).Dispose();
 				m_accessor = null;
-				if( !object.ReferenceEquals( null, s_com_server ) )
+				if( !object.ReferenceEquals( null, s_com_server ) && Marshal.IsComObject( s_com_server ) )
 					Marshal.ReleaseComObject( s_com_server );
 				s_com_server = null;
 			}

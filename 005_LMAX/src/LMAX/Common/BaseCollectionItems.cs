@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using IxteTo;
 using IxteTo.ActiveObject;
-using IxteTo.CommonTypes;
 
 #endregion
 

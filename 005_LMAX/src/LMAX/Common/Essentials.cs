@@ -20,8 +20,6 @@ using Com.Lmax.Api.Order;
 using Microsoft.Win32;
 using ProductPathInfo;
 using IxteTo.DataFeeds;
-using IxteTo.trader;
-using IxteTo.Utility;
 
 namespace LMAX.Common
 {

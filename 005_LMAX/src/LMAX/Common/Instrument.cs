@@ -5,7 +5,6 @@ using Com.Lmax.Api.OrderBook;
 using ProtoBuf;
 using IxteTo;
 using IxteTo.DataFeeds;
-using IxteTo.CommonTypes;
 using IxteTo.ActiveObject;
 namespace LMAX.Common
 {

@@ -307,7 +307,7 @@ namespace LMAX.Common
     public class HDataRequest : RTDataRequest, IRequestInfo
     {
         public HDataRequest(Instrument instrument, FieldType field,
-            Resolution resolution, DateTime from, DateTime to, Sessions _sessions, int mReqId)
+            Resolution resolution, DateTime from, DateTime to, IxteTo.DataFeeds.Sessions _sessions, int mReqId)
             : base(instrument, field)
         {
             From = from; To = to; Resolution = resolution;  this.Sessions = _sessions;
@@ -319,7 +319,7 @@ namespace LMAX.Common
         public Resolution Resolution { get; set; }
         public bool ToIsNow { get { return DateTime.UtcNow.Date <= To.Date; } }
         public int RequestID { get; private set; }
-        public Sessions Sessions { get; set; }
+        public IxteTo.DataFeeds.Sessions Sessions { get; set; }
 
         public string Hash
         {

@@ -25,6 +25,7 @@ namespace LMAX.Common
         BID = 1,
         ASK = 2,
         TRADE = 4,
+        BID_ASK = BID | ASK,
     }
 
     public enum OrderCategory
@@ -157,6 +158,12 @@ namespace LMAX.Common
         IOrders Orders { get; }
     }
 
+    public interface IAccounts : ICollectionItems<Account> { }
+    public interface IAccountBalance : ICollectionItems<AccountBalance> { }
+    public interface IPositions : ICollectionItems<Position> { }
+    public interface IOrders : ICollectionItems<Order> { }
+    public interface IMarketViewData : ICollectionItems<MarketViewData> { }
+
     public interface ICollectionItems<T> where T : IEntity<T>
     {
         T[]     Items { get; }
@@ -177,7 +184,7 @@ namespace LMAX.Common
         event   TItemsChangedLL     DeletedLL;
     }
 
-    public interface IEntity<T> : IComparable<T>, IEquatable<T>
+    public interface IEntity<T> : IComparable<T>, IEquatable<T>, ICloneable<T>
     {
         string ID { get; }
     }

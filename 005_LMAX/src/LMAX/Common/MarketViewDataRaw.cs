@@ -1,7 +1,6 @@
 using System.Diagnostics.Contracts;
 using System.Runtime.InteropServices;
 using IxteTo.ActiveObject;
-using IxteTo.CommonTypes;
 
 namespace LMAX.Common
 {

@@ -6,7 +6,6 @@
 using System;
 using Com.Lmax.Api;
 using Com.Lmax.Api.Order;
-using IxteTo.trader;
 
 namespace LMAX.Common
 {
@@ -62,7 +61,7 @@ namespace LMAX.Common
         /// 10 with 7 filled and 3 cancelled gives 10 &lt;= 10, which is final, while 7 filled and 0
         /// cancelled gives 10 &lt;= 7, which is not.
         /// </summary>
-        public static bool IsFinalState(Com.Lmax.Api.Order.Order order)
+        public static bool IsFinalState(this Com.Lmax.Api.Order.Order order)
         {
             return Math.Abs(order.Quantity) <= Math.Abs(order.FilledQuantity + order.CancelledQuantity); // why CancelledQuantity -- because with IOC or FOK cancelled part may occurs
         }

@@ -136,7 +136,7 @@ namespace LMAX.Common
             using (MemoryStream ms = new MemoryStream())
             {
                 prod.Serializer.Serialize(ms, _items);
-                return ms.GetBuffer();
+                return ms.ToArray();
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Diagnostics.Contracts;
 using IxteTo.ActiveObject;
-using IxteTo.CommonTypes;
 
 namespace LMAX.Common
 {

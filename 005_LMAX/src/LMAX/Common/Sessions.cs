@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Com.Lmax.Api.OrderBook;
 using ProtoBuf;
 using IxteTo.ActiveObject;
-using IxteTo.CommonTypes;
 
 namespace LMAX.Common
 {
@@ -63,10 +62,23 @@ namespace LMAX.Common
         static Sessions()
         {
             s_time_zones.Add("Europe/London",
-                             System.TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time"));
+                             FindSystemTimeZone("GMT Standard Time", "Europe/London"));
 
             s_time_zones.Add("America/New_York",
-                             System.TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time"));
+                             FindSystemTimeZone("Eastern Standard Time", "America/New_York"));
+        }
+
+        // Windows knows the zones by their Windows ids, Mono by the IANA ids
+        private static System.TimeZoneInfo FindSystemTimeZone(string _windows_id, string _iana_id)
+        {
+            try
+            {
+                return System.TimeZoneInfo.FindSystemTimeZoneById(_windows_id);
+            }
+            catch (System.TimeZoneNotFoundException)
+            {
+                return System.TimeZoneInfo.FindSystemTimeZoneById(_iana_id);
+            }
         }
 
         /// <summary>

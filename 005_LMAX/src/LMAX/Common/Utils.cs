@@ -7,7 +7,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using IxteTo.DataFeeds;
 
-using GaldeVel;
 using System.Runtime.InteropServices;
 
 namespace LMAX.Common
@@ -31,23 +30,40 @@ namespace LMAX.Common
 
         public delegate TValue TValueCreator<TValue>();
 
+        // failure callback for the api calls: the failure becomes an LMAXException for the caller
+        public static Com.Lmax.Api.OnFailure FailureCallback(string what)
+        {
+            return failure => { throw new LMAXException(what + ": " + failure); };
+        }
+
+        // request (instruction) ids
+        static long s_request_id;
+        public static long RequestIDGen
+        {
+            get { return Interlocked.Increment(ref s_request_id); }
+        }
+        public static string RequestIDGenStr
+        {
+            get { return RequestIDGen.ToString(System.Globalization.CultureInfo.InvariantCulture); }
+        }
+
         public static void ReleaseComRef<T>(T _ptr)
         {
-            if (!ReferenceEquals(null, _ptr))
+            if (!ReferenceEquals(null, _ptr) && Marshal.IsComObject(_ptr))
             {
                 Marshal.ReleaseComObject(_ptr);
             }
         }
         public static void FinalReleaseComRef<T>(T _ptr)
         {
-            if (!ReferenceEquals(null, _ptr))
+            if (!ReferenceEquals(null, _ptr) && Marshal.IsComObject(_ptr))
             {
                 Marshal.FinalReleaseComObject(_ptr);
             }
         }
         public static void FinalReleaseComRef<T>(ref T _ptr)
         {
-            if (!ReferenceEquals(null, _ptr))
+            if (!ReferenceEquals(null, _ptr) && Marshal.IsComObject(_ptr))
             {
                 Marshal.FinalReleaseComObject(_ptr);
             }
@@ -92,7 +108,7 @@ namespace LMAX.Common
         }
 
         // time_t
-        public static DateTime Time_t2DateTime(long _time_t)
+        public static DateTime Time_t2DateTime(this long _time_t)
         {
             return s_start_time_t.AddMilliseconds(_time_t);
         }
@@ -220,7 +236,7 @@ namespace LMAX.Common
                 Ticks = data.TimeStamp.Ticks,
                 Price = data.Data.Price,
                 Volume = (uint)data.Data.Volume,
-                Status = (uint)(8 | (_is_rt ? 2 : 4) | 32)
+                Status = (int)(8 | (_is_rt ? 2 : 4) | 32)
             };
         }
 
@@ -316,6 +332,8 @@ namespace LMAX.Common
                     return Com.Lmax.Api.MarketData.Resolution.One_Second;
                 case DataSource.kResolution_min:
                     return Com.Lmax.Api.MarketData.Resolution.One_Minute;
+                case (int)IxteTo.DataFeeds.Resolution.eR_DAY:
+                    return Com.Lmax.Api.MarketData.Resolution.One_Day;
                 default:
                     throw new NotSupportedException(string.Format("Unsupported resolution {0}", (IxteTo.DataFeeds.Resolution)resolution));
             }
@@ -407,7 +425,7 @@ namespace LMAX.Common
                 return (T)new BinaryFormatter().Deserialize(ms);
             }
         }
-        public static string AsString<T>(T _obj)
+        public static string AsString<T>(this T _obj)
         {
             using (MemoryStream ms = new MemoryStream())
             {
