@@ -43,6 +43,7 @@ namespace SolneRex
         private const int StopOrders_FromID = 1000000000;
         private int GMT_2_CET = 1;
         private int CET_2_GMT = -1;
+        private TimeZoneInfo m_cet;
         private object m_HData_locker = new object();
         private object m_search_locker = new object();
         private object m_subcribes_lock = new object();
@@ -336,7 +337,10 @@ namespace SolneRex
         {
             try
             {
-                TimeZoneInfo cet = TimeZoneInfo.FindSystemTimeZoneById("Central Europe Standard Time");
+                TimeZoneInfo cet;
+                try { cet = TimeZoneInfo.FindSystemTimeZoneById("Central Europe Standard Time"); }
+                catch (TimeZoneNotFoundException) { cet = TimeZoneInfo.FindSystemTimeZoneById("Europe/Budapest"); }
+                m_cet = cet;
                 GMT_2_CET = cet.IsDaylightSavingTime(DateTime.Now) ? 2 : 1;
                 CET_2_GMT = -GMT_2_CET;
             }
@@ -346,12 +350,18 @@ namespace SolneRex
             }
         }
 
+        // GMT/CET offset in hours at the given CET time
+        private int cet_offset(DateTime cet_time)
+        {
+            return null == m_cet ? GMT_2_CET : (int)m_cet.GetUtcOffset(cet_time).TotalHours;
+        }
+
         private string get_resolution(Resolution resolution, int size, out int days_back)
         {
             days_back = 0;
             switch (resolution)
             {
-                case Resolution.Intraday:
+                case Resolution.eR_MINUTE:
                     {
                         switch (size)
                         {
@@ -377,12 +387,12 @@ namespace SolneRex
                         }
                         return size.ToString() + "M";
                     }
-                case Resolution.Hourly:
+                case Resolution.eR_HOUR:
                     {
                         days_back = -90;
                         return "60M";
                     }
-                case Resolution.Daily:
+                case Resolution.eR_DAY:
                     {
                         days_back = -7300;
                         return "1D";
@@ -427,7 +437,7 @@ namespace SolneRex
             string hash = get_hash(symbol, exchange, id);
             lock (m_HData_locker)
             {
-                if (Resolution.Tick == res)
+                if (Resolution.eR_TICK == res)
                 {
                     if (!m_last_tickRequest_data.ContainsKey(hash))
                     {
@@ -551,7 +561,7 @@ namespace SolneRex
                         double low = double.Parse(values[3], m_format);
                         double close = double.Parse(values[4], m_format);
                         int vol = int.Parse(values[5]);
-                        m_last_BarRequest_data[hash].Add(new BarData(date, low, open, high, close, vol));   
+                        m_last_BarRequest_data[hash].Add(new BarData(date, open, high, low, close, vol));   
                     }
                 }
                 catch (Exception) { } // wrond string
@@ -579,7 +589,7 @@ namespace SolneRex
                 }
                 else
                 {
-                    hours = GMT_2_CET;
+                    hours = cet_offset(new DateTime(year, month, day));
                 }
             }
             catch (Exception)
@@ -587,7 +597,8 @@ namespace SolneRex
                 time = new DateTime();
                 return false;
             }
-            time = new DateTime(year, month, day, hours, minuts, secs).AddHours(CET_2_GMT);
+            time = new DateTime(year, month, day, hours, minuts, secs);
+            time = time.AddHours(-cet_offset(time));
             return true;
         }
 
