@@ -299,9 +299,11 @@ namespace OEC.API
             ForAccount(o.Account, client => client.RaiseOrderState(o, old));
         }
 
-        // One change of an order per step, so that each posted event still finds the order in the state it tells of.
+        // One change of an order per step, and none while its events are on their way, so that each posted event
+        // still finds the order in the state it tells of.
         void Work(Order o, DateTime now)
         {
+            if (o.Undelivered > 0) return;
             Command cmd = o.Pending;
             if (cmd != null)
             {

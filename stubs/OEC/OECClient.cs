@@ -272,19 +272,30 @@ namespace OEC.API
             }
         }
 
+        // Order events are counted until delivered: the market leaves the order alone meanwhile (see Market.Work).
+        void PostOrderEvent(Order order, Action action)
+        {
+            Interlocked.Increment(ref order.Undelivered);
+            Post(delegate
+            {
+                try { action(); }
+                finally { Interlocked.Decrement(ref order.Undelivered); }
+            });
+        }
+
         internal void RaiseOrderState(Order order, OrderState old)
         {
-            Post(delegate { if (OnOrderStateChanged != null) OnOrderStateChanged(order, old); });
+            PostOrderEvent(order, delegate { if (OnOrderStateChanged != null) OnOrderStateChanged(order, old); });
         }
 
         internal void RaiseCommand(Order order, Command command)
         {
-            Post(delegate { if (OnCommandUpdated != null) OnCommandUpdated(order, command); });
+            PostOrderEvent(order, delegate { if (OnCommandUpdated != null) OnCommandUpdated(order, command); });
         }
 
         internal void RaiseFill(Order order, Fill fill, Position position)
         {
-            Post(delegate
+            PostOrderEvent(order, delegate
             {
                 if (OnOrderFilled != null) OnOrderFilled(order, fill);
                 if (OnAvgPositionChanged != null) OnAvgPositionChanged(order.Account, position);

@@ -304,6 +304,7 @@ namespace OEC.API
         internal List<Order> OcoGroup;
         internal Command Pending;
         internal bool Triggered;
+        internal int Undelivered;
         public int ID { get; internal set; }
         public int TicketNumber { get; internal set; }
         public Account Account { get; internal set; }
