@@ -203,6 +203,7 @@ namespace belrato
             }
 
             StartRTTimer();
+            Disconnecting.Reset();
 
             ddfplus.Connection.Username = strLogin;
             ddfplus.Connection.Password = strPassword;
@@ -216,6 +217,7 @@ namespace belrato
             {
                 ddfplus.Connection.Mode = ConnectionMode.Automatic;
             }
+            ddfplus.Connection.StatusChange -= new ddfplus.Connection.StatusChangeEventHandler(_client_StatusChangeEventHandler);
             ddfplus.Connection.StatusChange += new ddfplus.Connection.StatusChangeEventHandler(_client_StatusChangeEventHandler);
 
             ret = RES_OK;
@@ -649,7 +651,8 @@ namespace belrato
 							state.allDone.Set();
 						}
 						responseStream.Close();
-						m_ExchListRequests.Remove( state.exchange );
+						if( state.symbol.Length > 0 ) m_SymListRequests.Remove( state.symbol );
+						else m_ExchListRequests.Remove( state.exchange );
 					}
 				}
 				catch( WebException e ) {
@@ -821,7 +824,7 @@ namespace belrato
                 ((TickRequest)pRequest).SessionFilter = "";
             }
 
-            pRequest.Timeout = 0;
+            pRequest.Timeout = m_HistoryTimeout;
             pRequest.Start = StartTime;
             pRequest.End = FinishTime;
             pRequest.DownloadFormat = ddfplus.Historical.Client.DownloadFormat.Binary;
@@ -1137,7 +1140,7 @@ namespace belrato
             else if (e.CurrentState == ddfplus.Historical.Client.RequestStatus.StreamAborted)
             {
                 OnRemoveHistoryRequest(TransID);
-                SendHTCompleted(TransID, strContract);
+                SendHTCanceled(TransID, strContract);
             }
         }
 
