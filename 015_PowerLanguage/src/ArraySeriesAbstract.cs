@@ -80,14 +80,14 @@ namespace PowerLanguage {
 			Indexer.CloseBarIndexes(out lastInd, out curInd);
 			// Copies the contents of slot lastInd into slot curInd; which slots these are is
 			// decided entirely by the Indexator.
-			m_values[lastInd].CopyTo(m_values[curInd], 0);
+			Array.Copy(m_values[lastInd], m_values[curInd], m_values[lastInd].Length);
 		} // CloseBar
 
 		/// <summary>Return an array to the previous state</summary>
 		void IVariablesControl.Recovery() {
 			int lastInd, curInd;
 			Indexer.RecoveryIndexes(out lastInd, out curInd);
-			m_values[lastInd].CopyTo(m_values[curInd], 0);
+			Array.Copy(m_values[lastInd], m_values[curInd], m_values[lastInd].Length);
 		} // Recovery
 
 		/// <summary>Set default values for this array</summary>
