@@ -77,7 +77,7 @@ namespace RestApiExample
 			}
 			catch(Exception e)
 			{
-				if(!st.InProcess)
+				if(!st.InProcess || (e as WebException)?.Status == WebExceptionStatus.RequestCanceled)
 					return; // stopped
 				HttpWebResponse r = (e as WebException)?.Response as HttpWebResponse;
 				error(r == null ? 0 : (int)r.StatusCode, r == null ? e.Message : new StreamReader(r.GetResponseStream()).ReadToEnd());
