@@ -115,9 +115,13 @@ namespace LMAX.Server
 				_request_instruments ( "", data );
 				m_symbols_loading = false;
 
-				m_symbols_loaded = true;
-
+				// the instruments are added on the processing channel: wait for them before telling they are loaded
+				var added = new ManualResetEvent ( false );
 				_added ( data.ToArray () );
+				m_ctx.Async ( () => added.Set () );
+				added.WaitOne ( 10000 );
+
+				m_symbols_loaded = true;
 
 				if ( !ReferenceEquals ( null, SymbolsLoaded ) ) SymbolsLoaded ( this, EventArgs.Empty );
 			}
