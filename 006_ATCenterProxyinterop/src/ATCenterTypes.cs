@@ -59,7 +59,7 @@ namespace ATCenterProxy.interop
         object StopPrice { get; }
         object LimitPrice { get; }
         object AvgFillPrice { get; }
-        MTPA_OrdrTimeInForce TIF { get; }
+        ETM_OrderTIF TIF { get; }
         object TIFDate { get; }
         string OrderTicketEx { get; }
     }
