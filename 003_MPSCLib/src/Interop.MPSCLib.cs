@@ -512,7 +512,6 @@ namespace MPSCLib
         }
         public void Dispose()
         {
-            Finalize();
             System.GC.SuppressFinalize(this);
         }
     }
@@ -566,6 +565,54 @@ namespace MPSCLib
         /// </summary>
         [DispId(-552)]
         public virtual extern void AboutBox();
+        public virtual extern event _DMPSCEvents_OnConnectEventHandler OnConnect;
+        public virtual extern event _DMPSCEvents_OnCloseEventHandler OnClose;
+        public virtual extern event _DMPSCEvents_OnBroadcastEventHandler OnBroadcast;
+        public virtual extern event _DMPSCEvents_OnResponseEventHandler OnResponse;
+        public virtual extern event _DMPSCEvents_OnSysMessageEventHandler OnSysMessage;
+        public virtual extern event _DMPSCEvents_OnHandShakeEventHandler OnHandShake;
+    }
+
+    /// <summary>
+    /// The coclass interface: the default interface with the event interface.
+    /// </summary>
+    [ComImport, Guid("3298DA50-36A1-4522-A409-D75DA7D2FD20"), CoClass(typeof(MPSCClass))]
+    public interface MPSC : _DMPSC, _DMPSCEvents_Event
+    {
+    }
+
+    /// <summary>
+    /// The .NET events of the control, added and removed through _DMPSCEvents_EventProvider.
+    /// </summary>
+    [ComEventInterface(typeof(_DMPSCEvents), typeof(_DMPSCEvents_EventProvider))]
+    [TypeLibType(TypeLibTypeFlags.FHidden)]
+    public interface _DMPSCEvents_Event
+    {
+        event _DMPSCEvents_OnConnectEventHandler OnConnect;
+        event _DMPSCEvents_OnCloseEventHandler OnClose;
+        event _DMPSCEvents_OnBroadcastEventHandler OnBroadcast;
+        event _DMPSCEvents_OnResponseEventHandler OnResponse;
+        event _DMPSCEvents_OnSysMessageEventHandler OnSysMessage;
+        event _DMPSCEvents_OnHandShakeEventHandler OnHandShake;
+    }
+
+    /// <summary>
+    /// The item objects the control passes to its events and takes in Publish; nothing here calls
+    /// their members.
+    /// </summary>
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface SymbolItem
+    {
+    }
+
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface ResponseItem
+    {
+    }
+
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface SysMessageItem
+    {
     }
 
     /// <summary>

@@ -23,6 +23,10 @@ namespace Cube.Client.MPSNet
             /// </summary>
             PT_MIN = 0,
             /// <summary>
+            /// 用戶端可收到的最小值
+            /// </summary>
+            PT_CLIENT_MIN = 0,
+            /// <summary>
             /// 心跳
             /// </summary>
             PT_HEARTBEAT = 0,
@@ -55,6 +59,10 @@ namespace Cube.Client.MPSNet
             /// </summary>
             PT_RESPONSE = 7,
             /// <summary>
+            /// 用戶端可收到的最大值
+            /// </summary>
+            PT_FORWARD = 7,
+            /// <summary>
             /// 超過下列範圍
             /// </summary>
             PT_MAX = 8,
@@ -80,6 +88,10 @@ namespace Cube.Client.MPSNet
             /// 只處理壓縮
             /// </summary>
             STATE_COMPRESS = 0x02,
+            /// <summary>
+            /// 壓縮且加解密
+            /// </summary>
+            STATE_COMPRESS_AND_ENCODE = 0x03,
             /// <summary>
             /// 超過下列範圍
             /// </summary>

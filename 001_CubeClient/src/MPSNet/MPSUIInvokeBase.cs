@@ -21,7 +21,18 @@ namespace Cube.Client.MPSNet
                 {
                     _InvokeControl = value;
                 }
+                OnInvokeControlChanged();
             }
+        }
+        public bool InvokeControlExist
+        {
+            get
+            {
+                return _InvokeControl != null;
+            }
+        }
+        protected virtual void OnInvokeControlChanged()
+        {
         }
         delegate void Delegate_InvokeBase(Delegate caller, object[] param);
         private void _InvokeBase(Delegate caller, object[] param)
@@ -31,9 +42,9 @@ namespace Cube.Client.MPSNet
                 if (_InvokeControl != null)
                 {
                     if (param == null)
-                        ((System.Windows.Forms.Control)_InvokeControl).Invoke(caller);
+                        ((System.Windows.Forms.Control)_InvokeControl).BeginInvoke(caller);
                     else
-                        ((System.Windows.Forms.Control)_InvokeControl).Invoke(caller, param);
+                        ((System.Windows.Forms.Control)_InvokeControl).BeginInvoke(caller, param);
                 }
                 else
                 {
