@@ -17,6 +17,7 @@ namespace BackEnd.Tests.PowerLanguage
             [Input] public DayOfWeek Day { get; set; }
             [Input] public DateTime Start { get; set; }
             [Input] public Color Color { get; set; } = Color.Red;
+            [Input] public Font Font { get; set; } = SystemFonts.DefaultFont;
             public int NotAnInput { get; set; }
         }
 
@@ -35,7 +36,7 @@ namespace BackEnd.Tests.PowerLanguage
         {
             var study = new Study();
             var inputs = Scan(study);
-            Assert.Equal(5, inputs.Count);
+            Assert.Equal(6, inputs.Count);
             Assert.Equal("3", inputs["Length"].Value);
             inputs["Length"].Value = "7";
             inputs["Length"].Apply();
@@ -60,12 +61,16 @@ namespace BackEnd.Tests.PowerLanguage
         }
 
         [Fact]
-        public void CustomEditOpensTheColourDialogBeforeTheValueWasRead()
+        public void CustomEditOpensTheColourAndFontDialogsBeforeTheValueWasRead()
         {
             var closer = new Timer { Interval = 300 };
             closer.Tick += (s, e) => { foreach (var f in Application.OpenForms.Cast<Form>().ToArray()) f.Close(); };
             closer.Start();
-            try { Assert.Equal("Red", Scan(new Study())["Color"].CustomEdit(IntPtr.Zero)); }
+            try
+            {
+                Assert.Equal("Red", Scan(new Study())["Color"].CustomEdit(IntPtr.Zero));
+                Assert.Contains(SystemFonts.DefaultFont.Name, Scan(new Study())["Font"].CustomEdit(IntPtr.Zero));
+            }
             finally { closer.Dispose(); }
         }
     }
