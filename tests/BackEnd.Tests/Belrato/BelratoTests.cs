@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using belrato;
+using Xunit;
+
+namespace BackEnd.Tests.Belrato
+{
+    // BELRATOClass driven the way the host drives it, against the ddfplus stand-in; its events recorded as lines.
+    sealed class Feed : IDisposable
+    {
+        public readonly BELRATOClass Api = new BELRATOClass();
+        readonly List<string> events = new List<string>();
+
+        public Feed(bool connect = true)
+        {
+            Api.OnConnectionReady += () => Add("ready");
+            Api.OnConnectionError += () => Add("error");
+            Api.OnConnectionLost += () => Add("lost");
+            Api.OnDisconnected += () => Add("disconnected");
+            Api.OnError += s => Add("OnError " + s);
+            Api.OnPriceChanged += d => { foreach (BCRTData q in d.Where(q => q.m_Symbol != null)) Add("price " + q.m_Symbol + (q.m_Bid < q.m_Ask && q.m_TotalVol > 0 ? "" : " bad")); };
+            Api.OnTicksReceived += (id, s, t, p, v) => Add(string.Format("ticks {0} {1} {2:s} {3}", id, s, t[0], t.Length > 50 && t.Zip(t.Skip(1), (a, b) => a <= b).All(x => x)));
+            Api.OnMinutesReceived += (id, s, t, o, h, l, c, v) => Add(string.Format("minutes {0} {1} {2} {3:s} {4:s}", id, s, t.Length, t[0], t[t.Length - 1]));
+            Api.OnDaysReceived += (id, s, t, o, h, l, c, v, oi) => Add(string.Format("days {0} {1} {2} {3:s} {4:s} {5}", id, s, t.Length, t[0], t[t.Length - 1], oi.All(x => x > 0)));
+            Api.OnHistoryRequestCompleted += (id, s) => Add("completed " + id + " " + s);
+            Api.OnHistoryRequestCanceled += (id, s) => Add("canceled " + id + " " + s);
+            Api.OnSymbolList += (s, e, l) => Add("list " + s + "|" + e + "|" + string.Join(",", l.Where(c => c.m_Symbol != null).Select(c => c.m_Symbol + "@" + c.m_ExchangeCode)));
+            if (connect)
+                Assert.Equal(1, Api.Connect("", 0, "joe", "secret"));
+        }
+
+        void Add(string e)
+        {
+            lock (events) { events.Add(e); Monitor.PulseAll(events); }
+        }
+
+        public bool Wait(string e, int ms = 5000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            lock (events)
+                while (!events.Contains(e))
+                    if (end < DateTime.Now || !Monitor.Wait(events, end - DateTime.Now))
+                        return events.Contains(e);
+            return true;
+        }
+
+        public string[] Events(string prefix)
+        {
+            lock (events)
+                return events.Where(e => e.StartsWith(prefix)).ToArray();
+        }
+
+        public void Clear()
+        {
+            lock (events) events.Clear();
+        }
+
+        public void Subscribe(params string[] symbols)
+        {
+            foreach (string s in symbols)
+                Api.Subscribe(s);
+            Api.SendRTRequests();
+        }
+
+        public void Disconnect()
+        {
+            for (int i = 0; i < 100 && Api.StartDisconnect() != 1; i++)
+                Thread.Sleep(50);
+            Api.Disconnect();
+        }
+
+        public void Dispose()
+        {
+            Api.Disconnect();
+        }
+    }
+
+    public class BelratoTests
+    {
+        static readonly DateTime Monday = new DateTime(2026, 12, 14);
+
+        [Fact]
+        public void ConnectAndDisconnect()
+        {
+            using (var f = new Feed())
+            {
+                f.Subscribe("ESZ26");
+                Assert.True(f.Wait("ready"));
+                f.Disconnect();
+                Assert.True(f.Wait("disconnected"));
+            }
+        }
+
+        [Fact]
+        public void LoginRefusedAndConnectionDropped()
+        {
+            using (var f = new Feed(false))
+            {
+                f.Api.Connect("quotes.example.com", 7500, "joe", "secret");
+                f.Subscribe("ESZ26");
+                Assert.True(f.Wait("error"));
+                f.Api.Connect("", 0, "joe", "secret");
+                f.Subscribe("CLF27");
+                Assert.True(f.Wait("ready"));
+                ddfplus.Market.Drop();
+                Assert.True(f.Wait("lost"));
+            }
+        }
+
+        // each status arrives once after a reconnect, not once per earlier Connect
+        [Fact]
+        public void ReconnectReportsEachStatusOnce()
+        {
+            using (var f = new Feed())
+            {
+                f.Subscribe("ESZ26");
+                Assert.True(f.Wait("ready"));
+                f.Disconnect();
+                f.Clear();
+                f.Api.Connect("", 0, "joe", "secret");
+                f.Subscribe("ESZ26");
+                Assert.True(f.Wait("ready"));
+                f.Disconnect();
+                Assert.True(f.Wait("disconnected"));
+                Thread.Sleep(200);
+                Assert.Single(f.Events("ready"));
+                Assert.Single(f.Events("disconnected"));
+            }
+        }
+
+        [Fact]
+        public void QuotesFollowTheSubscriptions()
+        {
+            using (var f = new Feed())
+            {
+                f.Subscribe("ESZ26", "@CL", "bad sym");
+                Assert.True(f.Wait("price ESZ26"));
+                Assert.True(f.Wait("price CL"));
+                Assert.True(f.Wait("OnError invalid symbol 'bad sym'"));
+                Assert.Equal(1, f.Api.Unsubscribe("ESZ26"));
+                Assert.Equal(0, f.Api.Unsubscribe("ESZ26"));
+                f.Api.SendRTRequests();
+                Thread.Sleep(300);
+                f.Clear();
+                Assert.True(f.Wait("price CL"));
+                Thread.Sleep(600);
+                Assert.Empty(f.Events("price ESZ26"));
+                Assert.Empty(f.Events("price CL bad"));
+            }
+        }
+
+        [Fact]
+        public void HistoryTicksMinutesAndDays()
+        {
+            using (var f = new Feed())
+            {
+                f.Api.RequestTicks(1, "ESZ26", Monday.AddHours(9.5), Monday.AddHours(10));
+                f.Api.RequestMinutes(2, "@ES", Monday.AddHours(9), Monday.AddHours(10));
+                f.Api.RequestDays(3, "CLF27", new DateTime(2026, 12, 1), Monday);
+                Assert.True(f.Wait("ticks 1 ESZ26 2026-12-14T09:30:00 True"));
+                Assert.True(f.Wait("minutes 2 @ES 61 2026-12-14T09:00:00 2026-12-14T10:00:00"));
+                Assert.True(f.Wait("days 3 CLF27 10 2026-12-01T00:00:00 2026-12-14T00:00:00 True"));
+                Assert.True(f.Wait("completed 1 ESZ26") && f.Wait("completed 2 @ES") && f.Wait("completed 3 CLF27"));
+            }
+        }
+
+        // the timeout set reaches the request: a history server that cannot be reached ends the request after it
+        [Fact]
+        public void HistoryTimeoutEndsAnUnansweredRequest()
+        {
+            using (var f = new Feed())
+            {
+                f.Api.SetHistoryServer("history.example.com");
+                f.Api.SetHistoryTimeout(1);
+                f.Api.RequestMinutes(4, "ESZ26", Monday, Monday.AddDays(1));
+                Assert.True(f.Wait("completed 4 ESZ26", 4000));
+                Assert.Empty(f.Events("minutes"));
+            }
+        }
+
+        [Fact]
+        public void CancelHistoryRequest()
+        {
+            using (var f = new Feed())
+            {
+                f.Api.RequestTicks(5, "ESZ26", new DateTime(2026, 1, 1), Monday);
+                f.Api.CancelHistoryRequest(5);
+                Assert.True(f.Wait("canceled 5 ESZ26"));
+                Thread.Sleep(200);
+                Assert.Empty(f.Events("completed"));
+            }
+        }
+
+        static ddfInstruments.InstrumentsServer Instruments()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var server = new ddfInstruments.InstrumentsServer(port);
+            server.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+            return server;
+        }
+
+        [Fact]
+        public void SymbolLookupAndExchangeList()
+        {
+            var server = Instruments();
+            using (var f = new Feed())
+            {
+                f.Api.RequestSymbolList("ES", "");
+                f.Api.RequestSymbolList("*", "NYMEX");
+                Assert.True(f.Wait("list ES||ESZ26@GLOBEX,ESH27@GLOBEX"));
+                Assert.True(f.Wait("list |NYMEX|CLF27@NYMEX,NGF27@NYMEX"));
+                Assert.True(f.Wait("list |NYMEX|"));
+            }
+            server.Stop();
+        }
+
+        // the same lookup twice, and a lookup after a reconnect, are both answered
+        [Fact]
+        public void LookupAgainAndAfterReconnect()
+        {
+            var server = Instruments();
+            using (var f = new Feed())
+            {
+                f.Api.RequestSymbolList("CL", "");
+                Assert.True(f.Wait("list CL||CLF27@NYMEX"));
+                Thread.Sleep(300); // the end of the answer
+                f.Clear();
+                f.Api.RequestSymbolList("CL", "");
+                Assert.True(f.Wait("list CL||CLF27@NYMEX"));
+                f.Disconnect();
+                f.Clear();
+                f.Api.Connect("", 0, "joe", "secret");
+                f.Api.RequestSymbolList("NQ", "");
+                Assert.True(f.Wait("list NQ||NQZ26@GLOBEX"));
+            }
+            server.Stop();
+        }
+    }
+}
