@@ -195,22 +195,34 @@ namespace BackEnd.Tests.Belrato
             }
         }
 
-        static ddfInstruments.InstrumentsServer Instruments()
+        // the instruments service stand-in as the web proxy, for the time of one test
+        sealed class Instruments : IDisposable
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            var server = new ddfInstruments.InstrumentsServer(port);
-            server.Start();
-            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
-            return server;
+            readonly IWebProxy old = WebRequest.DefaultWebProxy;
+            readonly ddfInstruments.InstrumentsServer server;
+
+            public Instruments()
+            {
+                var free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                int port = ((IPEndPoint)free.LocalEndpoint).Port;
+                free.Stop();
+                server = new ddfInstruments.InstrumentsServer(port);
+                server.Start();
+                WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+            }
+
+            public void Dispose()
+            {
+                WebRequest.DefaultWebProxy = old;
+                server.Stop();
+            }
         }
 
         [Fact]
         public void SymbolLookupAndExchangeList()
         {
-            var server = Instruments();
+            using (new Instruments())
             using (var f = new Feed())
             {
                 f.Api.RequestSymbolList("ES", "");
@@ -219,14 +231,13 @@ namespace BackEnd.Tests.Belrato
                 Assert.True(f.Wait("list |NYMEX|CLF27@NYMEX,NGF27@NYMEX"));
                 Assert.True(f.Wait("list |NYMEX|"));
             }
-            server.Stop();
         }
 
         // the same lookup twice, and a lookup after a reconnect, are both answered
         [Fact]
         public void LookupAgainAndAfterReconnect()
         {
-            var server = Instruments();
+            using (new Instruments())
             using (var f = new Feed())
             {
                 f.Api.RequestSymbolList("CL", "");
@@ -241,7 +252,6 @@ namespace BackEnd.Tests.Belrato
                 f.Api.RequestSymbolList("NQ", "");
                 Assert.True(f.Wait("list NQ||NQZ26@GLOBEX"));
             }
-            server.Stop();
         }
     }
 }
