@@ -105,7 +105,7 @@ namespace LMAX.Server
 			{
 				m_cur_instrument = instr;
 				m_ctx.Symbology.RT.SubscribeToRT(new RTDataRequest(m_cur_instrument, FieldType.BID), OnRT);
-				m_ctx.Symbology.RT.SubscribeToRT(new RTDataRequest(m_cur_instrument, FieldType.TRADE), OnRT);
+				m_ctx.Symbology.RT.SubscribeToRT(new RTDataRequest(m_cur_instrument, FieldType.BID_ASK), OnRT);
 			}
 			double? m_ask = null;
 			double? m_bid = null;
@@ -128,7 +128,7 @@ namespace LMAX.Server
 					{
 						m_bid = _tick.Data.Price;
 					}
-					if (FieldType.TRADE == _tick.Data.Field)
+					if (FieldType.BID_ASK == _tick.Data.Field)
 					{
 						if (!m_bid.HasValue)
 						{
@@ -153,7 +153,7 @@ namespace LMAX.Server
 				if (null != m_cur_instrument)
 				{
 					m_ctx.Symbology.RT.UnSubscribeFromRT(new RTDataRequest(m_cur_instrument, FieldType.BID), OnRT);
-					m_ctx.Symbology.RT.UnSubscribeFromRT(new RTDataRequest(m_cur_instrument, FieldType.TRADE), OnRT);
+					m_ctx.Symbology.RT.UnSubscribeFromRT(new RTDataRequest(m_cur_instrument, FieldType.BID_ASK), OnRT);
 				}
 				m_cur_instrument = null;
 			}

@@ -188,9 +188,13 @@ namespace BackEnd.Tests.LMAX
                 Assert.Equal(1m, done[limit].CancelledQuantity);
                 Assert.Equal(0m, done[limit].FilledQuantity);
 
-                // a buy stop below the market is crossed at once; a sell closes the position at a profit or loss
+                // a buy stop below the market is crossed at once; selling more turns the position short, its P/L follows the ask
                 Assert.Equal(1m, place(new OrderPlaceParams(account, eur.MyID, OrderCategory.Stop, OrderAction.Buy, 1, low)).FilledQuantity);
-                Assert.Equal(3m, place(new OrderPlaceParams(account, eur.MyID, OrderCategory.Market, OrderAction.Sell, 3)).FilledQuantity);
+                Assert.Equal(4m, place(new OrderPlaceParams(account, eur.MyID, OrderCategory.Market, OrderAction.Sell, 4)).FilledQuantity);
+                Lmax.WaitFor(() => td.Positions.Items.Any(p => -1 == p.MP), "short");
+                lock (pls) pls.Clear();
+                Lmax.WaitFor(() => { lock (pls) return pls.Count > 2; }, "short P/L following the price");
+                place(new OrderPlaceParams(account, eur.MyID, OrderCategory.Market, OrderAction.Buy, 1));
                 Lmax.WaitFor(() => !td.Positions.Items.Any(), "flat");
                 Lmax.WaitFor(() => 100000m != td.AccountBalance.Items[0].Balance, "realised P/L");
 
