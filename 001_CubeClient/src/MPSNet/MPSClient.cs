@@ -1036,13 +1036,14 @@ namespace Cube.Client.MPSNet
                     return false;
                 }
 
-                if (AsyncSending)
+                lock (SendList)
                 {
-                    lock (SendList)
+                    if (AsyncSending)
                     {
                         SendList.AddLast(packet);
+                        return true;
                     }
-                    return true;
+                    AsyncSending = true;
                 }
 
                 if (packet.Context == null)
@@ -1070,17 +1071,18 @@ namespace Cube.Client.MPSNet
 
         private void OnSendPacketNext()
         {
-            AsyncSending = false;
-            if (this.SendList.Count > 0)
+            MPSPacket next = null;
+            lock (this.SendList)
             {
-                MPSPacket next;
-                lock (this.SendList)
+                AsyncSending = false;
+                if (this.SendList.Count > 0)
                 {
                     next = this.SendList.First.Value;
                     this.SendList.RemoveFirst();
                 }
-                OnSendPacket(next);
             }
+            if (next != null)
+                OnSendPacket(next);
         }
 
         private bool OnRecvPacket(MPSPacket packet)
