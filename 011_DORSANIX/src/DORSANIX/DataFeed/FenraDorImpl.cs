@@ -9,9 +9,9 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using DORSANIX.Common;
+using LMAX.Common;
 using FenraDorProxy.interop;
-using DORSANIX.Server.Proxy;
+using LMAX.Server.Proxy;
 using IxteTo.ActiveObject;
 using IxteTo.DataFeeds;
 using ConnectionStatus = IxteTo.DataFeeds.ConnectionStatus;
@@ -20,7 +20,7 @@ using SessionInfo = IxteTo.DataFeeds.SSessionInfo;
 using SymbolInfo = IxteTo.DataFeeds.SymbolInfo;
 using Timer = System.Windows.Forms.Timer;
 
-namespace DORSANIX.DataFeed
+namespace LMAX.DataFeed
 {
     public class FenraDorImpl : Utils.MarshalByRefObjectInfiniteLifeTime, ItsSupplier, ItsSupplierEx, ItsSymbolListSupplier, ItsSupplierDOM, IDisposable,
                                     FenraDorProxy.interop.IFenraDorIniter
@@ -39,11 +39,11 @@ namespace DORSANIX.DataFeed
         static FenraDorImpl()
         {
             BugSlayerClientNET.BSClientNET.Activate();
-            DORSANIXServerProxy.Activate();
+            LMAXServerProxy.Activate();
         }
 
         private static readonly List<string> supported_categories =
-            new List<string>(new[] { SymbolCategory2String.ToString(SymbolCategory.Forex), SymbolCategory2String.ToString(SymbolCategory.CurrencySwap), SymbolCategory2String.ToString(SymbolCategory.Unkown) });
+            new List<string>(new[] { SymbolCategory2String.ToString(SymbolCategory.eSC_FOREX), SymbolCategory2String.ToString(SymbolCategory.eSC_CASH), SymbolCategory2String.ToString((SymbolCategory)0xFF) });
      
 
         #endregion
@@ -54,11 +54,11 @@ namespace DORSANIX.DataFeed
         private ItsSymbolListSupplierListener m_sym_list_sink;
         private ILogWriter m_log_writer;
 
-        private DORSANIXServerProxy m_service;
+        private LMAXServerProxy m_service;
         private readonly TransactionsPool m_transactions;
         private readonly ActiveObject m_call_backs;
         private readonly Timer m_50ms_timer;
-        private ConnectionStatus m_conn_status = ConnectionStatus.Disconnected;
+        private ConnectionStatus m_conn_status = ConnectionStatus.eCS_OFFLINE;
         #endregion
 
         public FenraDorImpl()
@@ -91,7 +91,7 @@ namespace DORSANIX.DataFeed
             {
                 switch ((Resolution)_Resolution)
                 {
-                    case Resolution.Tick:
+                    case Resolution.eR_TICK:
                         pVal = 1 == ResolutionSize ? 1 : 0;
                         break;
                 }
@@ -101,9 +101,9 @@ namespace DORSANIX.DataFeed
                 if (!SupportHistory) return;
                 switch ((Resolution)_Resolution)
                 {
-                    case Resolution.Tick:
-                    case Resolution.Minute:
-                    case Resolution.EndOfDay:
+                    case Resolution.eR_TICK:
+                    case Resolution.eR_MINUTE:
+                    case Resolution.eR_DAY:
                         pVal = 1 == ResolutionSize ? 1 : 0;
                         break;
                 }
@@ -162,17 +162,17 @@ namespace DORSANIX.DataFeed
         {
             DateTime _from = Utils.JulianDate2DateTime(StartDate, StartTime);
             DateTime _to = Utils.JulianDate2DateTime(FinishDate, FinishTime);
-            Instrument instrument = FindInstrument(SymbolName, Id, (int)RequestMode.History);
+            Instrument instrument = FindInstrument(SymbolName, Id, (int)RequestMode.eRM_History);
             FieldType _field = Utils.DFField2FieldType(Field);
-            if (!Service.Connection.Params.BuildTradesFromAskBid && FieldType.Along == _field)
-                _field = FieldType.Bid;
+            if (!Service.Connection.Params.BuildTradesFromAskBid && FieldType.TRADE == _field)
+                _field = FieldType.BID;
             LogText("Process history transaction {2} [{0}, {1}] 1 {4} for {3}", _from, _to, Id, instrument,
                     (IxteTo.DataFeeds.Resolution)Resolution);
             try
             {
                 m_transactions.AddTransaction(Id, new HistoryTransactionParams(Id, instrument, _field, Resolution, _from, _to, Sessions));
             }
-            catch (DORSANIXException _ex)
+            catch (LMAXException _ex)
             {
                 throw new COMException(_ex.Message, 0);
             }
@@ -184,10 +184,10 @@ namespace DORSANIX.DataFeed
                                    string SessionsTimeZoneInformation, string ExchangeTimeZoneInformation)
         {
             DateTime _to = Utils.JulianDate2DateTime(FinishDate, FinishTime);
-            Instrument instrument = FindInstrument(SymbolName, Id, (int)RequestMode.RealTime);
+            Instrument instrument = FindInstrument(SymbolName, Id, (int)RequestMode.eRM_RealTime);
             FieldType _field = Utils.DFField2FieldType(_Field);
-            if (!Service.Connection.Params.BuildTradesFromAskBid && FieldType.Along == _field)
-                _field = FieldType.Bid;
+            if (!Service.Connection.Params.BuildTradesFromAskBid && FieldType.TRADE == _field)
+                _field = FieldType.BID;
             LogText("Process realtime transaction {0} for {1}", Id, instrument);
             m_transactions.AddTransaction(Id, new RTTransactionParams(instrument, _field, _to));
         }
@@ -199,9 +199,9 @@ namespace DORSANIX.DataFeed
             {
                 instrument = SymbolFinder.GetByName(SymbolName);
             }
-            catch (DORSANIXException _ex)
+            catch (LMAXException _ex)
             {
-                if (null == service_inner || !Service.Connection.IsLoggedIn) Status(Id, (RequestMode) _mode, ConnectionStatus.Disconnected);
+                if (null == service_inner || !service_inner.Service.Connection.IsLoggedIn) Status(Id, (RequestMode) _mode, ConnectionStatus.eCS_OFFLINE);
                 throw new COMException(_ex.Message, 0);
             }
             if (instrument == Instrument.Empty)
@@ -235,9 +235,9 @@ namespace DORSANIX.DataFeed
                                    int _Category, int Exchange, string ExchangeName, out object Answer)
         {
             Answer = Utils.IsRTMode(_Mode)
-                         ? new uint[] {(uint) Resolution.Tick}
+                         ? new uint[] {(uint) Resolution.eR_TICK}
                          : SupportHistory
-                               ? new uint[] {(uint) Resolution.Tick, (uint) Resolution.Minute, (uint) Resolution.EndOfDay}
+                               ? new uint[] {(uint) Resolution.eR_TICK, (uint) Resolution.eR_MINUTE, (uint) Resolution.eR_DAY}
                                : null;
         }
 
@@ -257,7 +257,7 @@ namespace DORSANIX.DataFeed
                                      int _Category, int ResolutionSize, int _Resolution, int _Field, int Exchange,
                                      string ExchangeName, string _Sessions, string SessionsTimeZoneInformation)
         {
-            m_transactions.AddTransaction(Id, new StatusLineTransactionParams(FindInstrument(SymbolName, Id, (int)RequestMode.RealTime)));
+            m_transactions.AddTransaction(Id, new StatusLineTransactionParams(FindInstrument(SymbolName, Id, (int)RequestMode.eRM_RealTime)));
         }
 
         public void UnadviseStatusLine(int Id)
@@ -318,7 +318,7 @@ namespace DORSANIX.DataFeed
 
         #region proxy methods
 
-        private DORSANIX.Common.ISymbology Symbology
+        private LMAX.Common.ISymbology Symbology
         {
             get
             {
@@ -333,16 +333,16 @@ namespace DORSANIX.DataFeed
 
         private ISymbolFinder SymbolFinder { get { var _symbology = Symbology; return Service.SymbolFinder; } }
 
-        public virtual DORSANIX.Common.ILMAXServer Service
+        public virtual LMAX.Common.ILMAXServer Service
         {
             get
             {
-                if (null == service_inner) service_inner = new DORSANIXServerProxy();
+                if (null == service_inner) service_inner = new LMAXServerProxy();
                 return service_inner.Service;
             }
         }
 
-        protected internal DORSANIXServerProxy service_inner
+        protected internal LMAXServerProxy service_inner
         {
             get { return m_service; }
             set
@@ -352,6 +352,8 @@ namespace DORSANIX.DataFeed
                 m_service = value;
                 if (!object.ReferenceEquals(null, m_service))
                     m_service.Service.Connection.ConnectionStateChanged += this.ConnectionOnConnectionStateChanged;
+                if (!object.ReferenceEquals(null, m_service) && m_service.Service.Connection.IsLoggedIn)
+                    ConnectionOnConnectionStateChanged(ConnectionState.Disconnected, ConnectionState.Connected);
             }
         }
 
@@ -360,15 +362,15 @@ namespace DORSANIX.DataFeed
             switch (newState)
             {
                 case ConnectionState.Connected:
-                    fire_connection_status(ConnectionStatus.Connected);
+                    fire_connection_status(ConnectionStatus.eCS_ONLINE);
                     LogText("Connection established.");
                     break;
                 case ConnectionState.Disconnected:
-                    fire_connection_status(ConnectionStatus.Disconnected);
+                    fire_connection_status(ConnectionStatus.eCS_OFFLINE);
                     LogText("Disconnected.");
                     break;
-                case ConnectionState.Reconnecting:
-                    fire_connection_status(ConnectionStatus.ReConnecting);
+                case ConnectionState.ReConnecting:
+                    fire_connection_status(ConnectionStatus.eCS_CONNECTING);
                     LogText("Reconnecting ...");
                     break;
             }
@@ -383,7 +385,7 @@ namespace DORSANIX.DataFeed
                               int date, time;
                               Utils.DateTime2JulianDate(DateTime.UtcNow, out date, out time);
                               foreach (int _t in _trans)
-                                  m_sink.Status(_t, (int)RequestMode.RealTime, date, time, (int)_status);
+                                  m_sink.Status(_t, (int)RequestMode.eRM_RealTime, date, time, (int)_status);
                           });
         }
 
@@ -393,14 +395,14 @@ namespace DORSANIX.DataFeed
         #region DataFeed Events
         private void DataChanged(int Id, object Data)
         {
-            if(ConnectionStatus.ReConnecting == m_conn_status)
+            if(ConnectionStatus.eCS_CONNECTING == m_conn_status)
             {// enabling updates
-                m_conn_status = ConnectionStatus.Connected;
+                m_conn_status = ConnectionStatus.eCS_ONLINE;
                 int date, time;
                 Utils.DateTime2JulianDate(DateTime.UtcNow, out date, out time);
                 var _trans = m_transactions.ActiveRT;
                 foreach (int _t in _trans)
-                    m_sink.Status(_t, (int)RequestMode.RealTime, date, time, (int)ConnectionStatus.Connected);
+                    m_sink.Status(_t, (int)RequestMode.eRM_RealTime, date, time, (int)ConnectionStatus.eCS_ONLINE);
             }
             m_sink2.OnEvent(Id, tagSupplierEvent.se_DataChanged, Data);
         }
@@ -454,7 +456,7 @@ namespace DORSANIX.DataFeed
         #region proxy connection control
         protected void dispose_service()
         {
-            DORSANIXServerProxy _proxy = m_service;
+            LMAXServerProxy _proxy = m_service;
             service_inner = null;
             if (null != _proxy)
                 _proxy.Dispose();
@@ -522,7 +524,7 @@ namespace DORSANIX.DataFeed
                 {
                     si[i].StartSymbol = (int)_start;
                     si[i].EndSymbol = (int)_end;
-                    si[i].StartDay = (int)(reset ? DORSANIX.Common.Sessions.Prev(day) : day);
+                    si[i].StartDay = (int)(reset ? LMAX.Common.Sessions.Prev(day) : day);
                     si[i].EndDay = (int)day;
                     si[i].Reset = 1;
                     i++;
@@ -549,7 +551,7 @@ namespace DORSANIX.DataFeed
                                                        Utils.Asset2Category(instr.Asset),
                                                        instr.Root, instr.Description, instr.Exchange, DateTime.MaxValue,
                                                        instr.Currency, Utils.PriceScale2PSCode(instr.PriceScale),
-                                                       Utils.MiniLotsQty(instr.Name, instr.BigPointValue, instr.LotSize),
+                                                       (double)Utils.MiniLotsQty(instr.Name, instr.BigPointValue, instr.LotSize),
                                                        instr.MinMove);
                                 FillSessions(ref _info, instr);
                                 return _info;
@@ -599,7 +601,7 @@ namespace DORSANIX.DataFeed
         public void SubscribeDOM(object pSink, SDOMRequest DOMRequest)
         {
             Trace.TraceInformation("advise DOM {0}", DOMRequest.TransactionId);
-            m_transactions.AddTransaction(DOMRequest.TransactionId, new DOMTransactionParams(DOMRequest.TransactionId, FindInstrument(DOMRequest, (int)RequestMode.RealTime), pSink));
+            m_transactions.AddTransaction(DOMRequest.TransactionId, new DOMTransactionParams(DOMRequest.TransactionId, FindInstrument(DOMRequest, (int)RequestMode.eRM_RealTime), pSink));
         }
 
         private Instrument FindInstrument(SDOMRequest request, int _mode)
@@ -736,9 +738,9 @@ namespace DORSANIX.DataFeed
                 get { return new HDataRequest(Symbol, Field, (IxteTo.DataFeeds.Resolution)Resolution, From, To, m_sessions, m_req_id); }
             }
 
-            public bool IsResolutionDay { get { return (int)IxteTo.DataFeeds.Resolution.EndOfDay == Resolution; } }
+            public bool IsResolutionDay { get { return (int)IxteTo.DataFeeds.Resolution.eR_DAY == Resolution; } }
 
-            public bool IsResolutionTick { get { return (int)IxteTo.DataFeeds.Resolution.Tick == Resolution; } }
+            public bool IsResolutionTick { get { return (int)IxteTo.DataFeeds.Resolution.eR_TICK == Resolution; } }
 
             public override string ToString()
             {
@@ -820,7 +822,7 @@ namespace DORSANIX.DataFeed
             private void OnHistoryImpl(bool _complete, byte[] _data)
             {
                 if (disposed) return;
-                T[] _bars = Packer.UnPack<T>(_data);
+                T[] _bars = LMAX.Common.Packer.UnPack<T>(_data);
                 lock (this)
                 {
                     Trace.Assert(!m_all_loaded);
@@ -935,7 +937,7 @@ namespace DORSANIX.DataFeed
                 {
                     do_subscribe();
                 }
-                catch (DORSANIXException _ex)
+                catch (LMAXException _ex)
                 {
                     do_complete(_ex.Message);
                 }
@@ -949,7 +951,7 @@ namespace DORSANIX.DataFeed
                 m_host.AsyncCall(() =>
                                      {
                                          if (disposed) return;
-                                         m_host.Status(_id, RequestMode.History, ConnectionStatus.Connected);
+                                         m_host.Status(_id, RequestMode.eRM_History, ConnectionStatus.eCS_ONLINE);
                                          Deque<T> _result;
                                          lock (this)
                                          {
@@ -1113,7 +1115,7 @@ namespace DORSANIX.DataFeed
                 m_host.AsyncCall(() =>
                                      {
                                          if (disposed) return;
-                                         m_host.Status(_id, RequestMode.RealTime, ConnectionStatus.Connected);
+                                         m_host.Status(_id, RequestMode.eRM_RealTime, ConnectionStatus.eCS_ONLINE);
                                          m_host.Update(_id);
                                      });
                 m_ids.Add(_id);
@@ -1155,7 +1157,7 @@ namespace DORSANIX.DataFeed
 
             public void OnDOM(byte[] data)
             {
-                m_host.AsyncCall(() => OnDOMImpl(Packer.UnPackDOM(data)));
+                m_host.AsyncCall(() => OnDOMImpl(LMAX.Common.Packer.UnPackDOM(data)));
             }
 
             private static SDOMRow[] DOMData2SDOMRow(DOMData data)
@@ -1259,7 +1261,7 @@ namespace DORSANIX.DataFeed
             private readonly FenraDorImpl m_host;
             private readonly StatusLineTransactionParams m_params;
             private bool m_new_data;
-            private DORSANIX.Common.StatusLine m_data;
+            private LMAX.Common.StatusLine m_data;
             private volatile bool disposed;
 
             private int[] ids
@@ -1280,7 +1282,7 @@ namespace DORSANIX.DataFeed
 
             private void _OnTimer(object sender, EventArgs e)
             {
-                DORSANIX.Common.StatusLine? _data = null;
+                LMAX.Common.StatusLine? _data = null;
                 lock (this)
                 {
                     if (m_new_data)
@@ -1295,7 +1297,7 @@ namespace DORSANIX.DataFeed
 
             public void Subscribe() { }
 
-            public void OnSL(DORSANIX.Common.StatusLine data)
+            public void OnSL(LMAX.Common.StatusLine data)
             {
                 lock (this)
                 {
@@ -1304,22 +1306,22 @@ namespace DORSANIX.DataFeed
                 }
             }
 
-            private void OnSLImpl(DORSANIX.Common.StatusLine data)
+            private void OnSLImpl(LMAX.Common.StatusLine data)
             {
                 int date, time;
                 Utils.DateTime2JulianDate(data.Time, out date, out time);
                 object[,] _status_line = new object[2, 11];
-                _status_line[0, 0] = StatusLineFields.Time;
-                _status_line[0, 1] = StatusLineFields.Date;
-                _status_line[0, 2] = StatusLineFields.DailyHigh;
-                _status_line[0, 3] = StatusLineFields.DailyLow;
-                _status_line[0, 4] = StatusLineFields.PrevClose;
-                _status_line[0, 5] = StatusLineFields.LastPrice;
-                _status_line[0, 6] = StatusLineFields.BidPrice;
-                _status_line[0, 7] = StatusLineFields.BidSize;
-                _status_line[0, 8] = StatusLineFields.AskPrice;
-                _status_line[0, 9] = StatusLineFields.AskSize;
-                _status_line[0, 10] = StatusLineFields.DateAndTime;
+                _status_line[0, 0] = StatusLineFields.TS_STATUS_LINE_TIME;
+                _status_line[0, 1] = StatusLineFields.TS_STATUS_LINE_DATE;
+                _status_line[0, 2] = StatusLineFields.TS_STATUS_LINE_HIGH;
+                _status_line[0, 3] = StatusLineFields.TS_STATUS_LINE_LOW;
+                _status_line[0, 4] = StatusLineFields.TS_STATUS_LINE_PREV;
+                _status_line[0, 5] = StatusLineFields.TS_STATUS_LINE_LAST;
+                _status_line[0, 6] = StatusLineFields.TS_STATUS_LINE_BID;
+                _status_line[0, 7] = StatusLineFields.TS_STATUS_LINE_BID_SIZE;
+                _status_line[0, 8] = StatusLineFields.TS_STATUS_LINE_ASK;
+                _status_line[0, 9] = StatusLineFields.TS_STATUS_LINE_ASK_SIZE;
+                _status_line[0, 10] = StatusLineFields.TS_STATUS_LINE_TIMESTAMP;
                 _status_line[1, 0] = time;
                 _status_line[1, 1] = date;
                 _status_line[1, 2] = (double)data.DailyHigh;
@@ -1407,7 +1409,7 @@ namespace DORSANIX.DataFeed
                 {
                     _trans.Subscribe();
                 }
-                catch (DORSANIXException _ex)
+                catch (LMAXException _ex)
                 {
                     Trace.TraceError(_ex.ToString());
                     throw new COMException(_ex.Message, 0);

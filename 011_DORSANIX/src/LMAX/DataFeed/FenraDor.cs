@@ -112,7 +112,7 @@ namespace LMAX.DataFeed
                 }
                 if (null != rethrow)
                     throw rethrow;
-                return null;
+                throw new NotLoggedException();
             }
         }
 
