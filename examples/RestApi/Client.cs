@@ -59,30 +59,52 @@ namespace RestApiExample
 			{
 				st.response = (HttpWebResponse)st.request.EndGetResponse(ar);
 				st.responseStream = st.response.GetResponseStream();
-				int n;
-				while((n = st.responseStream.Read(st.bufferRead, 0, RequestState.BUFFER_SIZE)) > 0)
+				st.responseStream.BeginRead(st.bufferRead, 0, RequestState.BUFFER_SIZE, r => OnRead(r, streamed, done), st);
+			}
+			catch(Exception e)
+			{
+				Fail(st, e);
+			}
+		}
+
+		void OnRead(IAsyncResult ar, bool streamed, Action<string> done)
+		{
+			RequestState st = (RequestState)ar.AsyncState;
+			try
+			{
+				int n = st.responseStream.EndRead(ar);
+				if(n > 0)
 				{
 					st.requestData.Append(Encoding.UTF8.GetString(st.bufferRead, 0, n));
 					string data = st.requestData.ToString();
 					int end = data.LastIndexOf('\n');
-					if(!streamed || end < 0)
-						continue;
-					st.requestData.Remove(0, end + 1);
-					foreach(string line in data.Substring(0, end).Split('\n'))
-						if(line.Trim() != "")
-							done(line.Trim());
+					if(streamed && end >= 0)
+					{
+						st.requestData.Remove(0, end + 1);
+						foreach(string line in data.Substring(0, end).Split('\n'))
+							if(line.Trim() != "")
+								done(line.Trim());
+					}
+					st.responseStream.BeginRead(st.bufferRead, 0, RequestState.BUFFER_SIZE, r => OnRead(r, streamed, done), st);
+					return;
 				}
 				if(!streamed)
 					done(st.requestData.ToString());
+				st.completed = true;
 			}
 			catch(Exception e)
 			{
-				if(!st.InProcess || (e as WebException)?.Status == WebExceptionStatus.RequestCanceled)
-					return; // stopped
-				HttpWebResponse r = (e as WebException)?.Response as HttpWebResponse;
-				error(r == null ? 0 : (int)r.StatusCode, r == null ? e.Message : new StreamReader(r.GetResponseStream()).ReadToEnd());
+				Fail(st, e);
 			}
+		}
+
+		void Fail(RequestState st, Exception e)
+		{
 			st.completed = true;
+			if(!st.InProcess || (e as WebException)?.Status == WebExceptionStatus.RequestCanceled)
+				return; // stopped
+			HttpWebResponse r = (e as WebException)?.Response as HttpWebResponse;
+			error(r == null ? 0 : (int)r.StatusCode, r == null ? e.Message : new StreamReader(r.GetResponseStream()).ReadToEnd());
 		}
 
 		/// waits until the request is completed or timed out, and stops it then

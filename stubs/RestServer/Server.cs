@@ -48,7 +48,7 @@ namespace RestServer
 				try
 				{
 					HttpListenerContext c = listener.GetContext();
-					ThreadPool.QueueUserWorkItem(_ => Handle(c));
+					new Thread(() => Handle(c)) { IsBackground = true }.Start();
 				}
 				catch(Exception) { }
 			}

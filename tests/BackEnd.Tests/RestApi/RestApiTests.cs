@@ -66,6 +66,7 @@ namespace BackEnd.Tests.RestApi
 			Assert.True(stream.Stop());
 			Assert.True(stream.IsCompleted() && !stream.IsTimeouted() && !stream.InProcess && stream.request == null);
 
+			client.timeout = 10000;
 			string err = "";
 			Assert.False(new RequestState().Start(ar => { }, ref err)); // nothing to send
 			Until(client.Start(new RequestState(), "accounts/99", s => { }).IsCompleted);
