@@ -127,7 +127,10 @@ namespace LMAX.Server
 		bool OnRejected(string InstructionId, long InstrumentId, string _reason)
 		{
 			Order _o;
-			if(FindOrderByIntID(InstructionId, InstrumentId, out _o))
+			if(!FindOrderByIntID(InstructionId, InstrumentId, out _o))
+				lock (m_placed_orders)
+					m_placed_orders.TryGetValue(InstructionId, out _o); // placed, but not yet added on the processing channel
+			if(null != _o)
 			{
 				lock (m_placed_orders)
 				{
