@@ -1,6 +1,7 @@
 using System;
 
 using brireDexProxyInterop;
+using kwTallaLio64ProxyInterop;
 using Microsoft.Win32;
 using System.Windows.Forms;
 
@@ -441,7 +442,7 @@ namespace ElsaVia
 
         public void Complete(int _id)
         {
-            if (!(m_sink is null))
+            if (!(m_sink2 is null))
                 m_channel.Post(delegate()
                 {
                     m_sink2.OnEvent(_id, tagSupplierEvent.SE_COMPLETE, null);
@@ -459,7 +460,7 @@ namespace ElsaVia
 
         public void Update_OnEvent(int _id)
         {
-            if (!(m_sink is null))
+            if (!(m_sink2 is null))
                 m_channel.Post(delegate()
                 {
                     m_sink2.OnEvent(_id, tagSupplierEvent.SE_PULSE, null);
@@ -468,7 +469,7 @@ namespace ElsaVia
 
         public void DataChanged(int _id, byte[] _data)
         {
-            if (!(m_sink is null))
+            if (!(m_sink2 is null))
                 m_channel.Post(delegate()
                 {
                     m_sink2.OnEvent(_id, tagSupplierEvent.SE_DATACHG, _data);

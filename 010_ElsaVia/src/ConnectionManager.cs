@@ -1004,7 +1004,7 @@ namespace ElsaVia
                         }
                     }
 
-                    if (id_ == "")
+                    if (string.IsNullOrEmpty(id_))
                     {
                         Logger.LogText(string.Format("Connection {0}, Logon failed. Error message：使用者帳號不得為空白！", id));
                         if (1 == id)

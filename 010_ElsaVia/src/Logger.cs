@@ -1,5 +1,5 @@
 using System;
-using ElsaVia.Utils;
+using static ElsaVia.Utils;
 using kwTallaLio64ProxyInterop;
 
 namespace ElsaVia
@@ -59,7 +59,7 @@ namespace ElsaVia
                 EndThread();
                 if (!object.ReferenceEquals(null, m_logger))
                 {
-                    Utils.Utils.ReleaseComRef<ILogWriter>(ref m_logger);
+                    Utils.ReleaseComRef<ILogWriter>(ref m_logger);
                 }
             }
             catch (Exception)

@@ -8,6 +8,7 @@ using IxteTo.DataFeeds;
 using Cube.Client.MPSNet;
 using ElsaVia.fenviviaBase;
 using brireDexProxyInterop;
+using kwTallaLio64ProxyInterop;
 
 namespace ElsaVia
 {
@@ -2151,6 +2152,7 @@ namespace ElsaVia
 								return new TickRTBarExtractorFutureRT(transactionParams);
 						}
 					case InstrumentType.FutureIndex:
+					case (short)SymbolType.FutureBA:
 						return new TickRTBarExtractorFutureRT(transactionParams);
 					case InstrumentType.FuturesOrder:
 						switch (transactionParams.Symbol.extName)
@@ -2193,8 +2195,10 @@ namespace ElsaVia
 								return new TickRTBarExtractorFutureRT(transactionParams);
 						}
 					case InstrumentType.Option:
+					case (short)SymbolType.OptionBA:
 						return new TickRTBarExtractorOptionRT(transactionParams);
 					case InstrumentType.Stock:
+					case (short)SymbolType.StockBA:
 						return new TickRTBarExtractorStockRT(transactionParams);
 					case InstrumentType.Stock2: // Warrant
 						return new TickRTBarExtractorStockRT(transactionParams);

@@ -492,7 +492,7 @@ namespace ElsaVia
                         if (first)
                         {
                             first = false;
-                            DateTime? sessionCloseUTC = pair.Value.transParams.Symbol.Exchange.SessionCloseUTC;
+                            DateTime sessionCloseUTC = pair.Value.transParams.Symbol.Exchange.SessionCloseUTC;
                             m_alerter.SetTimerToAlert(
                                 pair.Value.transParams.Symbol.ConnectionID,
                                 pair.Value.transParams.Symbol.Name,

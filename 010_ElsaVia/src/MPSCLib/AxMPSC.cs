@@ -4,7 +4,7 @@ using Cube.Client.MPSNet;
 using KFCLibNet;
 
 using ElsaVia;
-using ElsaVia.Utils;
+using static ElsaVia.Utils;
 
 namespace MPSCLib
 {
