@@ -12,9 +12,9 @@ namespace LMAX.TradingPlugin
 		{
 			switch ( Order.Category ) 
 			{
-				case MTPA_OrdrCtgry.MTOC_Limit:	    return OrderCategory.LIMIT ;
-				case MTPA_OrdrCtgry.MTOC_Market:	return OrderCategory.MARKET ;
-				case MTPA_OrdrCtgry.MTOC_Stop :	    return OrderCategory.STOP ;	
+				case MTPA_OrdrCtgry.MTOC_Limit:	    return OrderCategory.Limit ;
+				case MTPA_OrdrCtgry.MTOC_Market:	return OrderCategory.Market ;
+				case MTPA_OrdrCtgry.MTOC_Stop :	    return OrderCategory.Stop ;	
 
 				default: throw new Exception ("Unsupported Order Category") ;
 			}
@@ -24,8 +24,8 @@ namespace LMAX.TradingPlugin
 		{
 			switch ( Order.Action )
 			{
-				case MTPA_OrdrActn.MTOA_Buy:	    return OrderAction.BUY ;
-				case MTPA_OrdrActn.MTOA_Sell:	    return OrderAction.SELL ;
+				case MTPA_OrdrActn.MTOA_Buy:	    return OrderAction.Buy ;
+				case MTPA_OrdrActn.MTOA_Sell:	    return OrderAction.Sell ;
 				
 				default: throw new Exception ("Unsupported Order Action") ;
 			}
@@ -62,16 +62,16 @@ namespace LMAX.TradingPlugin
 		{
 			switch ( Order.TIFType )
 			{
-				case ( MTPA_OrdrTimeInForce.MTIF_TIF_DAY ):	    return TimeInForce.GOOD_FOR_DAY ;
-				case ( MTPA_OrdrTimeInForce.MTIF_TIF_FOK ):	    return TimeInForce.FILL_OR_KILL ;
+				case ( MTPA_OrdrTimeInForce.MTIF_TIF_DAY ):	    return TimeInForce.GoodForDay ;
+				case ( MTPA_OrdrTimeInForce.MTIF_TIF_FOK ):	    return TimeInForce.FillOrKill ;
 				case ( MTPA_OrdrTimeInForce.MTIF_TIF_GTD ):         
 					if (Order.Category != MTPA_OrdrCtgry.MTOC_Market) {
-						return TimeInForce.GOOD_UNTIL_CANCEL;
+						return TimeInForce.GoodUntilCancelled;
 					} else { 
-						return TimeInForce.IMMEDIATE_OR_CANCEL; 
+						return TimeInForce.ImmediateOrCancel; 
 					} 
-				case ( MTPA_OrdrTimeInForce.MTIF_TIF_IOC ):	    return TimeInForce.IMMEDIATE_OR_CANCEL ;
-				case ( MTPA_OrdrTimeInForce.MTIF_TIF_GTC ):	    return TimeInForce.GOOD_UNTIL_CANCEL ;
+				case ( MTPA_OrdrTimeInForce.MTIF_TIF_IOC ):	    return TimeInForce.ImmediateOrCancel ;
+				case ( MTPA_OrdrTimeInForce.MTIF_TIF_GTC ):	    return TimeInForce.GoodUntilCancelled ;
 
 				default: throw new NotSupportedException ( string.Format ( "Unsuppported TIF: {0}", Order.TIFType ) ) ;
 
@@ -82,10 +82,10 @@ namespace LMAX.TradingPlugin
 		{
 			switch ( tif )
 			{
-				case TimeInForce.GOOD_FOR_DAY:           return MTPA_OrdrTimeInForce.MTIF_TIF_DAY ;
-				case TimeInForce.FILL_OR_KILL:           return MTPA_OrdrTimeInForce.MTIF_TIF_FOK ;
-				case TimeInForce.IMMEDIATE_OR_CANCEL:    return MTPA_OrdrTimeInForce.MTIF_TIF_IOC ;
-				case TimeInForce.GOOD_UNTIL_CANCEL:      return MTPA_OrdrTimeInForce.MTIF_TIF_GTC ;
+				case TimeInForce.GoodForDay:           return MTPA_OrdrTimeInForce.MTIF_TIF_DAY ;
+				case TimeInForce.FillOrKill:           return MTPA_OrdrTimeInForce.MTIF_TIF_FOK ;
+				case TimeInForce.ImmediateOrCancel:    return MTPA_OrdrTimeInForce.MTIF_TIF_IOC ;
+				case TimeInForce.GoodUntilCancelled:      return MTPA_OrdrTimeInForce.MTIF_TIF_GTC ;
 
 				default: throw new NotSupportedException ( string.Format ( "Unsuppported TIF: {0}", tif ) ) ;
 			}
@@ -121,16 +121,16 @@ namespace LMAX.TradingPlugin
 
 		public static MTPA_OrdrActn ActionFromOrder ( Common.OrderAction order_act )
 		{
-			return order_act == OrderAction.BUY?MTPA_OrdrActn.MTOA_Buy:MTPA_OrdrActn.MTOA_Sell ;
+			return order_act == OrderAction.Buy?MTPA_OrdrActn.MTOA_Buy:MTPA_OrdrActn.MTOA_Sell ;
 		}
 
 		public static MTPA_OrdrCtgry CategoryFromOrder ( OrderCategory order_cat )
 		{
 			switch ( order_cat )
 			{
-				case OrderCategory.LIMIT: return MTPA_OrdrCtgry.MTOC_Limit ;
-				case OrderCategory.MARKET: return MTPA_OrdrCtgry.MTOC_Market ;
-				case OrderCategory.STOP : return MTPA_OrdrCtgry.MTOC_Stop ;
+				case OrderCategory.Limit: return MTPA_OrdrCtgry.MTOC_Limit ;
+				case OrderCategory.Market: return MTPA_OrdrCtgry.MTOC_Market ;
+				case OrderCategory.Stop : return MTPA_OrdrCtgry.MTOC_Stop ;
 
 				default: throw new ArgumentOutOfRangeException ( "order_cat" ) ;
 			}
@@ -138,13 +138,13 @@ namespace LMAX.TradingPlugin
 
 		public static double		LimitPriceFromOrder ( LMAX.Common.Order order )
 		{
-			if ( OrderCategory.LIMIT == order.Category ) return (double)order.Price.Value ;
+			if ( OrderCategory.Limit == order.Category ) return (double)order.Price.Value ;
 			return 0 ;
 		}
 
 		public static double		StopPriceFromOrder ( LMAX.Common.Order order )
 		{
-			if ( OrderCategory.STOP == order.Category )		    return order.Price == null ? order.FilledPriceD : (double)order.Price.Value ;
+			if ( OrderCategory.Stop == order.Category )		    return order.Price == null ? order.FilledPriceD : (double)order.Price.Value ;
 			
 			return 0 ;
 		}

@@ -40,9 +40,9 @@ namespace LMAX.TradingPlugin
         {
             switch(type)
             {
-                case FieldType.SELL: return MTPA_RTPriceType.MTPA_RTT_SELL;
-                case FieldType.BUY: return MTPA_RTPriceType.MTPA_RTT_BUY;
-                case FieldType.LAST: return MTPA_RTPriceType.MTPA_RTT_LAST;
+                case FieldType.ASK: return MTPA_RTPriceType.MTPA_RTT_SELL;
+                case FieldType.BID: return MTPA_RTPriceType.MTPA_RTT_BUY;
+                case FieldType.TRADE: return MTPA_RTPriceType.MTPA_RTT_LAST;
             }
             throw new ArgumentOutOfRangeException("type");
         }

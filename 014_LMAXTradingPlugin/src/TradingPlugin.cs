@@ -99,7 +99,7 @@ namespace LMAX.TradingPlugin
                                case ConnectionState.Disconnected:
                                    m_adviser.OnMessage(MTPA_MessageType.MP_MT_INFO, MTPA_ErrorCodes.MP_EC_SUCCESS, "Disconnected.");
                                    break;
-                               case ConnectionState.Reconnecting:
+                               case ConnectionState.ReConnecting:
                                    m_adviser.OnMessage(MTPA_MessageType.MP_MT_WARNING, MTPA_ErrorCodes.MP_EC_SUCCESS, "Reconnecting ...");
                                    break;
                            }
@@ -114,7 +114,7 @@ namespace LMAX.TradingPlugin
                     return MTPA_ConnectionState.CS_CONNECTED;
                 case ConnectionState.Disconnected:
                     return MTPA_ConnectionState.CS_DISCONNECTED;
-                case ConnectionState.Reconnecting:
+                case ConnectionState.ReConnecting:
                     return MTPA_ConnectionState.CS_RECONNECTING;
                 default:
                     throw new NotSupportedException(string.Format("unknown connection state {0}", _new_state));
@@ -171,6 +171,7 @@ namespace LMAX.TradingPlugin
             {
                 // Пересчитываем лоты в контракты.
                 instr = SymbolFinder.GetByName(brSymbol);
+                order = order.Clone(); // the core's own object stays in lots
                 order.Quantity = Utils.NormalizeQty(brSymbol, order.Quantity, instr.LotSize);
                 order.FilledQuantity = Utils.NormalizeQty(brSymbol, order.FilledQuantity, instr.LotSize);
             }
@@ -178,7 +179,7 @@ namespace LMAX.TradingPlugin
             {
                 Trace.Assert(!String.IsNullOrEmpty(brSymbol),"NotifyOrderImpl not found Broker Symbol for instrunetID ["+order.InstrumentId.ToString()+"]");
             }
-            if (order.IsFinalState)
+            if (order.IsFinalState && !String.IsNullOrEmpty(order.BrokerOrderId)) // a rejected order has no broker id
             {
                 if (m_Orders.IsFinalizedOrder(order.BrokerOrderId))
                 {
@@ -351,6 +352,7 @@ namespace LMAX.TradingPlugin
 
             if (instr == Instrument.Empty) 
                 Trace.TraceWarning("NotifyPositionImpl: Symbol [{0}] not founded in Symbology", position.Instrument.Name);
+            position = position.Clone(); // the core's own object stays in lots
             position.MP = Utils.NormalizeQty(position.Instrument.Name, position.MP, instr.LotSize);
             
             if(!m_subscribed_symbols.ContainsKey(position.Instrument.Name))
@@ -534,9 +536,9 @@ namespace LMAX.TradingPlugin
         private RTDataRequest GetRequest(string BrokerSymbolName)
         {
             Instrument instr = SymbolFinder.GetByName(BrokerSymbolName);
-            if(ReferenceEquals(null,instr)) // instrument not founded
+            if(ReferenceEquals(null,instr) || instr == Instrument.Empty) // instrument not founded
                 throw new System.Runtime.InteropServices.COMException("Unknown symbol");
-            return new RTDataRequest(instr, FieldType.Price);
+            return new RTDataRequest(instr, FieldType.BID_ASK);
         }
 
         private void UnsubscribeFromRTAll()

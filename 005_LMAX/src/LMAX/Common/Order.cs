@@ -15,7 +15,7 @@ namespace LMAX.Common
         private readonly long m_account_id;
         private readonly OrderCategory m_category;
         private readonly OrderAction m_action;
-        private readonly decimal m_quantity;
+        private decimal m_quantity;
         private readonly TimeInForce m_tif;
         private string m_broker_order_id = string.Empty;
         private decimal? m_price;
@@ -64,7 +64,11 @@ namespace LMAX.Common
         public long AccountId { get { return m_account_id; } }
         public string OrderId { get { return Utils.OrderID2String(m_instruction_id, m_instrument_id); } }
         public string BrokerOrderId { get { return m_broker_order_id; } }
-        public decimal Quantity { get { return m_quantity; } }
+        public decimal Quantity
+        {
+            get { return m_quantity; }
+            set { m_quantity = value; }
+        }
         public decimal FilledQuantity
         {
             get { return m_filled_quantity; }
@@ -79,6 +83,19 @@ namespace LMAX.Common
         public string RejectReason { get { return m_reject_reason; } }
 
         public bool IsRejected { get { return null != m_reject_reason; } }
+
+        // the order's state as the trading plug-in hands it to the host
+        public ATPluginInterfaceInterop.MTPA_OrdrsStatus State
+        {
+            get
+            {
+                if (IsRejected) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_FAILED;
+                if (m_quantity <= m_filled_quantity) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_FILLED;
+                if (IsFinalState) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_CANCELLED;
+                if (0 < m_filled_quantity) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_PARTIALLY_FILLED;
+                return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_SUBMITTED;
+            }
+        }
 
         public bool IsFinalState
         {
