@@ -16,6 +16,7 @@ namespace IxteTo.DataFeeds
 		eR_SECOND     = 9,  
         eR_QUARTER    = 10,   
         eR_POINTS     = 11,
+        Custom_Day    = 12,     // 019: a frame of days besides the daily one
 	};
 
     // Defines supported request methods
@@ -47,7 +48,8 @@ namespace IxteTo.DataFeeds
 		eCS_OFFLINE     = 0,       
 		eCS_ONLINE      = 1,       
 		eCS_CONNECTING  = 2,      
-        eCS_No_SYMBOL  = 3
+        eCS_No_SYMBOL  = 3,
+        PARTLY_CONNECTED = 4    // 019: only some of the server's services are reachable
 	}
 
     [Flags]
@@ -126,6 +128,7 @@ namespace IxteTo.DataFeeds
         eF_BID = 0xC8,
         eF_TRADE = 0xC9,
         eF_ASK = 0xCA,
+        InstrumentPropertyHistoricalData = 0,   // 019: the field of a history request
     };
 
     [Flags]

@@ -812,17 +812,16 @@ namespace PrireVio
 			{
 				HttpNamespaceManger.Utils.CheckHttpRegistered();
 
-				m_proxy = (IBridaRoProxy)
-					Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("f6c59937-610d-4ac1-a95f-bd1fe17c8acb")));
+				m_proxy = new BridaRoServerHost();
 				m_proxy.Advise();
 			}
 
-			var netPipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport);
+			var netPipeBinding = new NetTcpBinding(SecurityMode.None);
 			var contarct = new ContractDescription("IBridaRoService")
 			{
 			};
 			var endpoint = new ServiceEndpoint(contarct, netPipeBinding, new EndpointAddress
-				("net.pipe://localhost/DalbeVia/BridaRoService")
+				(WCFConfiguration.ServiceAddress)
 			);
 
             WCFConfiguration.ClientConfig( ref netPipeBinding, ref endpoint );

@@ -27,9 +27,9 @@ namespace PrireVio
         }
 
         /// <summary>
-        /// Uses the given named-pipe binding and address, with no configuration lookup.
+        /// Uses the given binding and address, with no configuration lookup.
         /// </summary>
-        public BridaRoServiceClient(InstanceContext callbackCntx, NetNamedPipeBinding binding, EndpointAddress address)
+        public BridaRoServiceClient(InstanceContext callbackCntx, System.ServiceModel.Channels.Binding binding, EndpointAddress address)
             : base(callbackCntx, binding, address)
         {
         }

@@ -15,6 +15,9 @@ using BugSlayerClientNET;
 using BridaRoDataFeedInterop;
 using CynoDor.BridaRoServiceRef;
 using IxteTo;
+using PrireVio;
+using Common = IxteTo.Common;
+using DataFeeds = IxteTo.DataFeeds;
 #endregion
 
 namespace CynoDor
@@ -53,6 +56,8 @@ namespace CynoDor
         public void UnsubscribeDOM(int TransactionId)
         {
             RealTimeRequest req = new RealTimeRequest(TransactionId, "", "", (DataFeeds.SymbolCategory)0, "", "DOM");
+            req.bAdvise = false;
+            m_inputQueue.Enqueue(req);
             m_DOM_listeners.Remove(TransactionId);
         }
 
@@ -179,7 +184,7 @@ namespace CynoDor
                                 if (prev_state != Common.EConnectionStates.ST_NOT_CONNECTED)
                                 { m_logger.LogText(Resource.ConnectionFailed); }
                                 Utils.DateTime2JulianDate(DateTime.UtcNow, out date, out time);
-                                OnFeedStatus(DataFeeds.ConnectionStatus.NOT_CONNECTED);
+                                OnFeedStatus(DataFeeds.ConnectionStatus.eCS_OFFLINE);
                                 prev_state = next_state = m_connectionState = Common.EConnectionStates.ST_CONNECT_PENDING;
                                 break;
                             case Common.EConnectionStates.ST_CONNECT_PENDING:
@@ -197,7 +202,7 @@ namespace CynoDor
                             case Common.EConnectionStates.ST_HTTP_AVAILABLE:
                                 if (prev_state != m_connectionState)
                                 {
-                                    OnFeedStatus(DataFeeds.ConnectionStatus.CONNECTED);
+                                    OnFeedStatus(DataFeeds.ConnectionStatus.eCS_ONLINE);
                                     m_logger.LogText(string.Format("HTTP services are available only!"));
                                 }
                                 try_connect(ref prev_state);
@@ -206,13 +211,13 @@ namespace CynoDor
                                 Utils.DateTime2JulianDate(DateTime.UtcNow, out date, out time);
                                 if (prev_state != Common.EConnectionStates.ST_CONNECTED)
                                 {
-                                    OnFeedStatus(DataFeeds.ConnectionStatus.CONNECTED);
+                                    OnFeedStatus(DataFeeds.ConnectionStatus.eCS_ONLINE);
                                     m_logger.LogText(Resource.ConnectionOK);
                                 }
                                 prev_state = m_connectionState;
                                 break;
                             case Common.EConnectionStates.ST_NOT_INITIALIZED:
-                                OnFeedStatus(DataFeeds.ConnectionStatus.NOT_CONNECTED);
+                                OnFeedStatus(DataFeeds.ConnectionStatus.eCS_OFFLINE);
                                 break;
                         }
                     }
@@ -460,17 +465,17 @@ namespace CynoDor
                                         sl.Date = data.m_tickData.Date;
                                         sl.Time = data.m_tickData.Time;
                                         int dwFlags = 0;
-                                        dwFlags |= (int)DataFeeds.SStatusLine.EFields.SL_DATE;
-                                        dwFlags |= (int)DataFeeds.SStatusLine.EFields.SL_TIME;
+                                        dwFlags |= (int)DataFeeds.StatusLineFields.TS_STATUS_LINE_DATE;
+                                        dwFlags |= (int)DataFeeds.StatusLineFields.TS_STATUS_LINE_TIME;
                                         switch (data.m_field)
                                         {
-                                            case DataFeeds.Field.Ask:
+                                            case DataFeeds.Field.eF_ASK:
                                                 sl.Ask = data.m_tickData.Price;
-                                                dwFlags |= (int)DataFeeds.SStatusLine.EFields.SL_ASK;
+                                                dwFlags |= (int)DataFeeds.StatusLineFields.TS_STATUS_LINE_ASK;
                                                 break;
-                                            case DataFeeds.Field.Bid:
+                                            case DataFeeds.Field.eF_BID:
                                                 sl.Bid = data.m_tickData.Price;
-                                                dwFlags |= (int)DataFeeds.SStatusLine.EFields.SL_BID;
+                                                dwFlags |= (int)DataFeeds.StatusLineFields.TS_STATUS_LINE_BID;
                                                 break;
                                         }
                                         m_sink.StatusLine((int)rt_req.Id, DataFeeds.BarsPack.StatusLine2Bytes(sl), dwFlags);
@@ -504,17 +509,17 @@ namespace CynoDor
                                     sl.Date = udate;
                                     sl.Time = utime;
                                     int dwFlags = 0;
-                                    dwFlags |= (int)DataFeeds.SStatusLine.EFields.SL_DATE;
-                                    dwFlags |= (int)DataFeeds.SStatusLine.EFields.SL_TIME;
-                                    dwFlags |= (int)DataFeeds.SStatusLine.EFields.SL_OPEN;
+                                    dwFlags |= (int)DataFeeds.StatusLineFields.TS_STATUS_LINE_DATE;
+                                    dwFlags |= (int)DataFeeds.StatusLineFields.TS_STATUS_LINE_TIME;
+                                    dwFlags |= (int)DataFeeds.StatusLineFields.TS_STATUS_LINE_OPEN;
                                     sl.Open = data.Open;
-                                    dwFlags |= (int)DataFeeds.SStatusLine.EFields.SL_HIGH;
+                                    dwFlags |= (int)DataFeeds.StatusLineFields.TS_STATUS_LINE_HIGH;
                                     sl.High = data.High;
-                                    dwFlags |= (int)DataFeeds.SStatusLine.EFields.SL_LOW;
+                                    dwFlags |= (int)DataFeeds.StatusLineFields.TS_STATUS_LINE_LOW;
                                     sl.Low = data.Low;
-                                    dwFlags |= (int)DataFeeds.SStatusLine.EFields.SL_LAST;
+                                    dwFlags |= (int)DataFeeds.StatusLineFields.TS_STATUS_LINE_LAST;
                                     sl.Last = data.Last;
-                                    dwFlags |= (int)DataFeeds.SStatusLine.EFields.SL_TOTAL_VOLUME;
+                                    dwFlags |= (int)DataFeeds.StatusLineFields.TS_STATUS_LINE_TOTAL_VOLUME;
                                     sl.TotalVolume = data.Volume;
                                     m_sink.StatusLine((int)rt_req.Id, DataFeeds.BarsPack.StatusLine2Bytes(sl), dwFlags);
                                 }
@@ -652,16 +657,16 @@ namespace CynoDor
             pVal = 0;
             if (Utils.IsRTMode(mode))
             {
-                if (resolution != (int)DataFeeds.Resolution.Tick)
+                if (resolution != (int)DataFeeds.Resolution.eR_TICK)
                     return;
             }
 
             switch ((DataFeeds.Resolution)resolution)
             {
-                case (DataFeeds.Resolution.Custom_Sec):  // seconds
+                case (DataFeeds.Resolution.eR_SECOND):  // seconds
                     pVal = (resolutionSize == 1 ? 1 : 0); // 1 second only
                     break;
-                case (DataFeeds.Resolution.Custom_Min):  // minutes
+                case (DataFeeds.Resolution.eR_MINUTE):  // minutes
                     switch (resolutionSize)
                     {
                         case 2: case 4:
@@ -674,7 +679,7 @@ namespace CynoDor
                     }
                     break;
                 case (DataFeeds.Resolution.Custom_Day):  // days
-                case (DataFeeds.Resolution.Daily):
+                case (DataFeeds.Resolution.eR_DAY):
                     pVal = (resolutionSize == 1 ? 1 : 0); // 1 day only
                     break;
             }
@@ -711,7 +716,7 @@ namespace CynoDor
                 HistoryRequest request = new HistoryRequest(id, symbolName, description, (DataFeeds.SymbolCategory)category, exchangeName,
                      from, to,
                      (DataFeeds.Resolution)resolution, resolutionSize, sessions, sessionsTimeZoneInformation);
-                if (request.Resolution == DataFeeds.Resolution.Daily)
+                if (request.Resolution == DataFeeds.Resolution.eR_DAY)
                     m_daily_requests.Add(id);
                 m_inputQueue.Enqueue(request);
             }
@@ -736,13 +741,13 @@ namespace CynoDor
         {
             if (Utils.IsRTMode(mode))
             {
-                answer = new uint[] { (uint)DataFeeds.Resolution.Tick };
+                answer = new uint[] { (uint)DataFeeds.Resolution.eR_TICK };
                 return;
             }
-            answer = new uint[] {(uint) DataFeeds.Resolution.Custom_Sec,
-                                 (uint) DataFeeds.Resolution.Custom_Min,
+            answer = new uint[] {(uint) DataFeeds.Resolution.eR_SECOND,
+                                 (uint) DataFeeds.Resolution.eR_MINUTE,
                                  (uint) DataFeeds.Resolution.Custom_Day,
-                                 (uint) DataFeeds.Resolution.Daily};
+                                 (uint) DataFeeds.Resolution.eR_DAY};
         }
         public void GetResolutionSizes(int mode, int datafeed, int symbol, string symbolName,
                                        string description, int category, int resolution,
@@ -757,15 +762,15 @@ namespace CynoDor
             DataFeeds.Resolution res = (DataFeeds.Resolution)resolution;
             switch (res)
             {
-                case (DataFeeds.Resolution.Custom_Sec):  // seconds
+                case (DataFeeds.Resolution.eR_SECOND):  // seconds
                     break;
-                case (DataFeeds.Resolution.Custom_Min):  // minutes
+                case (DataFeeds.Resolution.eR_MINUTE):  // minutes
                     answer = (new uint[] { 1, 3, 5, 15, 30 });
                     break;
                 case (DataFeeds.Resolution.Custom_Day):  // days
                     answer = 1;
                     break;
-                case (DataFeeds.Resolution.Daily):
+                case (DataFeeds.Resolution.eR_DAY):
                     answer = (new uint[] { 1 });
                     break;
             }
@@ -774,7 +779,7 @@ namespace CynoDor
                               string description, int category, int resolutionSize, int resolution,
                               int exchange, string exchangeName, out object answer)
         {
-            answer = (new uint[] { (uint)DataFeeds.Field.Ask, (uint)DataFeeds.Field.Bid, (uint)DataFeeds.Field.Last });
+            answer = (new uint[] { (uint)DataFeeds.Field.eF_ASK, (uint)DataFeeds.Field.eF_BID, (uint)DataFeeds.Field.eF_TRADE });
         }
         public void AdviseStatusLine(int id, int datafeed, int symbol,
                                      string symbolName, string description, int category,
@@ -852,10 +857,10 @@ namespace CynoDor
 
         private void release_COM()
         {
-            if (!Object.ReferenceEquals(null, m_sink))
+            if (!Object.ReferenceEquals(null, m_sink) && Marshal.IsComObject(m_sink))
                 Marshal.FinalReleaseComObject(m_sink);
 
-            if (!Object.ReferenceEquals(null, m_conn_status_sink))
+            if (!Object.ReferenceEquals(null, m_conn_status_sink) && Marshal.IsComObject(m_conn_status_sink))
                 Marshal.FinalReleaseComObject(m_conn_status_sink);
         }
         #endregion
@@ -890,14 +895,14 @@ namespace CynoDor
 
         private string construct_client(ref IBridaRoService client)
         {
-            NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport);
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
             var IBridaRoServiceContract = new ContractDescription("IBridaRoService");
             ServiceEndpoint ep = new ServiceEndpoint(IBridaRoServiceContract, binding,
-                                                new EndpointAddress("net.pipe://localhost/DalbeVia/BridaRoService"));
+                                                new EndpointAddress(IxteTo.WCFConfiguration.ServiceAddress));
             IxteTo.WCFConfiguration.ClientConfig(ref binding, ref ep);
 
             InstanceContext callback = new InstanceContext(this);
-            client = new DatafeedServiceClient(callback, binding, ep.Address);
+            client = new BridaRoServiceRef.BridaRoServiceClient(callback, binding, ep.Address);
 
             //call WCF service
             string cl_id = "DataFeed" + DateTime.Now.Ticks.ToString();
@@ -918,8 +923,7 @@ namespace CynoDor
             if (m_proxy == null)
             {
                 HttpNamespaceManger.Utils.CheckHttpRegistered();
-                Type proxy_type = Type.GetTypeFromCLSID(new Guid("f6c59937-610d-4ac1-a95f-bd1fe17c8acb"));
-                m_proxy = (IBridaRoProxy)Activator.CreateInstance(proxy_type);
+                m_proxy = new BridaRoServerHost();
                 m_proxy.Advise();
             }
         }
@@ -1010,7 +1014,7 @@ namespace CynoDor
             if (message == "CR")
             {
                 m_logger.LogText(Resource.ConnectionRestored);
-                OnFeedStatus(DataFeeds.ConnectionStatus.CONNECTED);
+                OnFeedStatus(DataFeeds.ConnectionStatus.eCS_ONLINE);
             }
             else
             {

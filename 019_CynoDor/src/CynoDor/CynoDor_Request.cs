@@ -24,7 +24,7 @@ namespace CynoDor
 	#region RealTimeRequest
 	public class RealTimeRequest 
 	{
-		public SymbolCategory Category = SymbolCategory.Equity;
+		public SymbolCategory Category = SymbolCategory.eSC_STOCK;
 		public string Symbol = "";
 		public string Description = "";
 		public string Exchange = "";

@@ -58,7 +58,7 @@ namespace DalbeVia
 
 		#region Implementation of IBridaRoService
 
-		private object m_clients_locker = new object();
+		private static object m_clients_locker = new object();
 
 		private BridaRoUtils m_utils = new BridaRoUtils();
 

@@ -7,13 +7,13 @@ namespace DalbeVia
     // like price update event, execution report on orders etc
     public interface IBridaRoCallbacks
     {
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void BridaRoInfo(int code, int addressee, string info);
 
-		[OperationContract]
+		[OperationContract(IsOneWay = true)]
 		void OnConnectionState(int state);
 
-		[OperationContract]
+		[OperationContract(IsOneWay = true)]
 		void OnOrderState(
 			string account,
 			string symbol,
@@ -27,31 +27,31 @@ namespace DalbeVia
 			int state
 		);
 
-		[OperationContract]
+		[OperationContract(IsOneWay = true)]
 		void OnRealTime(RTTick tick);
 
-		[OperationContract]
+		[OperationContract(IsOneWay = true)]
 		void OnStatusLine(SLData tick);
 
-		[OperationContract]
+		[OperationContract(IsOneWay = true)]
 		void OnHistoryTicks(int reqID, HTick[] ticks);
 
-		[OperationContract]
+		[OperationContract(IsOneWay = true)]
 		void OnHistoryBars(int reqID, HBar[] bars);
 
-		[OperationContract]
+		[OperationContract(IsOneWay = true)]
 		void OnSymbolSearch(string pattern, Symbol[] symbols);
 
-		[OperationContract]
+		[OperationContract(IsOneWay = true)]
 		void OnDOM(int id, DOMData data);
 
-		[OperationContract]
+		[OperationContract(IsOneWay = true)]
 		void OnBalance(string account, double balance);
 
-		[OperationContract]
+		[OperationContract(IsOneWay = true)]
 		void OnPosition(string account, string symbol_hash, int quantity, double avg_price);
 
-		[OperationContract]
+		[OperationContract(IsOneWay = true)]
 		void OnPositionPL(string account, string symbol_hash, double openPL, string currency);
     }
 }

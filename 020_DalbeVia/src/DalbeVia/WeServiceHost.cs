@@ -34,8 +34,9 @@ namespace DalbeVia
 		{
 			try
 			{
-				Uri baseAddress = new Uri("net.pipe://localhost/DalbeVia/BridaRoService");
+				Uri baseAddress = IxteTo.WCFConfiguration.ServiceAddress;
 				m_host = new ServiceHost(TypeOfBridaRoService(), baseAddress);
+				m_host.AddServiceEndpoint(typeof(IBridaRoService), new NetTcpBinding(SecurityMode.None), "");
 				m_host.Open();
 			}
 			catch (Exception ex)
@@ -48,7 +49,7 @@ namespace DalbeVia
 		{
 			try
 			{
-				m_host.Abort();
+				m_host.Close();
 				m_host = null;
 			}
 			catch (Exception ex)

@@ -68,29 +68,29 @@ namespace PrireVio.BridaRoServiceRef
     [System.CodeDom.Compiler.GeneratedCode("System.ServiceModel", "3.0.0.0")]
     public interface IBridaRoServiceCallback
     {
-        [OperationContract(Action = "http://tempuri.org/IBridaRoService/BridaRoInfo", ReplyAction = "http://tempuri.org/IBridaRoService/BridaRoInfoResponse")]
+        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IBridaRoService/BridaRoInfo")]
         void BridaRoInfo(int code, int addressee, string info);
-        [OperationContract(Action = "http://tempuri.org/IBridaRoService/OnConnectionState", ReplyAction = "http://tempuri.org/IBridaRoService/OnConnectionStateResponse")]
+        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IBridaRoService/OnConnectionState")]
         void OnConnectionState(int state);
-        [OperationContract(Action = "http://tempuri.org/IBridaRoService/OnOrderState", ReplyAction = "http://tempuri.org/IBridaRoService/OnOrderStateResponse")]
+        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IBridaRoService/OnOrderState")]
         void OnOrderState(string account, string symbol, int id, int q, int qFilled, int action, double limitPrice, double stopPrice, double executionPrice, int state);
-        [OperationContract(Action = "http://tempuri.org/IBridaRoService/OnRealTime", ReplyAction = "http://tempuri.org/IBridaRoService/OnRealTimeResponse")]
+        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IBridaRoService/OnRealTime")]
         void OnRealTime(RTTick tick);
-        [OperationContract(Action = "http://tempuri.org/IBridaRoService/OnStatusLine", ReplyAction = "http://tempuri.org/IBridaRoService/OnStatusLineResponse")]
+        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IBridaRoService/OnStatusLine")]
         void OnStatusLine(SLData tick);
-        [OperationContract(Action = "http://tempuri.org/IBridaRoService/OnHistoryTicks", ReplyAction = "http://tempuri.org/IBridaRoService/OnHistoryTicksResponse")]
+        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IBridaRoService/OnHistoryTicks")]
         void OnHistoryTicks(int reqID, HTick[] ticks);
-        [OperationContract(Action = "http://tempuri.org/IBridaRoService/OnHistoryBars", ReplyAction = "http://tempuri.org/IBridaRoService/OnHistoryBarsResponse")]
+        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IBridaRoService/OnHistoryBars")]
         void OnHistoryBars(int reqID, HBar[] bars);
-        [OperationContract(Action = "http://tempuri.org/IBridaRoService/OnSymbolSearch", ReplyAction = "http://tempuri.org/IBridaRoService/OnSymbolSearchResponse")]
+        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IBridaRoService/OnSymbolSearch")]
         void OnSymbolSearch(string pattern, Symbol[] symbols);
-        [OperationContract(Action = "http://tempuri.org/IBridaRoService/OnDOM", ReplyAction = "http://tempuri.org/IBridaRoService/OnDOMResponse")]
+        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IBridaRoService/OnDOM")]
         void OnDOM(int id, DOMData data);
-        [OperationContract(Action = "http://tempuri.org/IBridaRoService/OnBalance", ReplyAction = "http://tempuri.org/IBridaRoService/OnBalanceResponse")]
+        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IBridaRoService/OnBalance")]
         void OnBalance(string account, double balance);
-        [OperationContract(Action = "http://tempuri.org/IBridaRoService/OnPosition", ReplyAction = "http://tempuri.org/IBridaRoService/OnPositionResponse")]
+        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IBridaRoService/OnPosition")]
         void OnPosition(string account, string symbol_hash, int quantity, double avg_price);
-        [OperationContract(Action = "http://tempuri.org/IBridaRoService/OnPositionPL", ReplyAction = "http://tempuri.org/IBridaRoService/OnPositionPLResponse")]
+        [OperationContract(IsOneWay = true, Action = "http://tempuri.org/IBridaRoService/OnPositionPL")]
         void OnPositionPL(string account, string symbol_hash, double openPL, string currency);
     }
 }
