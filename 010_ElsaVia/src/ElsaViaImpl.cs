@@ -29,7 +29,7 @@ namespace ElsaVia
         private ItsSupplierListener2 m_sink2;
         private ItsSymbolListSupplierListener m_sym_list_sink;
 
-        internal ConnectionParams ConnectionSettings;
+        public ConnectionParams ConnectionSettings;
         internal Exchange Exchange;
 
         public ElsaViaImpl()
@@ -185,7 +185,7 @@ namespace ElsaVia
             m_sym_list_sink = null;
         }
 
-        /// <summary>Fields "Symbol", "Exchange", "Category" (a SymbolCategory name): the matches in the downloaded lists.</summary>
+        /// <summary>Fields "Symbol", "Exchange" (none: any), "Category" (a SymbolCategory name): the matches in the downloaded lists.</summary>
         public void AdviseSymbolListTransaction(int Id, object Fields, object FieldValues)
         {
             string[] fields = (string[])Fields;
@@ -193,7 +193,7 @@ namespace ElsaVia
             int exchange = Array.IndexOf(fields, "Exchange");
             SymbolCategory category = SymbolCategory2String.FromString(values[Array.IndexOf(fields, "Category")]);
             SymbolInfo[] found = new SupplierSymbols(ConnectionSettings.client1, category)
-                .Find(values[Array.IndexOf(fields, "Symbol")], exchange < 0 ? "" : values[exchange], category);
+                .Find(values[Array.IndexOf(fields, "Symbol")], exchange < 0 ? "EMPTY_VALUE" : values[exchange], category);
             if (found != null && found.Length > 0)
                 m_sym_list_sink.DataChanged(Id, SymbolInfoPack.SymbolInfo2Bytes(found));
             else
@@ -217,13 +217,14 @@ namespace ElsaVia
             return symbol.ConnectionID == 1 ? m_mpsc1 : m_mpsc2;
         }
 
+        /// <summary>Disconnects first: the connection manager's status change goes to the pool, which must still be there.</summary>
         public void Dispose()
         {
             if (m_pool == null)
                 return;
+            m_connector.Disconnect(0);
             m_pool.Dispose();
             m_pool = null;
-            m_connector.Disconnect(0);
             m_connector.UnsubsribeAll();
             m_connector.Dispose();
             m_mpsc1.Dispose();

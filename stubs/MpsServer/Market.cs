@@ -1,7 +1,8 @@
 // Stands in for the quote services behind the MPS server: a small simulated market, computed, not
-// stored. Every instrument trades every 2 seconds, round the clock, in market time (UTC+8); the
-// price of trade k is a smooth swing plus noise, both drawn from the symbol, so history and real
-// time agree. It answers what 010 asks: Logon:Signon, Quot:Symbol (the symbol lists) and Quot:poop
+// stored, in market time (UTC+8). Every instrument trades every 2 seconds: stocks, indexes, options
+// and the futures of the F list Monday to Friday in their exchange's session (TAISE 09:00-13:30,
+// TAIFEX 08:45-13:45), other futures (international ones) round the clock. The price of trade k is a smooth swing plus noise, both
+// drawn from the symbol, so history and real time agree. It answers what 010 asks: Logon:Signon, Quot:Symbol (the symbol lists) and Quot:poop
 // (tick, bid/ask, order, minute and day lines with the requested field codes, newest first, ending
 // in "yyyyMMdd\tHHmmss\tnodata" when a range holds nothing; without 905= one status line), and it
 // makes the broadcast lines of the subscribed symbol types.
@@ -23,10 +24,13 @@ namespace MpsServer
         private readonly IDictionary<string, string> _accounts;
         private readonly Dictionary<string, Instrument> _instruments = new Dictionary<string, Instrument>();
         private readonly Dictionary<string, Acc> _days = new Dictionary<string, Acc>();
+        /// <summary>Taiwan symbols and their session (minutes of the day, from-to).</summary>
+        private readonly Dictionary<string, int[]> _sessions = new Dictionary<string, int[]>();
 
         public Market(IDictionary<string, string> accounts)
         {
             _accounts = accounts;
+            SymbolList("F", Now);
         }
 
         /// <summary>Market (exchange) time now.</summary>
@@ -57,6 +61,40 @@ namespace MpsServer
         private static char KindOf(ushort stype)
         {
             return "XSIFO"[Math.Min(4, stype / 1000)];
+        }
+
+        private void Taiwan(string symbol, char kind)
+        {
+            lock (_sessions)
+                _sessions[symbol] = kind == 'S' || kind == 'I' ? new[] { 540, 810 } : new[] { 525, 825 };
+        }
+
+        private bool Trading(Instrument ins, long k)
+        {
+            int[] session;
+            lock (_sessions)
+                if (!_sessions.TryGetValue(ins.Symbol, out session))
+                    return true;
+            DateTime t = TimeOf(k);
+            return t.DayOfWeek != DayOfWeek.Saturday && t.DayOfWeek != DayOfWeek.Sunday
+                && t.TimeOfDay >= TimeSpan.FromMinutes(session[0]) && t.TimeOfDay < TimeSpan.FromMinutes(session[1]);
+        }
+
+        /// <summary>The last trade at or before k.</summary>
+        private long LastTrade(Instrument ins, long k)
+        {
+            int[] session;
+            lock (_sessions)
+                if (!_sessions.TryGetValue(ins.Symbol, out session))
+                    return k;
+            DateTime day = TimeOf(k).Date;
+            for (int i = 0; i < 8; i++, day = day.AddDays(-1))
+            {
+                long first = KCeil(day.AddMinutes(session[0])), last = KCeil(day.AddMinutes(session[1])) - 1;
+                if (first <= k && Trading(ins, first))
+                    return Math.Min(k, last);
+            }
+            return k;
         }
 
         private Instrument Get(string symbol, char kind)
@@ -124,8 +162,10 @@ namespace MpsServer
             return 1 + (long)(Hash(ins.Seed, k, 10 + level) % 50);
         }
 
-        private static void Add(Instrument ins, Acc a, long k)
+        private void Add(Instrument ins, Acc a, long k)
         {
+            if (!Trading(ins, k))
+                return;
             double p = Price(ins, k), before = Price(ins, k - 1);
             long v = Volume(ins, k);
             if (a.Ticks == 0)
@@ -148,7 +188,7 @@ namespace MpsServer
         }
 
         /// <summary>The day's figures from its first trade up to trade k (inclusive).</summary>
-        private static Acc Accumulate(Instrument ins, long k)
+        private Acc Accumulate(Instrument ins, long k)
         {
             Acc a = new Acc();
             for (long j = KCeil(TimeOf(k).Date); j <= k; j++)
@@ -265,6 +305,10 @@ namespace MpsServer
                     }
                     break;
             }
+            if (category == "F")
+                foreach (string line in lines)
+                    foreach (string item in line.Split('\t').Skip(1))
+                        Taiwan(item.Split('|')[0], category[0]);
             return string.Join("\r\n", lines) + "\r\n";
         }
 
@@ -278,6 +322,8 @@ namespace MpsServer
                 error = "[Q01]缺少 901 或 011";
                 return null;
             }
+            if ("SIO".IndexOf(cat[0]) >= 0)
+                Taiwan(symbol, cat[0]);
             Instrument ins = Get(symbol, KindOf(cat[0]));
             var codes = fields.Where(f => f.Length > 0 && f.All(char.IsDigit)).Select(int.Parse).ToArray();
             if (kind == null)
@@ -296,14 +342,14 @@ namespace MpsServer
                 case "B":
                 case "O":
                     {
-                        long first = KCeil(from), last = Math.Min(K(to), K(now));
-                        first = Math.Max(first, last - MaxRecords + 1);
-                        if (first > last)
+                        var trades = new List<long>();
+                        for (long k = Math.Min(K(to), K(now)), first = KCeil(from); k >= first && trades.Count < MaxRecords; k--)
+                            if (Trading(ins, k))
+                                trades.Insert(0, k);
+                        if (trades.Count == 0)
                             break;
-                        Acc a = Accumulate(ins, first - 1);
-                        if (TimeOf(first - 1).Date != TimeOf(first).Date)
-                            a = new Acc();
-                        for (long k = first; k <= last; k++)
+                        Acc a = TimeOf(trades[0] - 1).Date == TimeOf(trades[0]).Date ? Accumulate(ins, trades[0] - 1) : new Acc();
+                        foreach (long k in trades)
                         {
                             Add(ins, a, k);
                             DateTime t = TimeOf(k);
@@ -320,16 +366,20 @@ namespace MpsServer
                             Acc a = new Acc();
                             for (long k = KCeil(label.AddMinutes(-1)); TimeOf(k) < label; k++)
                                 Add(ins, a, k);
-                            lines.Insert(0, string.Join("\t", codes.Select(c => BarField(c, ins, label, a, true))));
+                            if (a.Ticks > 0)
+                                lines.Insert(0, string.Join("\t", codes.Select(c => BarField(c, ins, label, a, true))));
                         }
                     }
                     break;
                 case "D":
                     {
                         int n = Math.Min(MaxRecords, Math.Max(1, int.Parse(Value(fields, "903") ?? "1", Inv)));
-                        DateTime day = new DateTime(Math.Min(to.Date.Ticks, now.Date.Ticks));
-                        for (int i = n - 1; i >= 0; i--)
-                            lines.Add(string.Join("\t", codes.Select(c => BarField(c, ins, day.AddDays(-i), Day(ins, day.AddDays(-i), now), false))));
+                        for (DateTime day = new DateTime(Math.Min(to.Date.Ticks, now.Date.Ticks)); lines.Count < n && day > now.AddDays(-3 * n - 7); day = day.AddDays(-1))
+                        {
+                            Acc a = Day(ins, day, now);
+                            if (a.Ticks > 0)
+                                lines.Insert(0, string.Join("\t", codes.Select(c => BarField(c, ins, day, a, false))));
+                        }
                     }
                     break;
                 default:
@@ -342,7 +392,8 @@ namespace MpsServer
             return string.Join("\r\n", lines) + "\r\n";
         }
 
-        /// <summary>"yyyy/MM/dd HH:mm:ss-HH:mm:ss" (both ends inclusive) or "yyyy/MM/dd" (the whole day).</summary>
+        /// <summary>"yyyy/MM/dd HH:mm:ss-HH:mm:ss" (both ends inclusive; an end of 00:00:00 is midnight at the
+        /// day's end) or "yyyy/MM/dd" (the whole day).</summary>
         private static bool ParseRange(string range, out DateTime from, out DateTime to)
         {
             var parts = range.Trim().Split(' ');
@@ -356,7 +407,7 @@ namespace MpsServer
             TimeSpan t1, t2;
             if (times.Length != 2 || !TimeSpan.TryParse(times[0], Inv, out t1) || !TimeSpan.TryParse(times[1], Inv, out t2))
                 return false;
-            to = from + t2;
+            to = from + (t2 == TimeSpan.Zero ? TimeSpan.FromDays(1) : t2);
             from = from + t1;
             return true;
         }
@@ -452,7 +503,7 @@ namespace MpsServer
         /// high, low, total volume, total volume, ask, bid.</summary>
         private string Status(Instrument ins, DateTime now)
         {
-            long k = K(now);
+            long k = LastTrade(ins, K(now));
             Acc a = Accumulate(ins, k);
             double p = Price(ins, k);
             return string.Join("\t", new[] {
@@ -471,11 +522,14 @@ namespace MpsServer
         /// BV, AO, AV.</summary>
         public string Broadcast(ushort stype, string symbol, DateTime now, long[] last)
         {
-            long k = K(now);
+            char kind = KindOf(stype);
+            if (kind != 'F')
+                Taiwan(symbol, kind);
+            Instrument ins = Get(symbol, kind);
+            long k = LastTrade(ins, K(now));
             if (last[0] == k)
                 return null;
             last[0] = k;
-            Instrument ins = Get(symbol, KindOf(stype));
             Acc a = Accumulate(ins, k);
             double p = Price(ins, k);
             DateTime t = TimeOf(k);

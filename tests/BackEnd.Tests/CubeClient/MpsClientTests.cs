@@ -183,7 +183,7 @@ namespace BackEnd.Tests.CubeClient
             Assert.Equal(big, Take(got).DataString);
 
             var day = DateTime.UtcNow.AddHours(8).AddHours(-1);
-            var ticks = c.Request("Quot:poop", 1, "901=F\t011=TXFL6\t905=T\t400\t401\t405\t409\t410\t407\t408\t902="
+            var ticks = c.Request("Quot:poop", 1, "901=R\t011=GC1\t905=T\t400\t401\t405\t409\t410\t407\t408\t902="
                 + day.ToString("yyyy/MM/dd HH:mm:ss") + "-" + day.AddMinutes(30).ToString("HH:mm:ss") + "\t", 5000);
             var lines = ticks.DataString.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             Assert.True(ticks.Data.Length > 2048);
