@@ -516,8 +516,8 @@ namespace Fenvivia
             this.txtUsername.Select(this.txtUsername.Text.Length, 0);
             this.txtPassword.Text = "";
             this.chkSaveName.Checked = Settings.Default.CheckSaveState;
-            this.comboBoxServer.SelectedIndex = Settings.Default.SeverSelect;
-            this.ServerSelect = Settings.Default.SeverSelect;
+            if (Settings.Default.CheckSaveState)
+                this.ServerSelect = Settings.Default.SeverSelect;
             if ((this.txtUsername.Text.Length > 0) && this.chkSaveName.Checked)
             {
                 base.ActiveControl = this.txtPassword;

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using ATPluginInterface;
+using ATPluginInterfaceInterop;
 using System.Runtime.InteropServices;
 using System.IO;
 using KFCLibNet;
@@ -64,17 +64,17 @@ namespace MCTP
 
         #region MTPA_ITradingPluginPropertiesWindow 成員
 
-        bool MTPA_ITradingPluginPropertiesWindow.SetDefaultProperties(ATPluginInterface.MTPA_HOST_ITradingPlugin Host, ATPluginInterface.MTPA_MCSymbolInfo MCSymbolInfo)
+        bool MTPA_ITradingPluginPropertiesWindow.SetDefaultProperties(ATPluginInterfaceInterop.MTPA_HOST_ITradingPlugin Host, ATPluginInterfaceInterop.MTPA_MCSymbolInfo MCSymbolInfo)
         {
             return true;
         }
 
-		bool MTPA_ITradingPluginPropertiesWindow.ShowProperties(ulong ParentHWND, ATPluginInterface.MTPA_HOST_ITradingPlugin Host, ATPluginInterface.MTPA_MCSymbolInfo MCSymbolInfo)
+		bool MTPA_ITradingPluginPropertiesWindow.ShowProperties(ulong ParentHWND, ATPluginInterfaceInterop.MTPA_HOST_ITradingPlugin Host, ATPluginInterfaceInterop.MTPA_MCSymbolInfo MCSymbolInfo)
 		{
             return true;
 		}
 
-        bool MTPA_ITradingPluginPropertiesWindow2.SetDefaultProperties(ATPluginInterface.MTPA_HOST_ITradingPlugin Host, ATPluginInterface.MTPA_MCSymbolInfo2 _SymbolInfo)
+        bool MTPA_ITradingPluginPropertiesWindow2.SetDefaultProperties(ATPluginInterfaceInterop.MTPA_HOST_ITradingPlugin Host, ATPluginInterfaceInterop.MTPA_MCSymbolInfo2 _SymbolInfo)
         {
             InitializePlugin(Host);
 
@@ -90,7 +90,7 @@ namespace MCTP
 
         
 
-        bool MTPA_ITradingPluginPropertiesWindow2.ShowProperties(ulong ParentHWND, ATPluginInterface.MTPA_HOST_ITradingPlugin Host, ATPluginInterface.MTPA_MCSymbolInfo2 _SymbolInfo)
+        bool MTPA_ITradingPluginPropertiesWindow2.ShowProperties(ulong ParentHWND, ATPluginInterfaceInterop.MTPA_HOST_ITradingPlugin Host, ATPluginInterfaceInterop.MTPA_MCSymbolInfo2 _SymbolInfo)
         {
             InitializePlugin(Host);
             Fenvivia.TraderAdditionalParamsForm dlg = new Fenvivia.TraderAdditionalParamsForm();

@@ -1,5 +1,5 @@
 using System;
-using ATPluginInterface;
+using ATPluginInterfaceInterop;
 using Cubic.CSTC;
 using Fenvivia;
 namespace MCTP

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ATPluginInterface;
+using ATPluginInterfaceInterop;
 using Cubic.CSTC;
 using Fenvivia;
 using System.Windows.Forms;
@@ -161,7 +161,7 @@ namespace MCTP
                             WashOrderList.Add(cg.Value, o);
                         }
                     }
-                    
+                    waitChangOrders.Clear();
                 }
                 if (FinishCanceledOrders.Count > 0)
                 {
@@ -280,7 +280,7 @@ namespace MCTP
             WashOrder o = null;
             if (WashOrderList.TryGetValue(MCOrderID, out o))
             {
-                if (o.washOrderState == WashOrderStatus.None || o.washOrderState == WashOrderStatus.FullFilled || o.washOrderState == WashOrderStatus.Canceled)
+                if (o.washOrderState == WashOrderStatus.None || o.washOrderState == WashOrderStatus.FullFilled || o.washOrderState == WashOrderStatus.Canceled || o.washOrderState == WashOrderStatus.Rejected)
                 {
                     if (washOrderFlag)
                     {
@@ -302,6 +302,7 @@ namespace MCTP
                 if (!TradingCenter.ChkForWM(w.MCOrderID))
                 {
                     TradingCenter.WriteLogMsg(Fenvivia.MessageLevel.Critical, string.Format("[{0}:{1}][MCOrderID:{2}] 委託狀態異常，洗價不送單，從洗價機移除", w.APTrderID, w.APOrderID, w.MCOrderID));
+                    w.StateChange(WashOrderStatus.None);
                     this.RemoveOrder(w.MCOrderID);
                     return;
                 }
@@ -444,7 +445,7 @@ namespace MCTP
             WashOrder o = null;
             if (WashOrderList.TryGetValue(MCOrderID, out o))
             {
-                if (o.washOrderState < WashOrderStatus.FullFilled) return;
+                if (o.washOrderState >= WashOrderStatus.FullFilled) return;
                 TradingCenter.WriteLogMsg(Fenvivia.MessageLevel.Critical, string.Format("[{0}:{1}] WM 狀態修改 {2} to {3}", o.APTrderID, o.APOrderID, o.washOrderState, state));
                 o.washOrderState = state;
                 if (state == WashOrderStatus.FullFilled || state == WashOrderStatus.Rejected)   //成交或是送出為確認時候刪除

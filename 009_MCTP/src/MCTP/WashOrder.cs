@@ -1,4 +1,4 @@
-using ATPluginInterface;
+using ATPluginInterfaceInterop;
 using Cubic.CSTC;
 using Cubic.CSTC.TW;
 using Fenvivia;

@@ -181,6 +181,7 @@ namespace ATPluginInterfaceInterop
         public int FromEntryID;
         public int ReplacedOrderID;
         public long tag;
+        public int OCOGroupID; // 0: the order is in no OCO group
     }
 
     // the old symbol struct: only passed through the old symbology and properties-window calls

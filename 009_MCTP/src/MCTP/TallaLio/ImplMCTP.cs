@@ -81,6 +81,7 @@ namespace MCTP.TallaLio
             : base(ImplMCTP.CommonRegKey, Properties.Resources.HNMCLogo, ImplMCTP.AppCaption, global::Fenvivia.LayoutType.TallaLioHtSimLayout)
         {
             Cubic.CSTC.TW.MarketLoader.Initialize(null, XSim.BrokerCreater.MarketSupport);
+            CLSID_ = CLSID;
         }
     }
 }
