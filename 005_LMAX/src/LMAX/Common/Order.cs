@@ -84,14 +84,14 @@ namespace LMAX.Common
 
         public bool IsRejected { get { return null != m_reject_reason; } }
 
-        // the order's state as the trading plug-in hands it to the host
+        // the order's state as the trading plug-in hands it to the host (the plug-in rescales Quantity and FilledQuantity)
         public ATPluginInterfaceInterop.MTPA_OrdrsStatus State
         {
             get
             {
                 if (IsRejected) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_FAILED;
+                if (0 < m_cancelled_quantity) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_CANCELLED;
                 if (m_quantity <= m_filled_quantity) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_FILLED;
-                if (IsFinalState) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_CANCELLED;
                 if (0 < m_filled_quantity) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_PARTIALLY_FILLED;
                 return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_SUBMITTED;
             }
