@@ -184,7 +184,7 @@ namespace Host
                     feed.UnsubscribeDOM(int.Parse(a[0]));
                     return true;
                 case "addsymbols":
-                    SynchronizationContext.Current.Post(_ => feed.DoAddingSymbols(0, this), null);
+                    SynchronizationContext.Current.Post(_ => new BridaRoDataFeed().DoAddingSymbols(0, this), null);   // as the symbol manager does: an instance of its own
                     return true;
                 case "properties":
                     SynchronizationContext.Current.Post(_ => feed.ShowProperties(0), null);
