@@ -159,8 +159,8 @@ namespace Fenvivia
 
     public class TraderAdditionalParamsForm : Form
     {
-        readonly TextBox strategy = new TextBox { Left = 100, Top = 10, Width = 160 };
-        readonly ComboBox account = new ComboBox { Left = 100, Top = 40, Width = 160 };
+        readonly TextBox strategy = new TextBox { Name = "strategy", Left = 100, Top = 10, Width = 160 };
+        readonly ComboBox account = new ComboBox { Name = "account", Left = 100, Top = 40, Width = 160 };
         readonly Label layout = new Label { Left = 10, Top = 70, Width = 250 };
         public readonly Button OK = new Button { Text = "OK", Left = 100, Top = 100, DialogResult = DialogResult.OK };
         public readonly Button Cancel = new Button { Text = "Cancel", Left = 185, Top = 100, DialogResult = DialogResult.Cancel };
