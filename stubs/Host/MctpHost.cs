@@ -18,6 +18,7 @@ namespace Host
         public MCTP.TallaLio.ImplMCTP Plugin;
         public string Root;
         string[] answer = { "exit" };
+        Timer timer;
         readonly System.Collections.Generic.Dictionary<int, MTPA_SOrder3> placed = new System.Collections.Generic.Dictionary<int, MTPA_SOrder3>();
 
         public override string Name { get { return "mctp"; } }
@@ -35,7 +36,7 @@ namespace Host
                 using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\IxteTo\" + product))
                     k.SetValue("RootDirectory", Root);
             // the host's user: answers the login and properties dialogs a moment after they open
-            var timer = new Timer { Interval = 200, Enabled = true };
+            timer = new Timer { Interval = 200, Enabled = true };
             timer.Tick += (s, e) => Answer();
             Plugin = new MCTP.TallaLio.ImplMCTP();
             MTPA_ITradingPluginInfo info = Plugin;
@@ -44,6 +45,12 @@ namespace Host
                 "moves <ms> | init | connect <user> | disconnect | accounts | symbol <symbol> | subscribe <symbol> | unsubscribe <symbol> | price <symbol> <price> | " +
                 "place <trader> <symbol> buy|sell market|limit|stop|stoplimit <qty> [<price> [<limit>]] [oco <group>] | cancel <trader> <id> | modify <trader> <id> <qty> <price> [<limit>] | " +
                 "updates orders|positions|accounts | uninit");
+        }
+
+        public override void Stop()
+        {
+            timer.Dispose();
+            Plugin.Uninitialize();
         }
 
         void Answer()
