@@ -27,6 +27,7 @@ namespace Host
         // real-time quotes are printed for the symbols subscribed by the `subscribe` command
         readonly HashSet<string> quoted = new HashSet<string>();
         string[] answer = { "cancel" };
+        bool initialized;
 
         public override string Name { get { return "lmaxtrading"; } }
 
@@ -71,6 +72,8 @@ namespace Host
         static readonly string[] categories = { "market", "limit", "stop" };
         static readonly string[] states = { "INITIAL", "WORKING", "PARTLY_FILLED", "FILLED", "REJECTED", "CANCELLED", "CHANGED" };
         static readonly string[] tifs = { "day", "gtc", "gtd", "ioc", "fok" };
+        static readonly string[] attributes = { "BALANCE", "AVAILABLE_FOR_TRADE", "AVAILABLE_FOR_TRADE2", "FLOATING_PL", "MARGIN", "MARGIN_UTIL" };
+        static readonly string[] modifiable = { "price", "quantity", "action", "fields" };
 
         static string Text(MTPA_SOrder3 o)
         {
@@ -114,10 +117,12 @@ namespace Host
                     return true;
                 case "init":
                     Plugin.Initialize(this);
+                    initialized = true;
                     Print("initialized");
                     return true;
                 case "uninit":
                     Plugin.Uninitialize();
+                    initialized = false;
                     Print("uninitialized");
                     return true;
                 case "connect":
@@ -229,9 +234,10 @@ namespace Host
 
         void Info()
         {
-            Print("processing basis: {0}; properties window: {1}; modifiable: {2}", Plugin.OrdresProcessingBasis, Plugin.PropertyWindowCLSID, Plugin.ModifiableFields);
+            Print("processing basis: {0}; properties window: {1}; modifiable: {2}", Plugin.OrdresProcessingBasis, Plugin.PropertyWindowCLSID,
+                string.Join(",", modifiable.Where((f, i) => ((int)Plugin.ModifiableFields & (1 << i)) != 0)));
             foreach (var c in new[] { MTPA_OrdrCtgry.MTOC_Market, MTPA_OrdrCtgry.MTOC_Limit, MTPA_OrdrCtgry.MTOC_Stop, MTPA_OrdrCtgry.MP_OC_ICEBERG })
-                Print("TIFs for {0}: {1}", c, string.Join(",", Plugin.get_SupportedTIFs(c).Select(t => tifs[t])));
+                Print("TIFs for {0}: {1}", c == MTPA_OrdrCtgry.MP_OC_ICEBERG ? "iceberg" : categories[(int)c], string.Join(",", Plugin.get_SupportedTIFs(c).Select(t => tifs[t])));
             object cp = ConnectionParams ?? Utils.AsString(ParamsStorage.Load(Context));
             byte[] bytes = Plugin.SerializeConnectionParams(cp);
             Print("connection params serialized: {0} bytes, read back equal: {1}", bytes.Length, Equals(Plugin.DeSerializeConnectionParams(bytes), cp.ToString()));
@@ -276,7 +282,7 @@ namespace Host
 
         public void OnAccountUpdates(string Account, MTPA_AccountAttribites Attribute, double Value)
         {
-            Print("account {0} {1} = {2}", Account, Attribute, Value);
+            Print("account {0} {1} = {2}", Account, attributes[(int)Attribute], Value);
         }
 
         public void OnAccountUpdatesEx(string Account, string Name, string Value)
@@ -304,6 +310,7 @@ namespace Host
         public override void Stop()
         {
             if (Plugin.IsConnected) Plugin.Disconnect();
+            if (initialized) Plugin.Uninitialize();
         }
     }
 }

@@ -109,19 +109,24 @@ namespace BackEnd.Tests.LmaxTrading
         [Fact]
         public void PropertiesWindow_DialogAndDefaultsFromTradingSettings()
         {
-            var saved = new LoginParams("https://127.0.0.1/trading-props", "demo", "demo", ProductType.Demo);
-            ParamsStorage.Save(saved, "Trading");
-            var wnd = new TradingPluginPropWnd();
-            Assert.True(wnd.SetDefaultProperties(host, new MTPA_MCSymbolInfo2()));
-            Assert.Equal(saved, Utils.FromString<LoginParams>((string)host.ConnectionParams));
-            Assert.False(wnd.SetDefaultProperties(host, new MTPA_MCSymbolInfo2())); // already full
+            LoginParams before = ParamsStorage.Load("Trading"); // the host stand-in's settings are put back
+            try
+            {
+                var saved = new LoginParams("https://127.0.0.1/trading-props", "demo", "demo", ProductType.Demo);
+                ParamsStorage.Save(saved, "Trading");
+                var wnd = new TradingPluginPropWnd();
+                Assert.True(wnd.SetDefaultProperties(host, new MTPA_MCSymbolInfo2()));
+                Assert.Equal(saved, Utils.FromString<LoginParams>((string)host.ConnectionParams));
+                Assert.False(wnd.SetDefaultProperties(host, new MTPA_MCSymbolInfo2())); // already full
 
-            AnswerDialog(true, "other");
-            Assert.True(wnd.ShowProperties(0, host, new MTPA_MCSymbolInfo2()));
-            Assert.Equal("other", Utils.FromString<LoginParams>((string)host.ConnectionParams).UserName);
-            AnswerDialog(false, "third");
-            Assert.Throws<COMException>(() => wnd.ShowProperties(0, host, new MTPA_MCSymbolInfo2()));
-            Assert.Equal("other", Utils.FromString<LoginParams>((string)host.ConnectionParams).UserName);
+                AnswerDialog(true, "other");
+                Assert.True(wnd.ShowProperties(0, host, new MTPA_MCSymbolInfo2()));
+                Assert.Equal("other", Utils.FromString<LoginParams>((string)host.ConnectionParams).UserName);
+                AnswerDialog(false, "third");
+                Assert.Throws<COMException>(() => wnd.ShowProperties(0, host, new MTPA_MCSymbolInfo2()));
+                Assert.Equal("other", Utils.FromString<LoginParams>((string)host.ConnectionParams).UserName);
+            }
+            finally { ParamsStorage.Save(before, "Trading"); }
         }
 
         [Fact]
@@ -215,11 +220,13 @@ namespace BackEnd.Tests.LmaxTrading
             Assert.Equal(new[] { account }, plugin.AccountNames);
             Assert.Equal(account, plugin.get_Property(0, null, MTPA_TraderProperties.MP_TPRT_ACCOUNT));
             plugin.RequestUpdates(MTPA_UpdatableItems.MP_UPDT_ACCOUNTS);
+            Place("EUR/USD", MTPA_OrdrActn.MTOA_Buy, MTPA_OrdrCtgry.MTOC_Market, 20); // a fill brings the account state at once
             host.WaitFor(() => host.Of("account").Length >= 6, "balances");
             var attrs = host.Of("account").Take(6).ToDictionary(e => (MTPA_AccountAttribites)e[2], e => (double)e[3]);
             Assert.Equal(6, attrs.Count);
             Assert.Equal(100000.0, attrs[MTPA_AccountAttribites.MP_AA_BALANCE]);
             Assert.Equal(attrs[MTPA_AccountAttribites.MP_AA_AVAILABLE_FOR_TRADE], attrs[MTPA_AccountAttribites.MP_AA_AVAILABLE_FOR_TRADE2]);
+            Assert.True(attrs[MTPA_AccountAttribites.MP_AA_MARGIN] > 0);
             host.WaitFor(() => host.Of("accountEx").Length >= 2, "currency");
             Assert.All(host.Of("accountEx"), e => Assert.Equal(new object[] { "accountEx", account, "Currency", "USD" }, e));
         }
