@@ -7,8 +7,8 @@ namespace IxteTo.Broker
         Active = 1,
         PartlyFilled = 2,
         Filled = 3,
-        WaitingCancel = 4,
+        BrokerDenied = 4,
         Cancelled = 5,
-        BrokerDenied = 6,
+        WaitingCancel = Active,   // the host has no status of its own for it: the order is still working
     }
 }

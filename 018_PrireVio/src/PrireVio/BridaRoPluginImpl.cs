@@ -957,10 +957,10 @@ namespace PrireVio
 		{
 			switch (type)
 			{
-				case 202:
+				case 200:
 					return MTPA_RTPriceType.MTPA_RT_QUOTE_BID_PRICE;
 
-				case 200:
+				case 202:
 					return MTPA_RTPriceType.MTPA_RT_QUOTE_ASK_PRICE;
 
 				default:
