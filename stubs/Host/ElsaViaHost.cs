@@ -14,7 +14,7 @@ using kwTallaLio64ProxyInterop;
 
 namespace Host
 {
-    class ElsaViaHost : PluginHost, ItsSupplierListener, ItsSupplierListener2, ItsStatusLineListener, ItsDOMListener,
+    public class ElsaViaHost : PluginHost, ItsSupplierListener, ItsSupplierListener2, ItsStatusLineListener, ItsDOMListener,
         ItsConnectionsListener, ItsSymbolListSupplierListener, ILogWriter
     {
         public const string TimeZone = "-480,0,0,0,0,0:0:0.0,0,0,0,0,0:0:0.0";
@@ -129,7 +129,7 @@ namespace Host
                     exch = Exchange(cat, args, 5);
                     resolutions[id] = args[3] == "tick" ? Resolution.eR_TICK : Resolution.eR_MINUTE;
                     Field field = args.Length > 4 && args[4] == "bid" ? Field.eF_BID : args.Length > 4 && args[4] == "ask" ? Field.eF_ASK : Field.eF_TRADE;
-                    IxteTo.Utils.DateTime2JulianDate(DateTime.UtcNow.Date, out d1, out t1);
+                    IxteTo.Utils.DateTime2JulianDate(DateTime.UtcNow.AddTicks(-(DateTime.UtcNow.Ticks % TimeSpan.TicksPerMinute)), out d1, out t1);
                     IxteTo.Utils.DateTime2JulianDate(DateTime.UtcNow.AddYears(1), out d2, out t2);
                     Feed.AdviseTransaction(id, 0, 0, args[1], "", (int)cat, 1, (int)resolutions[id], (int)field, 0, exch,
                         d1, t1, d2, t2, Sessions(exch), TimeZone, TimeZone);

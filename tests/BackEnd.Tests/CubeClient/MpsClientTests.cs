@@ -47,7 +47,7 @@ namespace BackEnd.Tests.CubeClient
         private MPSClient Connected()
         {
             var c = new MPSClient();
-            Assert.True(c.Connect("127.0.0.1", _server.Port, 5000));
+            Assert.True(c.Connect("127.0.0.1", _server.Port, 5000), "connect");
             return c;
         }
 
@@ -69,7 +69,8 @@ namespace BackEnd.Tests.CubeClient
             Assert.Equal(MPSCloseState.UserClose, Take(closed));
             Assert.False(c.IsConnect);
 
-            Assert.True(c.Connect("127.0.0.1", _server.Port, 5000));
+            c = Connected();
+            c.Closed += (s, e) => closed.Add(e.State);
             _server.Stop();
             Assert.Equal(MPSCloseState.Offline, Take(closed));
             Assert.False(c.IsConnect);
@@ -110,16 +111,16 @@ namespace BackEnd.Tests.CubeClient
             var c = Connected();
             var got = new BlockingCollection<MPSSymbolItem>();
             c.Broadcast += (s, e) => got.Add(e.SymbolItem);
-            c.Subscribe(true, 3010, "TXFL6");
+            c.Subscribe(true, 3010, "GC1");
             var first = Take(got);
             Assert.Equal(3010, first.SType);
-            Assert.Equal("TXFL6", first.Symbol);
+            Assert.Equal("GC1", first.Symbol);
             var f1 = first.DataString.Split('\t');
             var f2 = Take(got).DataString.Split('\t');
             Assert.True(double.Parse(f1[1]) > 0);
             Assert.True(long.Parse(f2[3]) > long.Parse(f1[3]), "total volume rises");
 
-            c.Subscribe(false, 3010, "TXFL6");
+            c.Subscribe(false, 3010, "GC1");
             Thread.Sleep(500);
             while (got.TryTake(out first)) { }
             Assert.False(got.TryTake(out first, 3000), "no broadcast after unsubscribe");

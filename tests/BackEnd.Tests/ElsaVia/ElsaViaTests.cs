@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using BackEnd.Tests.CubeClient;
+using ElsaVia;
+using Host;
+using MpsServer;
+using Xunit;
+
+namespace BackEnd.Tests.ElsaVia
+{
+    /// <summary>ElsaVia in the host stand-in (Host.exe elsavia) on its own UI thread, against the stub MPS server.</summary>
+    public class ElsaViaTests : IDisposable
+    {
+        static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+        readonly Server _server = MpsClientTests.StartServer();
+        readonly BlockingCollection<string> _lines = new BlockingCollection<string>();
+        readonly ConcurrentQueue<string> _all = new ConcurrentQueue<string>();
+        readonly Action<string> _savedOutput = PluginHost.Output;
+        readonly ElsaViaHost _host = new ElsaViaHost();
+        Form _ui;
+
+        public ElsaViaTests()
+        {
+            foreach (char c in "SIFOR")
+                File.Delete(ConnectionParams._get_dir_name() + "\\Symbol" + c + ".txt");
+            PluginHost.Output = s => { _lines.Add(s); _all.Enqueue(s); };
+            var ready = new ManualResetEvent(false);
+            var thread = new Thread(() =>
+            {
+                _ui = new Form { ShowInTaskbar = false };
+                _ui.Load += (s, e) => { _host.Start(); ready.Set(); };
+                Application.Run(_ui);
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(ready.WaitOne(10000));
+            Run("settings " + _server.Port + " demo pw");
+            Run("connect");
+            var logons = new[] { Expect("log: Connection ", 10000, " Logon success."), Expect("log: Connection ", 10000, " Logon success.") };
+            Assert.Equal(new[] { "1", "2" }, logons.Select(l => l.Substring(16, 1)).OrderBy(x => x));
+        }
+
+        public void Dispose()
+        {
+            _ui.Invoke((MethodInvoker)delegate { _host.Stop(); _ui.Close(); });
+            _server.Stop();
+            PluginHost.Output = _savedOutput;
+        }
+
+        void Run(string line)
+        {
+            var words = line.Split(' ');
+            _ui.Invoke((MethodInvoker)delegate { Assert.True(_host.Command(words[0], words.Skip(1).ToArray())); });
+        }
+
+        /// <summary>The next line starting so (the lines before it are passed over).</summary>
+        string Expect(string start, int ms = 10000, string end = "")
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(ms);
+            string line;
+            while (_lines.TryTake(out line, Math.Max(0, (int)(until - DateTime.UtcNow).TotalMilliseconds)))
+                if (line.StartsWith(start, StringComparison.Ordinal) && line.EndsWith(end, StringComparison.Ordinal))
+                    return line;
+            throw new Xunit.Sdk.XunitException("no line starting \"" + start + "\"");
+        }
+
+        static string Exch(DateTime t)
+        {
+            return t.ToString("yyyy-MM-dd_HH:mm", Inv);
+        }
+
+        [Fact]
+        public void LogonStatusSymbolListsReconnectAndWrongPassword()
+        {
+            foreach (char c in "SIFOR")
+            {
+                string list = ConnectionParams._get_dir_name() + "\\Symbol" + c + ".txt";
+                for (int i = 0; i < 50 && !File.Exists(list); i++)
+                    Thread.Sleep(100);
+                Assert.True(File.Exists(list), "symbol list " + c);
+            }
+            Assert.Contains(_all, l => l.StartsWith("ConnectionStatus ") && l.EndsWith(" eCS_ONLINE"));
+            Run("disconnect 1");
+            Expect("log: Connection 1, Offline.");
+            Run("settings " + _server.Port + " demo wrong");
+            Run("reconnect 1");
+            Assert.Contains("[S02]", Expect("log: Connection 1, Logon failed."));
+            Run("settings " + _server.Port + " demo pw");
+            Run("reconnect 1");
+            Expect("log: Connection 1, Logon success.");
+        }
+
+        [Fact]
+        public void HistoryTicksMinutesAndDaysWithTheSessions()
+        {
+            DateTime now = DateTime.UtcNow.AddHours(8), from = now.AddMinutes(-13);
+            Run("history 1 GC1 future tick " + Exch(from) + " " + Exch(from.AddMinutes(3)) + " CME");
+            var ticks = Expect("SE_DATACHG 1 ").Split(' ');
+            Assert.InRange(int.Parse(ticks[2]), 80, 92);
+            Assert.Equal(from.ToString("HH:mm:00", Inv), ticks[4]);
+            Expect("SE_COMPLETE 1");
+
+            DateTime day = now.Date.AddDays(-1);
+            while (day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday)
+                day = day.AddDays(-1);
+            string txf = "TXF" + (char)('A' + now.Month - 1) + now.Year % 10;
+            Run("history 2 " + txf + " future minute " + Exch(day) + " " + Exch(day.AddDays(1)));
+            var minutes = Expect("SE_DATACHG 2 ").Split('|');
+            Assert.EndsWith(day.ToString("yyyy-MM-dd", Inv) + " 08:46:00", minutes[0].Substring(0, minutes[0].IndexOf(" O=")));
+            Assert.StartsWith(" " + day.ToString("yyyy-MM-dd", Inv) + " 13:45:00", minutes[minutes.Length - 1]);
+
+            Run("history 3 2330 stock day " + Exch(now.AddDays(-14)) + " " + Exch(now));
+            var days = Expect("SE_DATACHG 3 ").Split(' ');
+            Assert.InRange(int.Parse(days[2]), 9, 11);
+        }
+
+        [Fact]
+        public void RealTimeTradeBidAndMinutesUntilUnadvised()
+        {
+            DateTime now = DateTime.UtcNow.AddHours(8);
+            Run("session " + now.AddMinutes(-3).ToString("HH:mm", Inv) + "-" + now.AddHours(1).ToString("HH:mm", Inv));
+            Run("rt 1 GC1 future tick trade CME");
+            var t1 = Expect("SE_DATACHG 1 1 ");
+            Run("rt 2 GC1 future tick bid CME");
+            Expect("SE_DATACHG 2 1 ");
+            Run("rt 3 GC1 future minute trade CME");
+            Expect("SE_DATACHG 3 ");
+            var t2 = Expect("SE_DATACHG 1 1 ");
+            Assert.True(string.CompareOrdinal(t2.Split(' ')[4], t1.Split(' ')[4]) > 0, "a later trade");
+            Run("stop 1");
+            Thread.Sleep(300);
+            Assert.Throws<Xunit.Sdk.XunitException>(() => Expect("SE_DATACHG 1 ", 3000));
+        }
+
+        [Fact]
+        public void StatusLineDepthAndLookup()
+        {
+            Run("statusline 8 GC1 future CME");
+            var line = Expect("StatusLine 8 ").Split(' ');
+            Assert.Equal(2 + 18 + 1, line.Length);
+            Run("dom 9 GC1 future CME");
+            var rows = Expect("UpdateDOM 9 ").Split('|');
+            Assert.Equal(5, rows.Length);
+            Run("lookup 10 TXF future");
+            Assert.Contains(" TXF", Expect("Symbols 10 "));
+            Run("lookup 11 999 stock");
+            Expect("SymbolsStatus 11 -1 No Symbols");
+        }
+
+        [Fact]
+        public void RealTimeCompletesAtTheSessionsEnd()
+        {
+            // between sessions the transaction ends 5 minutes before the next session opens
+            DateTime open = DateTime.UtcNow.AddHours(8).AddMinutes(10);
+            Run("session " + open.ToString("HH:mm", Inv) + "-" + open.AddHours(1).ToString("HH:mm", Inv));
+            Run("rt 1 GC1 future tick trade CME");
+            Assert.Contains(" at " + open.AddMinutes(-5).ToString("yyyy/M/d HH:mm:00", Inv) + ",", Expect("log: Connection 2, Estimate Close Session..."));
+        }
+    }
+}
