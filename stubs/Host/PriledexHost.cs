@@ -43,7 +43,7 @@ namespace Host
                     Print("OnPriceChanged {0} {1} last={2} x{3} bid={4} ask={5} vol={6} time={7}", rt.m_ContractID[i],
                         (OECSubscrType)rt.m_SubscrType[i], rt.m_Last[i], rt.m_LastVol[i], rt.m_Bid[i], rt.m_Ask[i], rt.m_TotalVol[i], D(rt.m_LastTime[i]));
             };
-            api.OnDOMChanged += (c, rows) => Print("OnDOMChanged {0} rows={1} {2}", c, rows.Id.Length, string.Join(" ",
+            api.OnDOMChanged += (c, rows) => Print("OnDOMChanged {0} rows={1} flags={2} {3}", c, rows.Id.Length, rows.Flags[0], string.Join(" ",
                 Enumerable.Range(0, rows.Id.Length).Select(i => string.Format(CultureInfo.InvariantCulture, "[{0}x{1} | {2}x{3}]", rows.Bid[i], rows.BidSize[i], rows.Ask[i], rows.AskSize[i]))));
             api.OnTicksReceived += (info, t) => Print("OnTicksReceived id={0} {1} {2} ticks{3}", info.m_ID, info.m_Contract, t.m_Time.Length,
                 t.m_Time.Length == 0 ? "" : string.Format(CultureInfo.InvariantCulture, " first {0} {1} last {2} {3}", D(t.m_Time[0]), t.m_Price[0], D(t.m_Time[t.m_Time.Length - 1]), t.m_Price[t.m_Time.Length - 1]));
