@@ -209,7 +209,7 @@ namespace ElsaVia
         {
             lock (m_symbols)
                 return Instrument.FromTSData(name, (SymbolCategory)category, field, exchange, new Dictionary<string, string>(m_symbols),
-                    ConnectionSettings.IsMinFromTick, exchange.ExchangeName);
+                    ConnectionSettings.IsMinFromTick, ConnectionSettings.client1);
         }
 
         private ICallBackChannell Channel(Instrument symbol)
