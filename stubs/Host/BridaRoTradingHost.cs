@@ -72,6 +72,8 @@ namespace Host
         static readonly string[] states = { "INITIAL", "WORKING", "PARTLY_FILLED", "FILLED", "REJECTED", "CANCELLED", "CHANGED" };
         static readonly string[] categories = { "market", "limit", "stop", "stoplimit" };
         static readonly string[] positionAttributes = { "qty", "avgprice", "openpl" };
+        static readonly string[] messageTypes = { "info", "warning", "error" };
+        static readonly string[] errorCodes = { "no-error", "unexpected", "network-not-connected" };
 
         static string Text(MTPA_SOrder3 o)
         {
@@ -226,7 +228,7 @@ namespace Host
 
         public void OnMessage(MTPA_MessageType Type, MTPA_ErrorCodes Code, string Message)
         {
-            Print("message {0} {1}: {2}", Type, Code, Message);
+            Print("message {0} {1}: {2}", messageTypes[(int)Type], errorCodes[(int)Code], Message);
         }
 
         public void OnRealTime(string BrokerSymbolName, MTPA_RTPriceType PriceType, double Price)
