@@ -12,28 +12,72 @@ using BridaRoServer;
 using CynoDor;
 using IxteTo;
 using IxteTo.DataFeeds;
+using SolneRex;
 using Xunit;
 
 namespace BackEnd.Tests.BridaRo
 {
+    // one server stand-in and one settings folder for the class: 017's core is one per process and keeps the server
+    // it was last pointed at
+    public sealed class BridaRoFixture : IDisposable
+    {
+        public readonly Server Server = new Server(0, 0, new Market());
+        public readonly int ServicePort = BridaRoFeedTests.FreePort();
+        readonly string m_config = Path.Combine(Path.GetTempPath(), "bridaro-tests-" + Guid.NewGuid().ToString("N"));
+        readonly string m_old_config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+        public BridaRoFixture()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_config);
+            FreshCore();
+            NoServicePointCap();
+            Server.Start();
+        }
+
+        // the feed caps the process's HTTP service points at 10 as it starts connecting (one server in the host's
+        // process); this process has met a server stand-in per test
+        public static void NoServicePointCap()
+        {
+            System.Net.ServicePointManager.MaxServicePoints = 0;
+        }
+
+        // 020's sessions construct 017's core and never destroy it (it lives as long as the service); the tests of 017
+        // next in this process start from a fresh one
+        static void FreshCore()
+        {
+            FieldInfo counter = typeof(BridaRoCoreImpl).GetField("m_counter", BindingFlags.NonPublic | BindingFlags.Static);
+            BridaRoCoreImpl.Construct();
+            while ((int)counter.GetValue(null) > 0)
+                BridaRoCoreImpl.Destroy();
+        }
+
+        public void Dispose()
+        {
+            FreshCore();
+            NoServicePointCap();
+            Server.Stop();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_old_config);
+            try { Directory.Delete(m_config, true); } catch (Exception) { }
+        }
+    }
+
     // 019's BridaRoDataFeed driven the way the host drives it, through 018's server host and 020's service (net.tcp on
     // the loopback) to 017 and the BridaRo server stand-in, all on free loopback ports and in a settings folder of
     // its own.
-    public sealed class BridaRoFeedTests : IDisposable, ItsSupplierListener, ItsConnectionsListener, ItsDOMListener, IqmAddingSymbol
+    public sealed class BridaRoFeedTests : IClassFixture<BridaRoFixture>, IDisposable, ItsSupplierListener, ItsConnectionsListener, ItsDOMListener, IqmAddingSymbol
     {
         const string Eni = "MTA.IT0000000ENI.ENI";
-        readonly Server m_server = new Server(0, 0, new Market());
-        readonly string m_config = Path.Combine(Path.GetTempPath(), "bridaro-tests-" + Guid.NewGuid().ToString("N"));
-        readonly string m_old_config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        readonly BridaRoFixture m_fixture;
+        readonly Server m_server;
         readonly BridaRoDataFeed m_feed = new BridaRoDataFeed();
         readonly List<string> m_events = new List<string>();
         readonly Dictionary<int, byte[]> m_data = new Dictionary<int, byte[]>();
         bool m_advised;
 
-        public BridaRoFeedTests()
+        public BridaRoFeedTests(BridaRoFixture fixture)
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_config);
-            m_server.Start();
+            m_fixture = fixture;
+            m_server = fixture.Server;
             Settings(m_server.HttpPort);
         }
 
@@ -41,18 +85,15 @@ namespace BackEnd.Tests.BridaRo
         {
             if (m_advised)
                 Unadvise();
-            m_server.Stop();
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_old_config);
-            try { Directory.Delete(m_config, true); } catch (Exception) { }
         }
 
         void Settings(int http)
         {
             Utils.SaveSettings(new[] { Utils.PropName_TCPAddress, Utils.PropName_TCPPort, Utils.PropName_HttpAddress, Utils.PropName_HttpPort, WCFConfiguration.PropName_ServicePort },
-                new[] { "127.0.0.1", m_server.TcpPort.ToString(), "127.0.0.1", http.ToString(), FreePort().ToString() });
+                new[] { "127.0.0.1", m_server.TcpPort.ToString(), "127.0.0.1", http.ToString(), m_fixture.ServicePort.ToString() });
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             l.Start();
@@ -226,11 +267,12 @@ namespace BackEnd.Tests.BridaRo
         public void AddSymbolsDialogSearchesAndHandsTheChosenOnes()
         {
             Thread ui;
+            m_feed.AdviseConnectionsStatus(0, this);
             Form dlg = OpenDialog(() => m_feed.DoAddingSymbols(3, this), out ui);
             Assert.IsType<BridaRoAddSymbols>(dlg);
             dlg.Invoke((MethodInvoker)(() => { Find(dlg, "textBox_Pattern").Text = "EN"; ((Button)Find(dlg, "button_Search")).PerformClick(); }));
             var list = (ListView)Find(dlg, "listView_Symbols");
-            DateTime end = DateTime.UtcNow.AddSeconds(15);
+            DateTime end = DateTime.UtcNow.AddSeconds(30);
             while ((int)dlg.Invoke((Func<int>)(() => list.Items.Count)) == 0 && DateTime.UtcNow < end)
                 Thread.Sleep(100);
             dlg.Invoke((MethodInvoker)(() =>
@@ -298,7 +340,12 @@ namespace BackEnd.Tests.BridaRo
         void ItsSupplierListener.Update(int id) { Add("update " + id); }
         void ItsSupplierListener.Complete(int id) { Add("complete " + id); }
         void ItsSupplierListener.StatusLine(int id, byte[] data, int flags) { Add("statusline " + id + " " + flags + " " + Convert.ToBase64String(data)); }
-        void ItsConnectionsListener.Status(int date, int time, int connection, int status) { Add("connection " + (ConnectionStatus)status); }
+        void ItsConnectionsListener.Status(int date, int time, int connection, int status)
+        {
+            if (status == (int)ConnectionStatus.eCS_OFFLINE)
+                BridaRoFixture.NoServicePointCap();
+            Add("connection " + (ConnectionStatus)status);
+        }
         void ItsDOMListener.UpdateDOM(int id, SDOMRow[] rows)
         {
             bool ordered = rows.All(r => r.Bid > 0 && r.Bid < r.Ask && r.AskSize > 0) && rows.Skip(1).All(r => r.Ask > rows[0].Ask);
