@@ -31,7 +31,7 @@ namespace Host
             Print("elsavia ready: settings <port> [<account> <password>] | connect | disconnect <1|2> | reconnect <1|2> | " +
                 "history <id> <symbol> <category> tick|minute|day <from> <to> [<exchange>] | rt <id> <symbol> <category> tick|minute [trade|bid|ask] [<exchange>] | " +
                 "stop <id> | statusline <id> <symbol> <category> [<exchange>] | dom <id> <symbol> <category> [<exchange>] | lookup <id> <symbol> <category> | " +
-                "session <HH:mm-HH:mm|default>   (categories: stock index future option; exchanges: TAISE TAIFEX (connection 1), others (connection 2))");
+                "session <HH:mm-HH:mm[,HH:mm-HH:mm...]|default>   (categories: stock index future option; exchanges: TAISE TAIFEX (connection 1), others (connection 2))");
         }
 
         /// <summary>The stored settings: both connections at the stub on 127.0.0.1:port; alerts and SSO off.</summary>
@@ -57,12 +57,14 @@ namespace Host
             if (sessions != null)
                 return sessions;
             int open = exchange == "TAIFEX" ? 525 : exchange == "TAISE" ? 540 : 0, close = exchange == "TAIFEX" ? 825 : exchange == "TAISE" ? 810 : 1440;
-            return Daily(Enumerable.Range(1, 5), open, close);
+            return Daily(Enumerable.Range(1, 5), new[] { open, close });
         }
 
-        static string Daily(IEnumerable<int> days, int open, int close)
+        /// <summary>The sessions (open, close minute pairs) on each of the days.</summary>
+        static string Daily(IEnumerable<int> days, int[] times)
         {
-            var list = days.Select(d => string.Format(Inv, "{0},{1},0,0,1;", d * 1440 + open, d * 1440 + close)).ToArray();
+            var list = days.SelectMany(d => Enumerable.Range(0, times.Length / 2)
+                .Select(i => string.Format(Inv, "{0},{1},0,0,1;", d * 1440 + times[2 * i], d * 1440 + times[2 * i + 1]))).ToArray();
             return list.Length + ":" + string.Concat(list);
         }
 
@@ -108,8 +110,8 @@ namespace Host
                         sessions = null;
                     else
                     {
-                        var hm = args[0].Split('-').Select(x => (int)TimeSpan.Parse(x, Inv).TotalMinutes).ToArray();
-                        sessions = Daily(Enumerable.Range(0, 7), hm[0], hm[1]);
+                        var hm = args[0].Split('-', ',').Select(x => (int)TimeSpan.Parse(x, Inv).TotalMinutes).ToArray();
+                        sessions = Daily(Enumerable.Range(0, 7), hm);
                     }
                     Print("sessions: {0}", sessions ?? "default");
                     return true;
