@@ -79,31 +79,28 @@ namespace BackEnd.Tests.LmaxFeed
         // a dialog the host's user answers: fills login and password (if given) and presses OK or Cancel
         static string title;
 
-        static void AnswerDialog(bool ok, string user = null)
+        static DialogAnswer<LoginParamsDlg> AnswerDialog(bool ok, string user = null)
         {
-            var timer = new System.Windows.Forms.Timer { Interval = 200, Enabled = true };
-            timer.Tick += (s, e) =>
+            return new DialogAnswer<LoginParamsDlg>(dlg =>
             {
-                var dlg = Application.OpenForms.OfType<LoginParamsDlg>().FirstOrDefault(d => d.Visible);
-                if (dlg == null) return;
-                timer.Dispose();
                 title = dlg.Text;
                 if (user != null) { dlg.Controls["tbLogin"].Text = user; dlg.Controls["tbPassword"].Text = "demo"; }
                 ((Button)(ok ? dlg.AcceptButton : dlg.CancelButton)).PerformClick();
-            };
+            });
         }
 
         [Fact]
         public void Properties_DialogSavesUnderFeed_CancelledLoginGivesOfflineNotNull()
         {
             ParamsStorage.Save(new LoginParams("https://127.0.0.1/feed", "", "", ProductType.Demo), "Feed");
-            AnswerDialog(false);
-            var e = Assert.Throws<COMException>(() => Realtime(1, "EUR/USD", DateTime.UtcNow.AddHours(1)));
+            COMException e;
+            using (AnswerDialog(false))
+                e = Assert.Throws<COMException>(() => Realtime(1, "EUR/USD", DateTime.UtcNow.AddHours(1)));
             Assert.Contains("logged in", e.Message);
             Assert.Equal(ConnectionStatus.eCS_OFFLINE, sink.Of("Status", 1).Single());
 
-            AnswerDialog(true, "demo");
-            feed.ShowProperties(0);
+            using (AnswerDialog(true, "demo"))
+                feed.ShowProperties(0);
             Assert.Equal("demo", ParamsStorage.Load("Feed").UserName);
             Assert.Equal("LMAX Data Feed Configuration", title);
             Realtime(2, "EUR/USD", DateTime.UtcNow.AddHours(1));

@@ -92,18 +92,16 @@ namespace BackEnd.Tests.LmaxTrading
             return plugin.PlaceOrder(0, symbol, account, null, o);
         }
 
-        static void AnswerDialog(bool ok, string user)
+        static string title;
+
+        static DialogAnswer<LoginParamsDlg> AnswerDialog(bool ok, string user)
         {
-            var timer = new System.Windows.Forms.Timer { Interval = 200, Enabled = true };
-            timer.Tick += (s, e) =>
+            return new DialogAnswer<LoginParamsDlg>(dlg =>
             {
-                var dlg = Application.OpenForms.OfType<LoginParamsDlg>().FirstOrDefault(d => d.Visible);
-                if (dlg == null) return;
-                timer.Dispose();
-                Assert.Equal("Properties LMAX", dlg.Text);
+                title = dlg.Text;
                 dlg.Controls["tbLogin"].Text = user;
                 ((Button)(ok ? dlg.AcceptButton : dlg.CancelButton)).PerformClick();
-            };
+            });
         }
 
         [Fact]
@@ -119,11 +117,12 @@ namespace BackEnd.Tests.LmaxTrading
                 Assert.Equal(saved, Utils.FromString<LoginParams>((string)host.ConnectionParams));
                 Assert.False(wnd.SetDefaultProperties(host, new MTPA_MCSymbolInfo2())); // already full
 
-                AnswerDialog(true, "other");
-                Assert.True(wnd.ShowProperties(0, host, new MTPA_MCSymbolInfo2()));
+                using (AnswerDialog(true, "other"))
+                    Assert.True(wnd.ShowProperties(0, host, new MTPA_MCSymbolInfo2()));
+                Assert.Equal("Properties LMAX", title);
                 Assert.Equal("other", Utils.FromString<LoginParams>((string)host.ConnectionParams).UserName);
-                AnswerDialog(false, "third");
-                Assert.Throws<COMException>(() => wnd.ShowProperties(0, host, new MTPA_MCSymbolInfo2()));
+                using (AnswerDialog(false, "third"))
+                    Assert.Throws<COMException>(() => wnd.ShowProperties(0, host, new MTPA_MCSymbolInfo2()));
                 Assert.Equal("other", Utils.FromString<LoginParams>((string)host.ConnectionParams).UserName);
             }
             finally { ParamsStorage.Save(before, "Trading"); }
