@@ -112,10 +112,13 @@ namespace ElsaVia
                   if(  SetTimerToAlertValid(System.DateTime.Now ))
                   {
 
+                      string host1, host2;
+                      if (!Utils.LoadFromRegString(m_params.RegPath, "PingHost1", out host1)) host1 = "www.google.com";
+                      if (!Utils.LoadFromRegString(m_params.RegPath, "PingHost2", out host2)) host2 = "168.95.1.1";
                       Ping pingAsk = new Ping();
-                      PingReply reply = pingAsk.Send("www.google.com", 5000);
+                      PingReply reply = pingAsk.Send(host1, 5000);
                       Ping pingTp = new Ping();
-                      PingReply reply2 = pingTp.Send("168.95.1.1", 5000);
+                      PingReply reply2 = pingTp.Send(host2, 5000);
                       if (reply.Status != System.Net.NetworkInformation.IPStatus.Success && reply2.Status != System.Net.NetworkInformation.IPStatus.Success)
                       {
                           m_logger.LogText("網路連線可能異常");
@@ -165,7 +168,7 @@ namespace ElsaVia
         public void SetTimerToAlert(int _id, string _lastSymbol, DateTime _triggerDT, DateTime _sessionCloseTime)
         {
 
-            Append(string.Format("{0}|{1}|{2:yyyyMMddHHmmddss}|{3:yyyyMMddHHmmddss}", _id, _lastSymbol, _triggerDT, _sessionCloseTime));
+            Append(string.Format("{0}|{1}|{2:yyyyMMddHHmmss}|{3:yyyyMMddHHmmss}", _id, _lastSymbol, _triggerDT, _sessionCloseTime));
         }
         public void Dispose()
         {

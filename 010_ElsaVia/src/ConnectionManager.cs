@@ -164,12 +164,12 @@ namespace ElsaVia
                         var x = "";
                         if (m_master.ConnectionSettings.IsEmail || m_master.ConnectionSettings.IsSound || m_master.ConnectionSettings.IsSMS)
                         {
-                            x = string.Format("行情斷線：", m_master.ConnectionSettings.notifytime);
+                            x = "行情斷線：";
                         }
                         if (m_master.ConnectionSettings.IsEmail)
                         {
                             x += string.Format("寄送Email至 {0}", m_master.ConnectionSettings.mailid);
-                            Utils.SendEmail(m_params.mailid, m_params.mailpw, m_params.mailip, m_params.mailport, m_params.IsSSL, 1, "MC行情斷線重連成功：", string.Format("Connection 1 在 {0} 斷線，已於 {1} 重連成功", m_disconnectTime1.ToString("yyyy/MM/dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo), DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo)));
+                            Utils.SendEmail(m_params.mailid, m_params.mailpw, m_params.mailip, m_params.mailport, m_params.IsSSL, 1, "MC行情斷線：", string.Format("行情於 {0} 斷線", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo)));
                         }
 
                         if (m_master.ConnectionSettings.IsSound)
@@ -180,7 +180,7 @@ namespace ElsaVia
                         if (m_master.ConnectionSettings.IsSMS)
                         {
                             x += string.Format("發送簡訊至 {0} ", m_master.ConnectionSettings.smsnumber);
-                            Utils.SendSMS(m_params.smsid, m_params.smspw, m_params.smsnumber, string.Format("Connection 1 在 {0} 斷線，已於 {1} 重連成功", m_disconnectTime1.ToString("yyyy/MM/dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo), DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo)));
+                            Utils.SendSMS(m_params.smsid, m_params.smspw, m_params.smsnumber, string.Format("行情於 {0} 斷線", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo)));
                         }
                         m_logger.LogText(x);
 

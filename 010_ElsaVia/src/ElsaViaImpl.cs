@@ -57,7 +57,14 @@ namespace ElsaVia
 
         public void ShowProperties(int Datafeed)
         {
-            throw new NotSupportedException("the settings dialog");
+            Settings dialog = new Settings(ConnectionSettings);
+            dialog.ShowDialog();
+            if (dialog.Params != ConnectionSettings)
+            {
+                ConnectionParams.SaveToStorage(dialog.Params);
+                ConnectionSettings = dialog.Params;
+                m_connector.ReSetConnection(0);
+            }
         }
 
         public void AdviseConnectionsStatus(int Datafeed, object pSink)

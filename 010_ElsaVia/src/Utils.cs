@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Media;
+using System.Net;
+using System.Net.Mail;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
@@ -215,30 +219,70 @@ namespace ElsaVia
             return true;
         }
 
-        #region alerts (issue 9)
+        #region alerts
+        /// <summary>The alert mail, from and to the account, through the SMTP server and port set.</summary>
         public static void SendEmail(string id, string password, string server, short port, bool ssl, int connection, string subject, string body)
         {
-            throw new NotImplementedException("e-mail alerts");
+            try
+            {
+                using (SmtpClient client = new SmtpClient(server, port))
+                using (MailMessage mail = new MailMessage(id, id, subject + "Connection " + connection, body))
+                {
+                    client.EnableSsl = ssl;
+                    client.Credentials = new NetworkCredential(id, password);
+                    mail.SubjectEncoding = mail.BodyEncoding = Encoding.UTF8;
+                    client.Send(mail);
+                }
+            }
+            catch (Exception e)
+            {
+                Trace.WriteLine("e-mail alert: " + e.Message);
+            }
         }
 
         public static void SendEmail(ConnectionParams settings, int connection, string symbol, DateTime lastQuote)
         {
-            throw new NotImplementedException("e-mail alerts");
+            SendEmail(settings.mailid, settings.mailpw, settings.mailip, settings.mailport, settings.IsSSL, connection, "MC行情異常：", StallText(settings, connection, symbol, lastQuote));
         }
 
+        /// <summary>The alert text message, handed to the SMS gateway.</summary>
         public static void SendSMS(string id, string password, string numbers, string message)
         {
-            throw new NotImplementedException("SMS alerts");
+            try
+            {
+                SmsGateway.Gateway.Send(id, password, numbers, message);
+            }
+            catch (Exception e)
+            {
+                Trace.WriteLine("SMS alert: " + e.Message);
+            }
         }
 
         public static void SendSMS(ConnectionParams settings, int connection, string symbol, DateTime lastQuote)
         {
-            throw new NotImplementedException("SMS alerts");
+            SendSMS(settings.smsid, settings.smspw, settings.smsnumber, StallText(settings, connection, symbol, lastQuote));
         }
 
+        static string StallText(ConnectionParams settings, int connection, string symbol, DateTime lastQuote)
+        {
+            return string.Format("Connection {0}, 最後收到 {1} 行情時間為{2:yyyy/MM/dd HH:mm:ss}，行情已暫停超出使用者設定界限({3}秒)", connection, symbol, lastQuote, settings.notifytime);
+        }
+
+        /// <summary>The alert sound (no sound device: nothing is played).</summary>
         public static void PlayWAV(string path, bool loop)
         {
-            throw new NotImplementedException("sound alerts");
+            try
+            {
+                SoundPlayer player = new SoundPlayer(path);
+                if (loop)
+                    player.PlayLooping();
+                else
+                    player.Play();
+            }
+            catch (Exception e)
+            {
+                Trace.WriteLine("sound alert: " + e.Message);
+            }
         }
         #endregion
     }

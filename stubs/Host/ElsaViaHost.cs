@@ -1,12 +1,15 @@
 // Host stand-in for 010_ElsaVia: creates ElsaVia.ElsaViaImpl with `new`, implements the host's listeners and log
 // writer (printing what arrives, the BarsPack bytes decoded as ticks and bars), and drives it from typed commands.
-// `settings <port>` points both connections at the stub MPS server on 127.0.0.1 (ConnectionParams.SaveToStorage).
+// `settings <port>` points both connections at the stub MPS server on 127.0.0.1 (ConnectionParams.SaveToStorage), alerts
+// at the SMTP stand-in and the connection check's ping targets at 127.0.0.1; `dialog` tells how the user answers the
+// settings dialog that `properties` opens.
 // Times typed are exchange times (Taipei, UTC+8); the host passes them on as UTC julian dates.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using brireDexProxyInterop;
 using ElsaVia;
 using IxteTo.DataFeeds;
@@ -22,26 +25,86 @@ namespace Host
         public ElsaViaImpl Feed;
         readonly Dictionary<int, Resolution> resolutions = new Dictionary<int, Resolution>();
         string sessions;
+        string[] answer = { "cancel" };
 
         public override string Name { get { return "elsavia"; } }
 
         public override void Start()
         {
             Feed = new ElsaViaImpl(this);
-            Print("elsavia ready: settings <port> [<account> <password>] | connect | disconnect <1|2> | reconnect <1|2> | " +
+            // the host's user: answers the settings dialog a moment after it opens
+            var timer = new System.Windows.Forms.Timer { Interval = 300, Enabled = true };
+            timer.Tick += (s, e) =>
+            {
+                var dlg = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().FullName == "ElsaVia.Settings");
+                if (dlg == null || !dlg.Visible) return;
+                Print("dialog '{0}': servers {1} | {2}", dlg.Text, string.Join(",", ((ListBox)Find(dlg, "lbAddressTW")).Items.Cast<object>()),
+                    string.Join(",", ((ListBox)Find(dlg, "lbAddressPATS")).Items.Cast<object>()));
+                if (answer[0] != "ok")
+                {
+                    dlg.Close();
+                    return;
+                }
+                var tabs = (TabControl)Find(dlg, "tabControl1");
+                foreach (string market in answer.Length > 1 ? new[] { "TW", "PATS" } : new string[0])
+                {
+                    tabs.SelectedIndex = market == "TW" ? 1 : 2;
+                    var list = (ListBox)Find(dlg, "lbAddress" + market);
+                    for (int n = list.Items.Count; n > 0; n--)
+                    {
+                        list.ClearSelected();
+                        list.SetSelected(0, true);
+                        ((Button)Find(dlg, "btnDel" + market)).PerformClick();
+                    }
+                    Find(dlg, "txtAddress" + market).Text = "127.0.0.1";
+                    Find(dlg, "txtPort" + market).Text = answer[1];
+                    ((Button)Find(dlg, "btnAdd" + market)).PerformClick();
+                }
+                if (answer.Length > 3)
+                {
+                    foreach (var box in new[] { "chkIsEmail", "chkIsSMS" })
+                        ((CheckBox)Find(dlg, box)).Checked = true;
+                    foreach (var text in new[] { "MailID=alert@127.0.0.1", "MailPW=pw", "MailIP=127.0.0.1", "MailPort=" + answer[2],
+                        "SMSid=alert", "SMSpw=pw", "SMSnumber=0900000000", "NotifyTime=" + answer[3], "ValidSession=0000-2400" })
+                        Find(dlg, text.Split('=')[0]).Text = text.Split('=')[1];
+                    tabs.SelectedIndex = 3;
+                    ((Button)Find(dlg, "button1")).PerformClick();
+                }
+                ((Button)Find(dlg, "button_ok")).PerformClick();
+            };
+            Print("elsavia ready: settings <port> [<account> <password> [<smtpport> <stall seconds>]] | dialog ok [<port> [<smtpport> <stall seconds>]]|cancel | properties | connect | disconnect <1|2> | reconnect <1|2> | " +
                 "history <id> <symbol> <category> tick|minute|day <from> <to> [<exchange>] | rt <id> <symbol> <category> tick|minute [trade|bid|ask] [<exchange>] | " +
                 "stop <id> | statusline <id> <symbol> <category> [<exchange>] | dom <id> <symbol> <category> [<exchange>] | lookup <id> <symbol> <category> | " +
                 "session <HH:mm-HH:mm[,HH:mm-HH:mm...]|default>   (categories: stock index future option; exchanges: TAISE TAIFEX (connection 1), others (connection 2))");
         }
 
-        /// <summary>The stored settings: both connections at the stub on 127.0.0.1:port; alerts and SSO off.</summary>
-        public static ConnectionParams Settings(int port, string account, string password)
+        /// <summary>
+        /// The stored settings: both connections at the stub on 127.0.0.1:port; SSO off; e-mail (to the SMTP stand-in on
+        /// 127.0.0.1:smtpPort) and SMS alerts after a stall of <paramref name="seconds"/> if a port is given, else off;
+        /// the connection check pings 127.0.0.1.
+        /// </summary>
+        public static ConnectionParams Settings(int port, string account, string password, int smtpPort = 0, int seconds = 0)
         {
             string venders = string.Format(Inv, "{0},127.0.0.1:{2}|HN#{1},127.0.0.1:{2}|HN", ConnectionParams.VenderTW, ConnectionParams.VenderPATS, port);
+            bool alerts = smtpPort > 0;
             var p = new ConnectionParams(account, password, "127.0.0.1", (short)port, "127.0.0.1", (short)port, 250, true, true, false,
-                venders, 0, false, false, false, "", "", "", 0, false, "", "", "", "", "");
+                venders, (short)seconds, alerts, false, alerts, alerts ? "alert@127.0.0.1" : "", "pw", "127.0.0.1", (short)smtpPort, false, "", "alert", "pw", "0900000000", "");
             ConnectionParams.SaveToStorage(p);
+            ElsaVia.Utils.SaveToRegString(p.RegPath, "PingHost1", "127.0.0.1");
+            ElsaVia.Utils.SaveToRegString(p.RegPath, "PingHost2", "127.0.0.1");
             return p;
+        }
+
+        static Control Find(Form dlg, string name)
+        {
+            return dlg.Controls.Find(name, true)[0];
+        }
+
+        /// <summary>What the settings say: servers and alerts.</summary>
+        static void PrintSettings(ConnectionParams p)
+        {
+            Print("settings: {0}:{1} {2}:{3} account {4}, alerts after {5} s: e-mail {6} {7}:{8}, SMS {9} {10}", p.ip1, p.port1, p.ip2, p.port2,
+                p.account, p.notifytime, p.IsEmail, p.mailip, p.mailport, p.IsSMS, p.smsnumber);
         }
 
         static string Exchange(SymbolCategory cat, string[] args, int at)
@@ -92,8 +155,17 @@ namespace Host
             switch (cmd)
             {
                 case "settings":
-                    Feed.ConnectionSettings = Settings(int.Parse(args[0]), args.Length > 2 ? args[1] : "demo", args.Length > 2 ? args[2] : "demo");
-                    Print("settings: 127.0.0.1:{0} account {1}", args[0], Feed.ConnectionSettings.account);
+                    Feed.ConnectionSettings = Settings(int.Parse(args[0]), args.Length > 2 ? args[1] : "demo", args.Length > 2 ? args[2] : "demo",
+                        args.Length > 4 ? int.Parse(args[3]) : 0, args.Length > 4 ? int.Parse(args[4]) : 0);
+                    PrintSettings(Feed.ConnectionSettings);
+                    return true;
+                case "dialog":
+                    answer = args.Length > 0 ? args : new[] { "cancel" };
+                    Print("the settings dialog will be answered: {0}", string.Join(" ", answer));
+                    return true;
+                case "properties":
+                    Feed.ShowProperties(0);
+                    PrintSettings(Feed.ConnectionSettings);
                     return true;
                 case "connect":
                     Feed.AdviseConnectionsStatus(0, this);
