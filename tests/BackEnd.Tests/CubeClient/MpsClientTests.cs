@@ -214,7 +214,7 @@ namespace BackEnd.Tests.CubeClient
             c.ConnectAsync("127.0.0.1", _server.Port);
             Assert.StartsWith("ID=demo", Take(answer, 8000));
             c.Close();
-            ui.BeginInvoke((MethodInvoker)Application.ExitThread);
+            ui.BeginInvoke((MethodInvoker)ui.Dispose); // the loop stays: on Mono ExitThread quits the first message loop of the process
         }
 
         [Fact]
