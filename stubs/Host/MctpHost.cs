@@ -18,7 +18,8 @@ namespace Host
         public MCTP.TallaLio.ImplMCTP Plugin;
         public string Root;
         string[] answer = { "exit" };
-        Timer timer;
+        System.Threading.Timer timer;
+        int answering;
         readonly System.Collections.Generic.Dictionary<int, MTPA_SOrder3> placed = new System.Collections.Generic.Dictionary<int, MTPA_SOrder3>();
 
         public override string Name { get { return "mctp"; } }
@@ -35,9 +36,16 @@ namespace Host
             foreach (string product in new[] { "TallaLio MultiCharts64", "TallaLio MultiCharts" })
                 using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\IxteTo\" + product))
                     k.SetValue("RootDirectory", Root);
-            // the host's user: answers the login and properties dialogs a moment after they open
-            timer = new Timer { Interval = 200, Enabled = true };
-            timer.Tick += (s, e) => Answer();
+            // the host's user: answers the login and properties dialogs a moment after they open, on the dialog's own
+            // thread (Mono's WinForms timers fire only on the thread that made them, which a modal loop may not be)
+            timer = new System.Threading.Timer(_ =>
+            {
+                Form open = null;
+                try { open = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && (f is Fenvivia.BrokerLoginDlg || f is Fenvivia.TraderAdditionalParamsForm)); }
+                catch (InvalidOperationException) { }
+                if (open != null && System.Threading.Interlocked.Exchange(ref answering, 1) == 0)
+                    open.BeginInvoke((MethodInvoker)delegate { try { Answer(); } finally { answering = 0; } });
+            }, null, 200, 200);
             Plugin = new MCTP.TallaLio.ImplMCTP();
             MTPA_ITradingPluginInfo info = Plugin;
             Print("mctp created: PropertyWindowCLSID={0} OrdresProcessingBasis={1}", info.PropertyWindowCLSID, info.OrdresProcessingBasis);
