@@ -31,6 +31,9 @@ namespace BackEnd.Tests.BridaRo
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_config);
             FreshCore();
             NoServicePointCap();
+            int workers, io;
+            ThreadPool.GetMinThreads(out workers, out io);
+            ThreadPool.SetMinThreads(Math.Max(workers, 32), Math.Max(io, 32));   // 020 and WCF work on the pool; earlier tests may hold threads of it
             Server.Start();
         }
 
@@ -76,6 +79,7 @@ namespace BackEnd.Tests.BridaRo
 
         public BridaRoFeedTests(BridaRoFixture fixture)
         {
+            SynchronizationContext.SetSynchronizationContext(null);   // the service's callbacks come on channel threads, as in a host without a UI context
             m_fixture = fixture;
             m_server = fixture.Server;
             Settings(m_server.HttpPort);
@@ -84,7 +88,11 @@ namespace BackEnd.Tests.BridaRo
         public void Dispose()
         {
             if (m_advised)
-                Unadvise();
+            {
+                Thread t = new Thread(Unadvise) { IsBackground = true };
+                t.Start();
+                t.Join(30000);   // a stuck unadvise fails its own test, not the run
+            }
         }
 
         void Settings(int http)
