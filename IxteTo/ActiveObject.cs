@@ -219,8 +219,7 @@ namespace IxteTo.ActiveObject
         {
             if (!m_own_thread) return;
             var _control = m_control;
-            // Mono posts ExitThread's quit to the main message loop: there the idle thread is left to end with the process
-            try { _control.BeginInvoke((MethodInvoker)delegate { _control.Dispose(); if (Type.GetType("Mono.Runtime") == null) Application.ExitThread(); }); }
+            try { _control.BeginInvoke((MethodInvoker)delegate { _control.Dispose(); Application.ExitThread(); }); }
             catch (Exception ex) { Trace.TraceError("ActiveObject dispose failed: {0}", ex); }
         }
     }

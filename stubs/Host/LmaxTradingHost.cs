@@ -122,6 +122,8 @@ namespace Host
                     return true;
                 case "uninit":
                     Plugin.Uninitialize();
+                    System.Threading.Thread.Sleep(200); // on Mono the plug-in's channel thread posts its ExitThread quit to this loop: taken here
+                    Application.DoEvents();
                     initialized = false;
                     Print("uninitialized");
                     return true;

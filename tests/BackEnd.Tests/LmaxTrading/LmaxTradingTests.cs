@@ -82,7 +82,10 @@ namespace BackEnd.Tests.LmaxTrading
         public void Dispose()
         {
             if (plugin.IsConnected) plugin.Disconnect();
-            if (host.Of("connection").Length > 0) plugin.Uninitialize();
+            if (host.Of("connection").Length == 0) return;
+            plugin.Uninitialize();
+            Thread.Sleep(200); // on Mono the channel thread's ExitThread posts its quit to this thread: taken here, not by a later dialog
+            Application.DoEvents();
         }
 
         int Place(string symbol, MTPA_OrdrActn action, MTPA_OrdrCtgry category, int qty, double price = 0)
