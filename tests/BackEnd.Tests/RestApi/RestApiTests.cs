@@ -127,7 +127,7 @@ namespace BackEnd.Tests.RestApi
 			Until(() => trans.Count == 1 && ticks.Count >= 4 && beats > 0);
 			Assert.Equal("sell", trans[0].side);
 			Assert.Equal(500, trans[0].units);
-			Assert.True(ticks.All(p => p.tick.instrument == "USD_JPY" && p.tick.ask > p.tick.bid));
+			lock(ticks) Assert.True(ticks.All(p => p.tick.instrument == "USD_JPY" && p.tick.ask > p.tick.bid));
 			Assert.False(rates.IsCompleted() || orders.IsCompleted());
 			rates.Stop();
 			orders.Stop();
