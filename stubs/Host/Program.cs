@@ -3,6 +3,7 @@
 // one file each), then reads typed commands from standard input, one per line, and runs each on the
 // UI thread (a WinForms message loop), where the plug-in and its call-backs live. `wait N` pauses the
 // reading for N seconds while events go on arriving; `quit` or the end of input stops the plug-in.
+// A message box that a plug-in shows is answered as the host's user would: printed, then its default button pressed.
 using System;
 using System.Linq;
 using System.Threading;
@@ -25,6 +26,9 @@ namespace Host
 
     static class Program
     {
+        static System.Threading.Timer messageBoxes;
+        static Form answered;
+
         [STAThread]
         static int Main(string[] args)
         {
@@ -44,8 +48,26 @@ namespace Host
                 host.Start();
                 new Thread(() => ReadCommands(host, ui)) { IsBackground = true }.Start();
             };
+            messageBoxes = new System.Threading.Timer(AnswerMessageBox, null, 200, 200);
             Application.Run(ui);
             return 0;
+        }
+
+        // on the box's own thread (Mono's WinForms timers fire only on the thread that made them)
+        static void AnswerMessageBox(object state)
+        {
+            Form box = null;
+            try { box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm"); }
+            catch (InvalidOperationException) { }
+            if (box == null || box == answered)
+                return;
+            answered = box;
+            box.BeginInvoke((MethodInvoker)delegate
+            {
+                var text = box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                PluginHost.Print("messagebox '{0}': {1}", box.Text, text != null ? text.GetValue(box) : "");
+                box.AcceptButton.PerformClick();
+            });
         }
 
         static void ReadCommands(PluginHost host, Form ui)
