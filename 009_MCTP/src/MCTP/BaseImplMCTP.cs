@@ -322,6 +322,7 @@ namespace MCTP
                 Report(mo, MTPA_OrdrsStatus.MTPA_ORS_SUBMITTED, 0, 0, order.ID.ToString(), "modified");
                 return;
             }
+            if (s.PType_ == OrderPType.ptSTPLMT) { s.PType_ = OrderPType.ptLMT; s.Price_ = s.StopLimitPrice_; } // sent when triggered: a limit at its limit price
             CancelOrder(order.Trader, order.ID);
             int newID = PlaceOrder(order.Trader, ref s, out order, out reject);
             if (reject == null) changAPOrderID(OrderID, newID, mo.APOrderID, false);

@@ -208,6 +208,20 @@ namespace BackEnd.Tests.MCTP
         }
 
         [Fact]
+        public void ModifiedTriggeredStopLimitKeepsWorkingAsALimit()
+        {
+            using (var s = new Session())
+            {
+                int id = s.Place("1 TAIFEX.TXF buy stoplimit 3 16900 16895");
+                s.Run("price TAIFEX.TXF 16901");
+                s.Wait($"^order {id} .*replaced by");
+                int at = s.Count;
+                s.Run($"modify 1 {id} 5 16900 16899", "price TAIFEX.TXF 16899");
+                s.Wait($"^order {id} .*FILLED filled=5 avg=16899", at);
+            }
+        }
+
+        [Fact]
         public void OcoLegFillsAndTheOtherIsCancelled()
         {
             using (var s = new Session())
