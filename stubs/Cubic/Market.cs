@@ -1,7 +1,7 @@
 // Stands in for the OEM broker framework's market side (Cubic.CSTC, Cubic.CSTC.TW): the order and trader types the
 // trading center passes, the symbol table of the markets a broker supports, and SimBroker, an in-process market:
 // prices move, market orders fill at the current price, limit orders rest until the price crosses them, cancels,
-// rejects (not connected, unknown symbol, no quantity).
+// rejects (not connected, unknown symbol, no quantity); each account's cash balance follows the realised P/L of its fills.
 using System;
 using System.Collections.Generic;
 using ATPluginInterfaceInterop;
@@ -62,6 +62,8 @@ namespace Cubic.CSTC
         public event Action<string, double> PriceChanged;
         readonly Dictionary<string, double> prices = new Dictionary<string, double>();
         readonly List<APOrder> resting = new List<APOrder>();
+        readonly Dictionary<string, double[]> holdings = new Dictionary<string, double[]>(); // account|symbol: quantity, average price
+        readonly Dictionary<string, double> realised = new Dictionary<string, double>();
         readonly Random random = new Random();
         public bool Connected { get; private set; }
         public string[] Accounts { get; private set; }
@@ -79,7 +81,12 @@ namespace Cubic.CSTC
 
         public void Disconnect() { Connected = false; }
 
-        public double Balance(string account) { return StartBalance; }
+        public double Balance(string account)
+        {
+            double pl;
+            realised.TryGetValue(account, out pl);
+            return StartBalance + pl;
+        }
 
         public double Price(string symbol)
         {
@@ -151,7 +158,23 @@ namespace Cubic.CSTC
             o.AvgPrice = o.LastPrice = price;
             o.FilledQty = o.Order.Qty_;
             o.State = APOrderState.Filled;
+            Book(o.Trader.Account, o.Order.Symbol_, o.Order.Side_ == OrderSide.osBuy ? o.FilledQty : -o.FilledQty, price);
             Raise(o);
+        }
+
+        // a fill against the account's holding: what it closes is realised at the big point value
+        void Book(string account, string symbol, int qty, double price)
+        {
+            double[] h;
+            if (!holdings.TryGetValue(account + "|" + symbol, out h)) holdings.Add(account + "|" + symbol, h = new double[2]);
+            TW.MarketSymbol s;
+            double bpv = TW.MarketLoader.TryGet(symbol, out s) ? s.BigPointValue : 1, pl;
+            double closed = Math.Sign(qty) == -Math.Sign(h[0]) ? Math.Min(Math.Abs(qty), Math.Abs(h[0])) : 0;
+            realised.TryGetValue(account, out pl);
+            realised[account] = pl + closed * (price - h[1]) * Math.Sign(h[0]) * bpv;
+            if (closed == 0) h[1] = (h[1] * Math.Abs(h[0]) + price * Math.Abs(qty)) / (Math.Abs(h[0]) + Math.Abs(qty));
+            else if (Math.Abs(qty) > closed) h[1] = price;
+            h[0] += qty;
         }
 
         void Raise(APOrder o) { if (OrderChanged != null) OrderChanged(o); }
