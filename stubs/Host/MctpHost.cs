@@ -18,6 +18,7 @@ namespace Host
         public MCTP.TallaLio.ImplMCTP Plugin;
         public string Root;
         string[] answer = { "exit" };
+        readonly System.Collections.Generic.Queue<string[]> logins = new System.Collections.Generic.Queue<string[]>();
         System.Threading.Timer timer;
         int answering;
         readonly System.Collections.Generic.Dictionary<int, MTPA_SOrder3> placed = new System.Collections.Generic.Dictionary<int, MTPA_SOrder3>();
@@ -49,7 +50,7 @@ namespace Host
             Plugin = new MCTP.TallaLio.ImplMCTP();
             MTPA_ITradingPluginInfo info = Plugin;
             Print("mctp created: PropertyWindowCLSID={0} OrdresProcessingBasis={1}", info.PropertyWindowCLSID, info.OrdresProcessingBasis);
-            Print("mctp ready: login <user>|- <password> [save] | exit | month | version <reply> | window | defaults | properties ok [<strategy> <account>]|cancel | " +
+            Print("mctp ready: login <user>|- [<password> [save]] [then login ..|exit|setup] | exit | setup | month | version <reply> | window | defaults | properties ok [<strategy> <account>]|cancel | " +
                 "moves <ms> | init | connect <user> | disconnect | accounts | symbol <symbol> | subscribe <symbol> | unsubscribe <symbol> | price <symbol> <price> | " +
                 "place <trader> <symbol> buy|sell market|limit|stop|stoplimit <qty> [<price> [<limit>]] [oco <group>] | cancel <trader> <id> | modify <trader> <id> <qty> <price> [<limit>] | " +
                 "updates orders|positions|accounts | uninit");
@@ -67,13 +68,14 @@ namespace Host
             if (login != null)
             {
                 Print("login dialog: user={0} server={1}", login.Controls.Find("txtUsername", true)[0].Text, ((ComboBox)login.Controls.Find("comboBoxServer", true)[0]).SelectedIndex);
-                if (answer[0] == "login" && answer.Length > 2)
+                answer = logins.Count > 0 ? logins.Dequeue() : new[] { "exit" }; // told nothing more (e.g. refused): the user gives up
+                if (answer[0] == "login" && answer.Length > 1)
                 {
                     if (answer[1] != "-") login.Controls.Find("txtUsername", true)[0].Text = answer[1];
-                    login.Controls.Find("txtPassword", true)[0].Text = answer[2];
+                    login.Controls.Find("txtPassword", true)[0].Text = answer.Length > 2 ? answer[2] : "";
                     ((CheckBox)login.Controls.Find("chkSaveName", true)[0]).Checked = answer.Length > 3;
                 }
-                typeof(Fenvivia.BrokerLoginDlg).GetMethod(answer[0] == "login" ? "labelLogin_Click" : "labelExit_Click", BindingFlags.NonPublic | BindingFlags.Instance)
+                typeof(Fenvivia.BrokerLoginDlg).GetMethod(answer[0] == "login" ? "labelLogin_Click" : answer[0] == "setup" ? "labelSetup_Click" : "labelExit_Click", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(login, new object[] { login, EventArgs.Empty });
                 return;
             }
@@ -114,7 +116,10 @@ namespace Host
             {
                 case "login":
                 case "exit":
-                    answer = new[] { cmd }.Concat(a).ToArray();
+                case "setup":
+                    logins.Clear();
+                    foreach (string said in string.Join(" ", new[] { cmd }.Concat(a)).Split(new[] { " then " }, StringSplitOptions.None))
+                        logins.Enqueue(said.Split(' '));
                     string user, pass;
                     bool ok = new BelnoNo.TallaLio.BelnoNo().ShowLoginDialog(out user, out pass);
                     Print("login: {0} user={1} password={2}", ok, user, pass.Length > 0 ? "(given)" : "");
