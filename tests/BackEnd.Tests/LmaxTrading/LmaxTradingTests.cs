@@ -303,7 +303,7 @@ namespace BackEnd.Tests.LmaxTrading
             Connect("reject");
             plugin.RequestUpdates(MTPA_UpdatableItems.MP_UPDT_ORDERS);
             // rejected by the exchange, so no broker id: each of them reaches the host
-            Assert.Equal("INVALID_QUANTITY", host.WaitOrder(Place("EUR/USD", MTPA_OrdrActn.MTOA_Buy, MTPA_OrdrCtgry.MTOC_Market, 15), MTPA_OrdrsStatus.MTPA_ORS_FAILED)[6]);
+            Assert.Equal("INVALID_QUANTITY", host.WaitOrder(Place("EUR/USD", MTPA_OrdrActn.MTOA_Buy, MTPA_OrdrCtgry.MTOC_Market, 0), MTPA_OrdrsStatus.MTPA_ORS_FAILED)[6]);
             Assert.Equal("INVALID_QUANTITY", host.WaitOrder(Place("EUR/USD", MTPA_OrdrActn.MTOA_Sell, MTPA_OrdrCtgry.MTOC_Market, 25), MTPA_OrdrsStatus.MTPA_ORS_FAILED)[6]);
             Assert.Equal("Unknown symbol", host.WaitOrder(Place("NOPE", MTPA_OrdrActn.MTOA_Buy, MTPA_OrdrCtgry.MTOC_Market, 10), MTPA_OrdrsStatus.MTPA_ORS_FAILED)[6]);
         }

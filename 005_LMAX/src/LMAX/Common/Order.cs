@@ -91,7 +91,7 @@ namespace LMAX.Common
             {
                 if (IsRejected) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_FAILED;
                 if (0 < m_cancelled_quantity) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_CANCELLED;
-                if (m_quantity <= m_filled_quantity) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_FILLED;
+                if (0 < m_filled_quantity && m_quantity <= m_filled_quantity) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_FILLED;
                 if (0 < m_filled_quantity) return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_PARTIALLY_FILLED;
                 return ATPluginInterfaceInterop.MTPA_OrdrsStatus.MTPA_ORS_SUBMITTED;
             }
