@@ -105,7 +105,7 @@ namespace LMAX.Server
 		}
 		protected override Order _update(Order entity)
 		{
-			return m_entities[entity.ID].Merge(entity);
+			return m_entities[entity.ID].Clone().Merge(entity); // the order already raised stays as it was raised
 		}
 		public override void Dispose()
 		{
@@ -136,6 +136,7 @@ namespace LMAX.Server
 				{
 					m_placed_orders.Remove(InstructionId);
 				}
+				_o = _o.Clone(); // the placed order may still wait to be raised as added
 				_o.OnReject(_reason);
 				_changed(new Order[] { _o });
 				_removed(new Order[] { _o });

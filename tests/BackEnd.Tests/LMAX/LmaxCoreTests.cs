@@ -160,6 +160,8 @@ namespace BackEnd.Tests.LMAX
                 var done = new Dictionary<string, Order>();
                 var pls = new HashSet<double>();
                 td.Orders.Deleted += items => { lock (done) foreach (var o in items) done[o.OrderId] = o; };
+                var added = new Dictionary<string, Order>();
+                td.Orders.Added += items => { lock (added) foreach (var o in items) added[o.OrderId] = o; };
                 td.Positions.Changed += items => { lock (pls) foreach (var p in items.Where(p => p.OpenPL.HasValue)) pls.Add(p.OpenPL.Value); };
                 Lmax.WaitFor(() => 1 == td.Accounts.Items.Length, "account");
                 long account = td.Accounts.Items[0].MyID;
@@ -199,7 +201,9 @@ namespace BackEnd.Tests.LMAX
                 Lmax.WaitFor(() => 100000m != td.AccountBalance.Items[0].Balance, "realised P/L");
 
                 Assert.Equal("INVALID_QUANTITY", place(new OrderPlaceParams(account, eur.MyID, OrderCategory.Market, OrderAction.Buy, 0)).RejectReason);
-                Assert.Equal("INVALID_PRICE", place(new OrderPlaceParams(account, eur.MyID, OrderCategory.Limit, OrderAction.Sell, 1, low + 0.000001)).RejectReason);
+                var refused = place(new OrderPlaceParams(account, eur.MyID, OrderCategory.Limit, OrderAction.Sell, 1, low + 0.000001));
+                Assert.Equal("INVALID_PRICE", refused.RejectReason);
+                lock (added) Assert.False(added[refused.OrderId].IsRejected); // raised as placed; the reject comes as a change of its own
             }
         }
 
