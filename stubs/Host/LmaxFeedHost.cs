@@ -173,6 +173,8 @@ namespace Host
                     return true;
                 case "shutdown":
                     Feed.UnInitialize();
+                    System.Threading.Thread.Sleep(200); // on Mono the plug-in's call-back thread posts its ExitThread quit to this loop: taken here
+                    Application.DoEvents();
                     Print("UnInitialize done");
                     return true;
             }

@@ -223,6 +223,7 @@ namespace BackEnd.Tests.LmaxFeed
         {
             Realtime(1, "EUR/USD", DateTime.UtcNow.AddHours(1));
             sink.WaitFor(() => sink.Of("se_DataChanged", 1).Length > 0, "ticks");
+            feed.Unadvise(); // the host's order: the transaction is still open
             feed.UnInitialize();
             Thread.Sleep(300);
             Application.DoEvents();

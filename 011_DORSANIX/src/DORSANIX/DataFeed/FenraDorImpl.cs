@@ -449,6 +449,7 @@ namespace LMAX.DataFeed
         }
         private void OnUnadvise()
         {
+            m_transactions.Dispose(); // unsubscribed while the service they subscribed through is there
             dispose_service();
         }
         #endregion
