@@ -6,7 +6,8 @@ using System.ServiceModel.Description;
 namespace IxteTo
 {
     // where the BridaRo service listens (net.tcp on the loopback, port from the shared settings) and the client side's
-    // channel limits: history and search answers come back in single callbacks far larger than WCF's defaults
+    // binding: a net.tcp one is replaced by the LoopbackTcpBinding the service listens with, its limits raised (history and
+    // search answers come back in single callbacks far larger than WCF's defaults)
     public static class WCFConfiguration
     {
         public const string PropName_ServicePort = "BridaRoServicePort";
@@ -29,6 +30,7 @@ namespace IxteTo
             NetTcpBinding tcp = binding as NetTcpBinding;
             if (tcp != null)
             {
+                binding = (T)(Binding)(tcp = new LoopbackTcpBinding());
                 tcp.MaxReceivedMessageSize = int.MaxValue;
                 tcp.MaxBufferSize = int.MaxValue;
                 tcp.ReaderQuotas.MaxArrayLength = int.MaxValue;

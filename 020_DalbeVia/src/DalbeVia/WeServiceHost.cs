@@ -36,7 +36,7 @@ namespace DalbeVia
 			{
 				Uri baseAddress = IxteTo.WCFConfiguration.ServiceAddress;
 				m_host = new ServiceHost(TypeOfBridaRoService(), baseAddress);
-				m_host.AddServiceEndpoint(typeof(IBridaRoService), new NetTcpBinding(SecurityMode.None), "");
+				m_host.AddServiceEndpoint(typeof(IBridaRoService), new IxteTo.LoopbackTcpBinding(), "");
 				m_host.Open();
 			}
 			catch (Exception ex)

@@ -295,6 +295,22 @@ namespace BackEnd.Tests.BridaRoTrading
         }
 
         [Fact]
+        public void ModifyAndCancelAnswerAtOnceWhileQuotesOfTwoInstrumentsFlow()
+        {
+            Connect();
+            Run("orders");
+            int id = Place(Eni + " sell limit 5 100");
+            Run("subscribe " + Eni);
+            Run("subscribe MTA.IT0000000UCG.UCG");
+            Thread.Sleep(8000);   // ask, bid, last and status line of both, every 200 ms
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            Run("modify " + id + " 7 101");
+            Run("cancel " + id);
+            Assert.Contains("sell limit 7 limit=101 stop=0 CANCELLED", WaitOrder(id, "CANCELLED", 60));
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(2), "modify and cancel took " + watch.Elapsed);
+        }
+
+        [Fact]
         public void BalancePositionsAndOpenProfitUpdates()
         {
             Connect();
