@@ -108,6 +108,8 @@ namespace PrireVio
         private Dictionary<int, int> m_nativeID_vs_modID = new Dictionary<int, int>();
         private Dictionary<int, int> m_modID_vs_nativeID = new Dictionary<int, int>();
         private object m_modify_locker = new object();
+        private bool m_placing_new_order;   // a modify's new order is being placed: states of unknown ids wait for its id
+        private List<Action> m_held_states = new List<Action>();
 
         #region Delegates
         private delegate void order_state(string account, string symbolHash, int id, int q, int qFilled, int action, double limitPrice, double stopPrice, double executionPrice, int state);
@@ -592,6 +594,11 @@ namespace PrireVio
 				
                 lock (m_modify_locker)
                 {
+                    if (m_placing_new_order && !m_modID_vs_nativeID.ContainsKey(id))
+                    {
+                        m_held_states.Add(() => OnOrderState(account, symbolHash, id, q, qFilled, action, limitPrice, stopPrice, executionPrice, state));
+                        return;
+                    }
                     bool ignore_state = false;
                     modify_on_order_state(id, orderInfo, (MTPA_OrdrsStatus)state, qFilled, executionPrice, executionPrice, ref ignore_state);
                     Trace.TraceInformation("!!! BridaRo !!! OrderState {0}-{1}-{2}-{3}-{4}, is {5}, Q={6}, S={7}, L={8}, ignore_state = {9}",
@@ -1112,10 +1119,14 @@ namespace PrireVio
 
         private bool place_new_order(int traderId, int orderID, MTPA_SOrder3 order, string brokerSymbolName, string account)
         {
+            lock (m_modify_locker)
+                m_placing_new_order = true;
+
             int err = place_order_impl(order, brokerSymbolName, account);
 
             lock (m_modify_locker)
             {
+                m_placing_new_order = false;
                 if (err < 0)
                 {
                     m_adviser3.OnMessage(
@@ -1147,6 +1158,8 @@ namespace PrireVio
 
                     Trace.TraceInformation("Add native {0} vs modified {1}", orderID, err);
                 }
+                m_held_states.ForEach(held => held());
+                m_held_states.Clear();
             }
 
             return err >= 0;

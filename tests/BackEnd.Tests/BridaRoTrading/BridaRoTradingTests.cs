@@ -292,6 +292,7 @@ namespace BackEnd.Tests.BridaRoTrading
             Assert.Contains("sell limit 7 limit=101 stop=0 CANCELLED", cancelled);
             Assert.NotEqual("broker=" + id, cancelled.Split(' ').Last());
             Assert.Single(Lines("order " + id + " "), l => l.Contains(" CANCELLED "));   // not the first one's
+            Assert.Empty(Lines("order " + cancelled.Split('=').Last() + " "));   // no state of the new order under its own id
         }
 
         [Fact]
