@@ -265,14 +265,19 @@ namespace BridaRoServer
                     lines.Add("element=" + t.ToString("yyyyMMddHHmmss", Inv) + "|" + F(PriceAt(i, t)) + "|" + Volume(t, 100));
                 return lines;
             }
-            bool daily = frequency == "1D";
-            int minutes;
-            if (!daily && !(frequency.EndsWith("M") && int.TryParse(frequency.TrimEnd('M'), out minutes) && minutes > 0))
+            // 017 sends its other frames by their names: eR_SECOND<n> (seconds), Custom_Day<n> (days, the running one up to now)
+            bool custom = frequency.StartsWith("Custom_Day"), daily = frequency == "1D" || custom;
+            int n;
+            TimeSpan step = frequency == "1D" ? TimeSpan.FromDays(1)
+                : frequency.EndsWith("M") && int.TryParse(frequency.TrimEnd('M'), out n) && n > 0 ? TimeSpan.FromMinutes(n)
+                : frequency.StartsWith("eR_SECOND") && int.TryParse(frequency.Substring(9), out n) && n > 0 ? TimeSpan.FromSeconds(n)
+                : custom && int.TryParse(frequency.Substring(10), out n) && n > 0 ? TimeSpan.FromDays(n) : TimeSpan.Zero;
+            if (step == TimeSpan.Zero)
                 return null;
-            TimeSpan step = daily ? TimeSpan.FromDays(1) : TimeSpan.FromMinutes(int.Parse(frequency.TrimEnd('M')));
-            for (DateTime t = fromCet; t + step <= now; t += step)
+            for (DateTime t = fromCet; (custom ? t : t + step) <= now; t += step)
             {
-                double o = PriceAt(i, t), c = PriceAt(i, t + step - TimeSpan.FromSeconds(1)), m = PriceAt(i, t + TimeSpan.FromTicks(step.Ticks / 2));
+                TimeSpan span = custom && t + step > now ? now - t + TimeSpan.FromSeconds(1) : step;
+                double o = PriceAt(i, t), c = PriceAt(i, t + span - TimeSpan.FromSeconds(1)), m = PriceAt(i, t + TimeSpan.FromTicks(span.Ticks / 2));
                 double h = Math.Max(Math.Max(o, c), m) + i.Tick, l = Math.Min(Math.Min(o, c), m) - i.Tick;
                 lines.Add("element=" + t.ToString(daily ? "yyyyMMdd" : "yyyyMMddHHmmss", Inv) + "|" + F(o) + "|" + F(h) + "|" + F(l) + "|" + F(c)
                     + "|" + Volume(t, daily ? 100000 : 1000));

@@ -229,6 +229,24 @@ namespace BackEnd.Tests.BridaRo
         }
 
         [Fact]
+        public void HistorySecondAndCustomDayBars()
+        {
+            Advise();
+            DateTime now = DateTime.UtcNow;
+            Request(11, Resolution.eR_SECOND, 1, (int)Field.eF_TRADE, now.AddMinutes(-5), now);
+            Request(12, Resolution.Custom_Day, 1, (int)Field.eF_TRADE, now.AddDays(-5), now);
+            Wait("data 11", 1, 60);
+            Wait("data 12", 1, 60);
+            var seconds = Unpack<SBar>(m_data[11]);
+            var days = Unpack<SBar>(m_data[12]);
+            Assert.InRange(seconds.Length, 240, 301);
+            Assert.All(seconds.Skip(1).Zip(seconds, (b, a) => Utils.JulianDate2DateTime(b.Date, b.Time) - Utils.JulianDate2DateTime(a.Date, a.Time)),
+                d => Assert.Equal(TimeSpan.FromSeconds(1), d));
+            Assert.All(seconds.Concat(days), b => Assert.True(b.Low <= b.Open && b.Open <= b.High && b.Low <= b.Close && b.Close <= b.High && b.Low > 13));
+            Assert.InRange(Utils.JulianDate2DateTime(days.Last().Date, days.Last().Time), now.AddDays(-1), now);   // the day in progress
+        }
+
+        [Fact]
         public void RealTimeTicksUntilUnadviseTransaction()
         {
             Advise();
