@@ -321,7 +321,9 @@ namespace BackEnd.Tests.BridaRoTrading
             Run("positions");
             Place(Eni + " buy market 10");
             Assert.Equal("position " + Eni + " ACC1 qty = 10", Wait("position " + Eni + " ACC1 qty"));
-            Assert.StartsWith("position " + Eni + " ACC1 avgprice = 14.", Wait("position " + Eni + " ACC1 avgprice"));
+            double avg;
+            lock (m_server.Market) avg = m_server.Market.Positions["ACC1|" + Eni].AvgPrice;   // the price the server filled at
+            Assert.Equal(string.Format(CultureInfo.InvariantCulture, "position {0} ACC1 avgprice = {1}", Eni, avg), Wait("position " + Eni + " ACC1 avgprice"));
             Assert.EndsWith(" EUR", Wait("position " + Eni + " ACC1 openpl"));
         }
 
