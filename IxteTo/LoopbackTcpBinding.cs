@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace IxteTo
@@ -50,10 +51,11 @@ namespace IxteTo
             return encoding.CreateMessageEncoderFactory().Encoder;
         }
 
-        // Begin/End pairs run the synchronous call on the thread pool
+        // Begin/End pairs run the synchronous call on a thread of its own (a read or an accept waits for the other side and
+        // would hold a pool thread that the service and the plug-ins need)
         static IAsyncResult Begin<R>(Func<R> call, AsyncCallback callback, object state)
         {
-            Task<R> task = Task.Factory.StartNew(_ => call(), state);
+            Task<R> task = Task.Factory.StartNew(_ => call(), state, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
             if (callback != null)
                 task.ContinueWith(t => callback(t));
             return task;
