@@ -292,6 +292,23 @@ namespace BackEnd.Tests.BridaRoTrading
             Assert.Contains("sell limit 7 limit=101 stop=0 CANCELLED", cancelled);
             Assert.NotEqual("broker=" + id, cancelled.Split(' ').Last());
             Assert.Single(Lines("order " + id + " "), l => l.Contains(" CANCELLED "));   // not the first one's
+            Assert.Empty(Lines("order " + cancelled.Split('=').Last() + " "));   // no state of the new order under its own id
+        }
+
+        [Fact]
+        public void ModifyAndCancelAnswerAtOnceWhileQuotesOfTwoInstrumentsFlow()
+        {
+            Connect();
+            Run("orders");
+            int id = Place(Eni + " sell limit 5 100");
+            Run("subscribe " + Eni);
+            Run("subscribe MTA.IT0000000UCG.UCG");
+            Thread.Sleep(8000);   // ask, bid, last and status line of both, every 200 ms
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            Run("modify " + id + " 7 101");
+            Run("cancel " + id);
+            Assert.Contains("sell limit 7 limit=101 stop=0 CANCELLED", WaitOrder(id, "CANCELLED", 60));
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(2), "modify and cancel took " + watch.Elapsed);
         }
 
         [Fact]
@@ -304,7 +321,9 @@ namespace BackEnd.Tests.BridaRoTrading
             Run("positions");
             Place(Eni + " buy market 10");
             Assert.Equal("position " + Eni + " ACC1 qty = 10", Wait("position " + Eni + " ACC1 qty"));
-            Assert.StartsWith("position " + Eni + " ACC1 avgprice = 14.", Wait("position " + Eni + " ACC1 avgprice"));
+            double avg;
+            lock (m_server.Market) avg = m_server.Market.Positions["ACC1|" + Eni].AvgPrice;   // the price the server filled at
+            Assert.Equal(string.Format(CultureInfo.InvariantCulture, "position {0} ACC1 avgprice = {1}", Eni, avg), Wait("position " + Eni + " ACC1 avgprice"));
             Assert.EndsWith(" EUR", Wait("position " + Eni + " ACC1 openpl"));
         }
 
