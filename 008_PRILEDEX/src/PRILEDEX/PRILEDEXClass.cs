@@ -1799,6 +1799,7 @@ namespace PRILEDEX
 						OnConnectFailed(Reason.ToString());
 					break;
 				default:
+					Disconnect(); // takes off the handlers that Connect added, so that a retry adds them once
 					if (OnConnectFailed != null)
 						OnConnectFailed(Reason.ToString());
 					break;

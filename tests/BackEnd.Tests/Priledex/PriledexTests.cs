@@ -73,7 +73,7 @@ namespace BackEnd.Tests.Priledex
     public class PriledexTests
     {
         [Fact]
-        public void Connect_login_disconnect_and_failed_login()
+        public void Connect_login_disconnect_and_failed_login_then_retry()
         {
             using (var s = new Session("conn"))
             {
@@ -90,6 +90,9 @@ namespace BackEnd.Tests.Priledex
                 Assert.Equal("ok", s.Call("connect conn"));
                 s.Wait("^OnConnectFailed InvalidUserOrPassword");
                 Assert.DoesNotContain("OnConnected", s.Lines());
+                s.Connect(); // the retry with a password reports each event once
+                s.Call("accounts");
+                Assert.Single(s.Lines(), "OnConnected");
             }
         }
 
