@@ -80,7 +80,7 @@ namespace Host
             switch (cmd)
             {
                 case "connect":
-                    Print("Connect -> {0}", api.Connect(args.Length > 3 ? args[2] : "", args.Length > 3 ? UInt16.Parse(args[3]) : (UInt16)0, args[0], args[1]));
+                    Print("Connect -> {0}", api.Connect(args.Length > 3 ? args[2] : "", args.Length > 3 ? UInt16.Parse(args[3]) : (UInt16)0, args[0], args.Length > 1 ? args[1] : ""));
                     return true;
                 case "disconnect":
                     int ok = 0;
