@@ -24,7 +24,7 @@ namespace PowerLanguageExample
     /// <summary>Keeps the study's variables and moves them bar by bar.</summary>
     public class StudyHost : IStudyControl
     {
-        public readonly RingIndexator Indexer;
+        public RingIndexator Indexer;
         public readonly List<IVariablesControl> Variables = new List<IVariablesControl>();
         public readonly List<IFunctionAbstract> Functions = new List<IFunctionAbstract>();
 

@@ -2,6 +2,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using PowerLanguage;
 
 namespace PowerLanguageExample
@@ -55,11 +56,17 @@ namespace PowerLanguageExample
 
             foreach (var input in InputsScaner.Scan(study))
             {
-                if (input.Name == "Length") input.Value = args.Length > 0 ? args[0] : "4";
+                if (input.Name == "Length")
+                {
+                    string length = args.Length > 0 ? args[0] : "4";
+                    try { input.Verify(length); input.Value = length; }
+                    catch (TargetInvocationException e) { Console.WriteLine("input Length = {0} refused: {1}", length, e.InnerException.Message); }
+                }
                 input.Apply();
                 Console.WriteLine("input {0} = {1}", input.Name, input.Value);
             }
 
+            host.Indexer = new RingIndexator(Math.Max(16, study.Length + 1)); // the average a bar ago reaches Length bars back
             host.Initialize();
             var day = new DateTime(2026, 12, 1);
             for (int bar = 0; bar < 20; bar++)
