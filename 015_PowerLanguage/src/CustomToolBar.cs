@@ -228,7 +228,7 @@ namespace PowerLanguage
             {
                 if (m_tb != null)
                 {
-                    on_destroy_control(m_tb.Handle);
+                    on_destroy_control(m_tb.MyHandle);
                     m_tb.Dispose();
                 }
 

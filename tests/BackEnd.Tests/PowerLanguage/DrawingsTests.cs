@@ -105,9 +105,10 @@ namespace BackEnd.Tests.PowerLanguage
         class Bar : CustomToolBar
         {
             public readonly ConcurrentQueue<string> Calls = new ConcurrentQueue<string>();
+            public IntPtr Created, Destroyed;
             public Bar(IntPtr h) : base(h) { start(); }
-            protected override void on_create_control(IntPtr h) { Calls.Enqueue("create"); }
-            protected override void on_destroy_control(IntPtr h) { Calls.Enqueue("destroy"); }
+            protected override void on_create_control(IntPtr h) { Calls.Enqueue("create"); Created = h; }
+            protected override void on_destroy_control(IntPtr h) { Destroyed = h; Calls.Enqueue("destroy"); }
             protected override void hide_control() { Calls.Enqueue("hide"); }
             protected override void show_control() { Calls.Enqueue("show"); }
             protected override void on_dock_changed(DockStyle style, bool before) { }
@@ -133,6 +134,7 @@ namespace BackEnd.Tests.PowerLanguage
             var w = Stopwatch.StartNew();
             while (!tb.Calls.Contains("destroy") && w.ElapsedMilliseconds < 5000) Thread.Sleep(20);
             Assert.Equal(new[] { "create", "hide", "destroy" }, tb.Calls);
+            Assert.Equal(tb.Created, tb.Destroyed); // the host destroys the handle it was given
             Assert.True(tb.Disposed);
             var again = pool.Get(new IntPtr(5));
             Assert.NotSame(tb, again);
