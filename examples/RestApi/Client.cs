@@ -18,6 +18,7 @@ namespace RestApiExample
 	{
 		readonly string url;
 		public int timeout = 10000;
+		public int reading; // requests started whose reads have not ended yet
 		public ErrorCallback error = (code, text) => Console.WriteLine("error " + code + ": " + text);
 
 		public Client(int port)
@@ -47,8 +48,12 @@ namespace RestApiExample
 					s.Write(b, 0, b.Length);
 			}
 			string err = "";
+			Interlocked.Increment(ref reading);
 			if(!st.Start(ar => OnResponse(ar, path.StartsWith("stream/"), done), ref err))
+			{
+				Interlocked.Decrement(ref reading);
 				error(0, err);
+			}
 			return st;
 		}
 
@@ -91,6 +96,7 @@ namespace RestApiExample
 				if(!streamed)
 					done(st.requestData.ToString());
 				st.completed = true;
+				Interlocked.Decrement(ref reading);
 			}
 			catch(Exception e)
 			{
@@ -101,8 +107,9 @@ namespace RestApiExample
 		void Fail(RequestState st, Exception e)
 		{
 			st.completed = true;
-			if(!st.InProcess || (e as WebException)?.Status == WebExceptionStatus.RequestCanceled)
-				return; // stopped
+			Interlocked.Decrement(ref reading);
+			if(st.request == null || (e as WebException)?.Status == WebExceptionStatus.RequestCanceled)
+				return; // stopped: Stop lets go of the request
 			HttpWebResponse r = (e as WebException)?.Response as HttpWebResponse;
 			error(r == null ? 0 : (int)r.StatusCode, r == null ? e.Message : new StreamReader(r.GetResponseStream()).ReadToEnd());
 		}

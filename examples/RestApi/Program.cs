@@ -59,6 +59,8 @@ namespace RestApiExample
 			Thread.Sleep(1500);
 			stream.Stop();
 			events.Stop();
+			while(c.reading > 0)
+				Thread.Sleep(20); // the stopped streams' reads end before the runtime does
 			return 0;
 		}
 	}

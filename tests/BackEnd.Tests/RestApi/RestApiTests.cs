@@ -74,6 +74,19 @@ namespace BackEnd.Tests.RestApi
 		}
 
 		[Fact]
+		public void OnlyAStoppedRequestEndsSilently()
+		{
+			client.timeout = 0; // the request times out within Start, before it is marked in process
+			Assert.True(client.Start(new RequestState(), "accounts", s => { }).IsCompleted());
+			client.timeout = 10000;
+			RatesRequestState stream = client.Prices("EUR_USD", true, l => { }, h => { });
+			Until(() => stream.response != null);
+			stream.Stop();
+			Until(() => client.reading == 0); // the stopped stream's read has ended
+			Assert.Equal("0 The operation has timed out.", errors.Single());
+		}
+
+		[Fact]
 		public void AccountDetailsAggregateThreeSubRequests()
 		{
 			Place(1000, "buy");
