@@ -73,7 +73,7 @@ namespace Host
                 ((Button)Find(dlg, "button_ok")).PerformClick();
             };
             Print("elsavia ready: settings <port> [<account> <password> [<smtpport> <stall seconds>]] | dialog ok [<port> [<smtpport> <stall seconds>]]|cancel | properties | connect | disconnect <1|2> | reconnect <1|2> | " +
-                "history <id> <symbol> <category> tick|minute|day <from> <to> [<exchange>] | rt <id> <symbol> <category> tick|minute [trade|bid|ask] [<exchange>] | " +
+                "history <id> <symbol> <category> tick|minute|day <from> <to> [<exchange>] | rt <id> <symbol> <category> tick|minute [trade|bid|ask] [<exchange> [<end>]] | " +
                 "stop <id> | statusline <id> <symbol> <category> [<exchange>] | dom <id> <symbol> <category> [<exchange>] | lookup <id> <symbol> <category> | " +
                 "session <HH:mm-HH:mm[,HH:mm-HH:mm...]|default>   (categories: stock index future option; exchanges: TAISE TAIFEX (connection 1), others (connection 2))");
         }
@@ -114,12 +114,13 @@ namespace Host
             return cat == SymbolCategory.eSC_STOCK || cat == SymbolCategory.eSC_INDEX ? "TAISE" : "TAIFEX";
         }
 
-        /// <summary>Sessions: the typed daily one, else Monday-Friday 08:45-13:45 (TAIFEX), 09:00-13:30 (TAISE), all day (others).</summary>
+        /// <summary>Sessions: the typed daily one, else Monday-Friday 08:45-13:45 (TAIFEX), 09:00-13:30 (TAISE), and for the
+        /// others (the US futures exchanges COMEX, NYMEX, CME: 17:00-16:00 Chicago standard time) 07:00 to 06:00 the next day.</summary>
         string Sessions(string exchange)
         {
             if (sessions != null)
                 return sessions;
-            int open = exchange == "TAIFEX" ? 525 : exchange == "TAISE" ? 540 : 0, close = exchange == "TAIFEX" ? 825 : exchange == "TAISE" ? 810 : 1440;
+            int open = exchange == "TAIFEX" ? 525 : exchange == "TAISE" ? 540 : 420, close = exchange == "TAIFEX" ? 825 : exchange == "TAISE" ? 810 : 1440 + 360;
             return Daily(Enumerable.Range(1, 5), new[] { open, close });
         }
 
@@ -204,7 +205,10 @@ namespace Host
                     resolutions[id] = args[3] == "tick" ? Resolution.eR_TICK : Resolution.eR_MINUTE;
                     Field field = args.Length > 4 && args[4] == "bid" ? Field.eF_BID : args.Length > 4 && args[4] == "ask" ? Field.eF_ASK : Field.eF_TRADE;
                     IxteTo.Utils.DateTime2JulianDate(DateTime.UtcNow.AddTicks(-(DateTime.UtcNow.Ticks % TimeSpan.TicksPerMinute)), out d1, out t1);
-                    IxteTo.Utils.DateTime2JulianDate(DateTime.UtcNow.AddYears(1), out d2, out t2);
+                    if (args.Length > 6)
+                        Julian(args[6], out d2, out t2);
+                    else
+                        IxteTo.Utils.DateTime2JulianDate(DateTime.UtcNow.AddYears(1), out d2, out t2);
                     Feed.AdviseTransaction(id, 0, 0, args[1], "", (int)cat, 1, (int)resolutions[id], (int)field, 0, exch,
                         d1, t1, d2, t2, Sessions(exch), TimeZone, TimeZone);
                     return true;

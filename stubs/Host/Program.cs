@@ -53,11 +53,12 @@ namespace Host
             return 0;
         }
 
-        // on the box's own thread (Mono's WinForms timers fire only on the thread that made them)
+        // on the box's own thread (Mono's WinForms timers fire only on the thread that made them); the newest box first,
+        // since a box shown while another is open runs inside that one's modal loop, which ends only after it
         static void AnswerMessageBox(object state)
         {
             Form box = null;
-            try { box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm"); }
+            try { box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm"); }
             catch (InvalidOperationException) { }
             if (box == null || box == answered)
                 return;

@@ -158,6 +158,8 @@ namespace BackEnd.Tests.ElsaVia
             Wait("^log: 行情斷線：寄送Email至 alert@127.0.0.1發送簡訊至 0900000000 $");
             Thread.Sleep(1000);
             Assert.Empty(_mps.Describe());
+            Run("quit");
+            Assert.True(_host.WaitForExit(10000), "the host ends once both log-off boxes are answered");
         }
     }
 }

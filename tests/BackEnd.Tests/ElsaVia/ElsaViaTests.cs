@@ -120,6 +120,15 @@ namespace BackEnd.Tests.ElsaVia
         }
 
         [Fact]
+        public void DayHistoryOfConnection2WithTheDefaultSessions()
+        {
+            // CME trades 07:00 to 06:00 the next day, Monday to Friday: a bar for each close, Tuesday to Saturday
+            DateTime day = DateTime.UtcNow.AddHours(8).Date;
+            Run("history 4 ES1 future day " + Exch(day.AddDays(-10)) + " " + Exch(day.AddDays(-1).AddHours(12)) + " CME");
+            Assert.InRange(int.Parse(Expect("SE_DATACHG 4 ", 30000).Split(' ')[2]), 6, 8);
+        }
+
+        [Fact]
         public void RealTimeTradeBidAndMinutesUntilUnadvised()
         {
             DateTime now = DateTime.UtcNow.AddHours(8);
@@ -160,6 +169,17 @@ namespace BackEnd.Tests.ElsaVia
             Run("session " + open.ToString("HH:mm", Inv) + "-" + open.AddHours(1).ToString("HH:mm", Inv));
             Run("rt 1 GC1 future tick trade CME");
             Assert.Contains(" at " + open.AddMinutes(-5).ToString("yyyy/M/d HH:mm:00", Inv) + ",", Expect("log: Connection 2, Estimate Close Session..."));
+        }
+
+        [Fact]
+        public void RealTimeEndingInTheSessionCompletesAfterItCloses()
+        {
+            // the next session opens 5 minutes after the close, so the transaction ends at the close
+            DateTime now = DateTime.UtcNow.AddHours(8), close = now.AddSeconds(122).AddTicks(-(now.AddSeconds(122).Ticks % TimeSpan.TicksPerMinute));
+            Run("session " + now.AddMinutes(-5).ToString("HH:mm", Inv) + "-" + close.ToString("HH:mm", Inv) + "," +
+                close.AddMinutes(5).ToString("HH:mm", Inv) + "-" + close.AddMinutes(10).ToString("HH:mm", Inv));
+            Run("rt 1 GC1 future tick trade CME " + Exch(close));
+            Expect("SE_COMPLETE 1", 130000);
         }
     }
 }
