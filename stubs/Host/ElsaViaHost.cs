@@ -184,6 +184,9 @@ namespace Host
                     else
                     {
                         var hm = args[0].Split('-', ',').Select(x => (int)TimeSpan.Parse(x, Inv).TotalMinutes).ToArray();
+                        for (int i = 1; i < hm.Length; i += 2)
+                            if (hm[i] <= hm[i - 1])
+                                hm[i] += 1440; // closes the next day
                         sessions = Daily(Enumerable.Range(0, 7), hm);
                     }
                     Print("sessions: {0}", sessions ?? "default");
