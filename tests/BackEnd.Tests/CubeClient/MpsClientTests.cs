@@ -183,7 +183,7 @@ namespace BackEnd.Tests.CubeClient
             c.Publish("BIG", 9, big);
             Assert.Equal(big, Take(got).DataString);
 
-            var day = DateTime.UtcNow.AddHours(8).AddHours(-1);
+            var day = DateTime.UtcNow.AddHours(8).Date.AddDays(-1).AddHours(12); // a window inside one day: yesterday from noon
             var ticks = c.Request("Quot:poop", 1, "901=R\t011=GC1\t905=T\t400\t401\t405\t409\t410\t407\t408\t902="
                 + day.ToString("yyyy/MM/dd HH:mm:ss") + "-" + day.AddMinutes(30).ToString("HH:mm:ss") + "\t", 5000);
             var lines = ticks.DataString.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);

@@ -174,9 +174,17 @@ namespace BackEnd.Tests.ElsaVia
         [Fact]
         public void RealTimeEndingInTheSessionCompletesAfterItCloses()
         {
-            // the next session opens 5 minutes after the close, so the transaction ends at the close
-            DateTime now = DateTime.UtcNow.AddHours(8), close = now.AddSeconds(122).AddTicks(-(now.AddSeconds(122).Ticks % TimeSpan.TicksPerMinute));
-            Run("session " + now.AddMinutes(-5).ToString("HH:mm", Inv) + "-" + close.ToString("HH:mm", Inv) + "," +
+            // the next session opens 5 minutes after the close, so the transaction ends at the close; the sessions and the end
+            // stay inside one day (from about 23:48 the test waits for midnight)
+            DateTime now = DateTime.UtcNow.AddHours(8);
+            if (now.AddSeconds(122 + 600).Date != now.Date)
+            {
+                Thread.Sleep(now.Date.AddDays(1).AddSeconds(1) - now);
+                now = DateTime.UtcNow.AddHours(8);
+            }
+            DateTime open = now.AddMinutes(-5).Date == now.Date ? now.AddMinutes(-5) : now.Date,
+                close = now.AddSeconds(122).AddTicks(-(now.AddSeconds(122).Ticks % TimeSpan.TicksPerMinute));
+            Run("session " + open.ToString("HH:mm", Inv) + "-" + close.ToString("HH:mm", Inv) + "," +
                 close.AddMinutes(5).ToString("HH:mm", Inv) + "-" + close.AddMinutes(10).ToString("HH:mm", Inv));
             Run("rt 1 GC1 future tick trade CME " + Exch(close));
             Expect("SE_COMPLETE 1", 130000);
