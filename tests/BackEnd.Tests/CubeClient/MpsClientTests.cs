@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -185,7 +186,7 @@ namespace BackEnd.Tests.CubeClient
 
             var day = DateTime.UtcNow.AddHours(8).Date.AddDays(-1).AddHours(12); // a window inside one day: yesterday from noon
             var ticks = c.Request("Quot:poop", 1, "901=R\t011=GC1\t905=T\t400\t401\t405\t409\t410\t407\t408\t902="
-                + day.ToString("yyyy/MM/dd HH:mm:ss") + "-" + day.AddMinutes(30).ToString("HH:mm:ss") + "\t", 5000);
+                + day.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture) + "-" + day.AddMinutes(30).ToString("HH:mm:ss", CultureInfo.InvariantCulture) + "\t", 5000);
             var lines = ticks.DataString.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             Assert.True(ticks.Data.Length > 2048);
             Assert.InRange(lines.Length, 899, 901);
