@@ -65,7 +65,7 @@ namespace BackEnd.Tests.MCTP
                         Match m = Regex.Match(l, pattern);
                         if (m.Success) return m;
                     }
-                Assert.True(DateTime.UtcNow < end, "no line matching " + pattern + " in:\n" + string.Join("\n", lines));
+                Assert.True(DateTime.UtcNow < end, "no line matching " + pattern + " in:\n" + Text(0));
             }
         }
 
