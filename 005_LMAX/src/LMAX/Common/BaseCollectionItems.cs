@@ -351,6 +351,7 @@ namespace LMAX.Common
 
             void check_for_flush()
             {
+                lock (m_master) // the collection's lock first, as in _changed_impl
                 lock (this)
                 {
                     if (m_items.Count == 0) return;
