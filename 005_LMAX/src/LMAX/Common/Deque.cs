@@ -154,6 +154,10 @@ namespace LMAX.Common
         {
             var lst = get_list(ref index);
             lst.RemoveAt(index);
+            if (0 == lst.Count)
+            {
+                m_data.Remove(lst);
+            }
             --m_size;
         }
 
