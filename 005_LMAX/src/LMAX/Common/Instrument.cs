@@ -48,7 +48,9 @@ namespace LMAX.Common
             var increment = _init.OrderBook.PriceIncrement;
             var Log10 = Math.Log10((double)increment);
             price_scale = (decimal)Math.Pow(10, (int)Math.Floor(Log10));
-            min_move = (int)((decimal)Math.Pow(10, Log10) / price_scale);
+            while (increment % price_scale != 0)
+                price_scale /= 10;
+            min_move = (int)(increment / price_scale);
             root = _init.Underlying.Symbol;
             currency = _init.Contract.Currency;
             expiry = _init.Calendar.ExpiryTime;
@@ -234,7 +236,7 @@ namespace LMAX.Common
         public Instrument Clone()
         {
             return new Instrument(id, name, root, currency, asset_class,
-                min_move, lot_size, price_scale, big_point_value, expiry, sessions.Clone(), exchange);
+                min_move, lot_size, price_scale, big_point_value, expiry, sessions == null ? null : sessions.Clone(), exchange);
         }
 
         #endregion
