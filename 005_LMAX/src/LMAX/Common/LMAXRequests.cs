@@ -23,7 +23,7 @@ namespace LMAX.Common
 
         public DomRequest Clone()
         {
-            return new DomRequest(this.Instrument);
+            return (DomRequest)this.MemberwiseClone();
         }
 
         public override string ToString()
@@ -94,7 +94,7 @@ namespace LMAX.Common
 
         public new RTDataRequest Clone()
         {
-            return new RTDataRequest(this.Instrument, Field);
+            return (RTDataRequest)this.MemberwiseClone();
         }
 
         public override string ToString()
