@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Com.Lmax.Api.OrderBook;
 using ProtoBuf;
 using IxteTo.ActiveObject;
@@ -18,7 +19,9 @@ namespace LMAX.Common
             if (ReferenceEquals(null, other)) return false;
             if (ReferenceEquals(this, other)) return true;
             return Open.Equals(other.Open) && Close.Equals(other.Close) &&
-                   Equals(TradingDays, other.TradingDays) && string.Equals(TimeZone, other.TimeZone);
+                   (ReferenceEquals(TradingDays, other.TradingDays) ||
+                    (TradingDays != null && other.TradingDays != null && TradingDays.SequenceEqual(other.TradingDays))) &&
+                   string.Equals(TimeZone, other.TimeZone);
         }
 
         public override bool Equals(object obj)
@@ -34,7 +37,7 @@ namespace LMAX.Common
             {
                 int hashCode = Open.GetHashCode();
                 hashCode = (hashCode*397) ^ Close.GetHashCode();
-                hashCode = (hashCode*397) ^ (TradingDays != null ? TradingDays.GetHashCode() : 0);
+                hashCode = (hashCode*397) ^ (TradingDays != null ? TradingDays.Aggregate(0, (h, d) => (h*31) ^ (int) d) : 0);
                 hashCode = (hashCode*397) ^ (TimeZone != null ? TimeZone.GetHashCode() : 0);
                 return hashCode;
             }
@@ -150,7 +153,8 @@ namespace LMAX.Common
 
         public override string ToString()
         {
-            return string.Format("Open: {0}, Close: {1}, TradingDays: {2}", Open, Close, TradingDays);
+            return string.Format("Open: {0}, Close: {1}, TradingDays: {2}", Open, Close,
+                                 TradingDays != null ? string.Join(", ", TradingDays.Select(d => d.ToString()).ToArray()) : null);
         }
     } // class Sessions
 }
