@@ -411,7 +411,8 @@ namespace LMAX.Common
             var waitForFinish = new AutoResetEvent(false);
             timer.Dispose(waitForFinish);
 
-            waitForFinish.WaitOne(_timeout, false);
+            if (waitForFinish.WaitOne(_timeout, false))
+                waitForFinish.Close(); // not after a timeout: the timer signals it when its callback ends
         }
         public static void Dispose(this Timer timer)
         {
