@@ -459,17 +459,17 @@ namespace Fenvivia
         {
             try
             {
+                this.labMainVer.Text = this.labOrderVer.Text = this.labDatafeedVer.Text = "";
                 this.labOrderVer.Text = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion.ToString();
-                string str = Registry.CurrentUser.OpenSubKey("SOFTWARE").OpenSubKey("IxteTo").OpenSubKey("TallaLio MultiCharts64").GetValue("RootDirectory", @"C:\Program Files\IxteTo\TallaLio MultiCharts64").ToString();
-                FileVersionInfo.GetVersionInfo(str + @"TallaLio MultiCharts64.exe");
-                FileVersionInfo.GetVersionInfo(str + @"Datafeeds\Fenvivia\kwTallaLio64.dll");
+                string str = @"C:\Program Files\IxteTo\TallaLio MultiCharts64";
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\IxteTo\TallaLio MultiCharts64"))
+                    if (key != null) str = key.GetValue("RootDirectory", str).ToString();
+                this.labMainVer.Text = FileVersionInfo.GetVersionInfo(Path.Combine(str, @"TallaLio MultiCharts64.exe")).FileVersion;
+                this.labDatafeedVer.Text = FileVersionInfo.GetVersionInfo(Path.Combine(str, @"Datafeeds\Fenvivia\kwTallaLio64.dll")).FileVersion;
             }
             catch (Exception exception)
             {
                 this.bl.WriteToLog("本機元件資訊取得失敗:" + exception.Message);
-                this.labMainVer.Text = "";
-                this.labOrderVer.Text = "";
-                this.labDatafeedVer.Text = "";
             }
             this.bl.WriteToLog("主程式:" + this.labMainVer.Text + " 行情元件:" + this.labDatafeedVer.Text + " 下單元件:" + this.labOrderVer.Text);
             this.pnlTest.BackgroundImage = MCTP.TallaLio.Properties.Resources.pnlTest_BackgroundImage;
