@@ -97,7 +97,15 @@ namespace Fenvivia
         private string _localVer;
         private string _serverVer;
         private int _compareResult;//0 一樣新,1本機比較新,-1 server比較新
-        string MCPath = Registry.CurrentUser.OpenSubKey("SOFTWARE").OpenSubKey("IxteTo").OpenSubKey("TallaLio MultiCharts").GetValue("RootDirectory", @"C:\Program Files\IxteTo\TallaLio MultiCharts\").ToString();
+        string MCPath = ReadMCPath();
+        private static string ReadMCPath()
+        {
+            const string defaultPath = @"C:\Program Files\IxteTo\TallaLio MultiCharts\";
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\IxteTo\TallaLio MultiCharts"))
+            {
+                return key == null ? defaultPath : key.GetValue("RootDirectory", defaultPath).ToString();
+            }
+        }
         int Updatastate_ = 0;
         public string LocalVer
         {
@@ -174,7 +182,8 @@ namespace Fenvivia
                 else
                 {
                     this._serverVer = vString[1].Trim();
-                    int.TryParse(vString[2].Trim(), out Updatastate_);
+                    if (vString.Length > 2)
+                        int.TryParse(vString[2].Trim(), out Updatastate_);
                 }
 
                 if (!string.IsNullOrEmpty(vString[0]))
