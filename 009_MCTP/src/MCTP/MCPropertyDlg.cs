@@ -100,9 +100,11 @@ namespace MCTP
             dlg.CreateControl();
             if (!dlg.Execute(ParentHWND, Plugin_, Host.TraderAdditionalParams as Fenvivia.TraderAdditionalParams, CommonRegKey_, false))
             {
+                dlg.Dispose();
                 return false;
             }
             Host.TraderAdditionalParams = dlg.TraderAdditionalParams;
+            dlg.Dispose();
             return true;
         }
         #endregion
