@@ -36,7 +36,7 @@ namespace MCTP
         public bool isNeedModify = false;
        
         public MTPA_ModifiableOrderFields ModifyFields;
-        public double Price { get { return SOrder3.Category == MTPA_OrdrCtgry.Stop ? SOrder3.LimitPrice : SOrder3.StopPrice; } }
+        public double Price { get { return SOrder3.Category == MTPA_OrdrCtgry.Stop || SOrder3.Category == MTPA_OrdrCtgry.StopLimit ? SOrder3.StopPrice : SOrder3.LimitPrice; } }
 
         public double Price2 { get { return SOrder3.Category == MTPA_OrdrCtgry.StopLimit ? SOrder3.LimitPrice :0; } }
         public int Qty { get { return SOrder3.Quantity; } }
