@@ -91,11 +91,13 @@ namespace ElsaVia
             try
             {
                 RegistryKey localmachine = Registry.CurrentUser;
-                RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true);
-                RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                if (regkey.GetValue("Version") is object && ParseUtils.Toint(regkey.GetValue("Version").ToString()) >= versionno)
-                    return true;
-                return false;
+                using (RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true))
+                using (RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                {
+                    if (regkey.GetValue("Version") is object && ParseUtils.Toint(regkey.GetValue("Version").ToString()) >= versionno)
+                        return true;
+                    return false;
+                }
             }
             catch
             {
@@ -119,18 +121,19 @@ namespace ElsaVia
                 byte[] byteDate = System.Text.Encoding.Default.GetBytes(date);
 
                 RegistryKey localmachine = Registry.CurrentUser;
-                RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true);
-                RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree);
-
-                regkey.SetValue("Account", encrypt(byteAccount, encryptKey[0]), RegistryValueKind.Binary);
-                regkey.SetValue("Password", encrypt(bytePassword, encryptKey[0]), RegistryValueKind.Binary);
-                regkey.SetValue("LastLogonDate", encrypt(byteDate, encryptKey[0]), RegistryValueKind.Binary);
-                if (encryptKey.Length > 1)
-                    regkey.SetValue("CAPITALfutures", encrypt(byteDate, encryptKey[1]), RegistryValueKind.Binary);
-                if (encryptKey.Length > 2)
-                    regkey.SetValue("YUANTAfutures", encrypt(byteDate, encryptKey[2]), RegistryValueKind.Binary);
-                if (encryptKey.Length > 3)
-                    regkey.SetValue("KGIfutures", encrypt(byteDate, encryptKey[3]), RegistryValueKind.Binary);
+                using (RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true))
+                using (RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                {
+                    regkey.SetValue("Account", encrypt(byteAccount, encryptKey[0]), RegistryValueKind.Binary);
+                    regkey.SetValue("Password", encrypt(bytePassword, encryptKey[0]), RegistryValueKind.Binary);
+                    regkey.SetValue("LastLogonDate", encrypt(byteDate, encryptKey[0]), RegistryValueKind.Binary);
+                    if (encryptKey.Length > 1)
+                        regkey.SetValue("CAPITALfutures", encrypt(byteDate, encryptKey[1]), RegistryValueKind.Binary);
+                    if (encryptKey.Length > 2)
+                        regkey.SetValue("YUANTAfutures", encrypt(byteDate, encryptKey[2]), RegistryValueKind.Binary);
+                    if (encryptKey.Length > 3)
+                        regkey.SetValue("KGIfutures", encrypt(byteDate, encryptKey[3]), RegistryValueKind.Binary);
+                }
             }
             catch (System.Exception ex)
             {
@@ -152,11 +155,12 @@ namespace ElsaVia
                 byte[] bytePassword = System.Text.Encoding.Default.GetBytes(password);
 
                 RegistryKey localmachine = Registry.CurrentUser;
-                RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true);
-                RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree);
-
-                regkey.SetValue("Account", encrypt(byteAccount, encryptKey[0]), RegistryValueKind.Binary);
-                regkey.SetValue("Password", encrypt(bytePassword, encryptKey[0]), RegistryValueKind.Binary);
+                using (RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true))
+                using (RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                {
+                    regkey.SetValue("Account", encrypt(byteAccount, encryptKey[0]), RegistryValueKind.Binary);
+                    regkey.SetValue("Password", encrypt(bytePassword, encryptKey[0]), RegistryValueKind.Binary);
+                }
             }
             catch (System.Exception ex)
             {
@@ -174,27 +178,28 @@ namespace ElsaVia
             string path = _path;
 
             RegistryKey localmachine = Registry.CurrentUser;
-            RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true);
-            RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            using (RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true))
+            using (RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree))
+            {
+                string strValue = "";
+                if (_type == "TW" && regkey.GetValue("TW") is object)
+                {
+                    strValue = regkey.GetValue("TW").ToString();
+                }
+                else if (_type == "PATS" && regkey.GetValue("PATS") is object)
+                {
+                    strValue = regkey.GetValue("PATS").ToString();
+                }
 
-            string strValue = "";
-            if (_type == "TW" && regkey.GetValue("TW") is object)
-            {
-                strValue = regkey.GetValue("TW").ToString();
+                if (strValue == "")
+                {
+                    if (_type == "TW")
+                        regkey.SetValue("TW", strValue, RegistryValueKind.String);
+                    if (_type == "PATS")
+                        regkey.SetValue("PATS", strValue, RegistryValueKind.String);
+                }
+                return strValue;
             }
-            else if (_type == "PATS" && regkey.GetValue("PATS") is object)
-            {
-                strValue = regkey.GetValue("PATS").ToString();
-            }
-
-            if (strValue == "")
-            {
-                if (_type == "TW")
-                    regkey.SetValue("TW", strValue, RegistryValueKind.String);
-                if (_type == "PATS")
-                    regkey.SetValue("PATS", strValue, RegistryValueKind.String);
-            }
-            return strValue;
         }
 
         /// <summary>
@@ -210,34 +215,35 @@ namespace ElsaVia
             string[] encryptKey = key.Split(',');
 
             RegistryKey localmachine = Registry.CurrentUser;
-            RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true);
-            RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree);
-
-            byte[] bytes = regkey.GetValue("Account", "", RegistryValueOptions.None) as byte[];
-            if (bytes is null)
-                account = "No Data";
-            else
+            using (RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true))
+            using (RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree))
             {
-                byte[] byteAccount = decrypt(bytes, encryptKey[0]);
-                account = System.Text.Encoding.Default.GetString(byteAccount, 0, byteAccount.Length);
-            }
+                byte[] bytes = regkey.GetValue("Account", "", RegistryValueOptions.None) as byte[];
+                if (bytes is null)
+                    account = "No Data";
+                else
+                {
+                    byte[] byteAccount = decrypt(bytes, encryptKey[0]);
+                    account = System.Text.Encoding.Default.GetString(byteAccount, 0, byteAccount.Length);
+                }
 
-            byte[] byte_arrPassword = regkey.GetValue("Password", "", RegistryValueOptions.None) as byte[];
-            if (byte_arrPassword is null)
-                password = "No Data";
-            else
-            {
-                byte[] bytePassword = decrypt(byte_arrPassword, encryptKey[0]);
-                password = System.Text.Encoding.Default.GetString(bytePassword, 0, bytePassword.Length);
-            }
+                byte[] byte_arrPassword = regkey.GetValue("Password", "", RegistryValueOptions.None) as byte[];
+                if (byte_arrPassword is null)
+                    password = "No Data";
+                else
+                {
+                    byte[] bytePassword = decrypt(byte_arrPassword, encryptKey[0]);
+                    password = System.Text.Encoding.Default.GetString(bytePassword, 0, bytePassword.Length);
+                }
 
-            byte[] byte_arrDate = regkey.GetValue("LastLogonDate", "", RegistryValueOptions.None) as byte[];
-            if (byte_arrDate is null)
-                date = "No Data";
-            else
-            {
-                byte[] byteDate = decrypt(byte_arrDate, encryptKey[0]);
-                date = System.Text.Encoding.Default.GetString(byteDate, 0, byteDate.Length);
+                byte[] byte_arrDate = regkey.GetValue("LastLogonDate", "", RegistryValueOptions.None) as byte[];
+                if (byte_arrDate is null)
+                    date = "No Data";
+                else
+                {
+                    byte[] byteDate = decrypt(byte_arrDate, encryptKey[0]);
+                    date = System.Text.Encoding.Default.GetString(byteDate, 0, byteDate.Length);
+                }
             }
         }
 
@@ -253,25 +259,26 @@ namespace ElsaVia
             string[] encryptKey = key.Split(',');
 
             RegistryKey localmachine = Registry.CurrentUser;
-            RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true);
-            RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree);
-
-            byte[] bytes = regkey.GetValue("Account", "", RegistryValueOptions.None) as byte[];
-            if (bytes is null)
-                account = "No Data";
-            else
+            using (RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true))
+            using (RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree))
             {
-                byte[] byteAccount = decrypt(bytes, encryptKey[0]);
-                account = System.Text.Encoding.Default.GetString(byteAccount, 0, byteAccount.Length);
-            }
+                byte[] bytes = regkey.GetValue("Account", "", RegistryValueOptions.None) as byte[];
+                if (bytes is null)
+                    account = "No Data";
+                else
+                {
+                    byte[] byteAccount = decrypt(bytes, encryptKey[0]);
+                    account = System.Text.Encoding.Default.GetString(byteAccount, 0, byteAccount.Length);
+                }
 
-            byte[] byte_arrPassword = regkey.GetValue("Password", "", RegistryValueOptions.None) as byte[];
-            if (byte_arrPassword is null)
-                password = "No Data";
-            else
-            {
-                byte[] bytePassword = decrypt(byte_arrPassword, encryptKey[0]);
-                password = System.Text.Encoding.Default.GetString(bytePassword, 0, bytePassword.Length);
+                byte[] byte_arrPassword = regkey.GetValue("Password", "", RegistryValueOptions.None) as byte[];
+                if (byte_arrPassword is null)
+                    password = "No Data";
+                else
+                {
+                    byte[] bytePassword = decrypt(byte_arrPassword, encryptKey[0]);
+                    password = System.Text.Encoding.Default.GetString(bytePassword, 0, bytePassword.Length);
+                }
             }
         }
 
@@ -286,34 +293,35 @@ namespace ElsaVia
         public static void GetAccountInfoFromRegCAPITALfutures(string path, string key, out string account, out string password, out string date)
         {
             RegistryKey localmachine = Registry.CurrentUser;
-            RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true);
-            RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree);
-
-            byte[] bytes = regkey.GetValue("Account", "", RegistryValueOptions.None) as byte[];
-            if (bytes is null)
-                account = "No Data";
-            else
+            using (RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true))
+            using (RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree))
             {
-                byte[] byteAccount = decrypt(bytes, key.Substring(0, 11));
-                account = System.Text.Encoding.Default.GetString(byteAccount, 0, byteAccount.Length);
-            }
+                byte[] bytes = regkey.GetValue("Account", "", RegistryValueOptions.None) as byte[];
+                if (bytes is null)
+                    account = "No Data";
+                else
+                {
+                    byte[] byteAccount = decrypt(bytes, key.Substring(0, 11));
+                    account = System.Text.Encoding.Default.GetString(byteAccount, 0, byteAccount.Length);
+                }
 
-            byte[] byte_arrPassword = regkey.GetValue("Password", "", RegistryValueOptions.None) as byte[];
-            if (byte_arrPassword is null)
-                password = "No Data";
-            else
-            {
-                byte[] bytePassword = decrypt(byte_arrPassword, key.Substring(0, 11));
-                password = System.Text.Encoding.Default.GetString(bytePassword, 0, bytePassword.Length);
-            }
+                byte[] byte_arrPassword = regkey.GetValue("Password", "", RegistryValueOptions.None) as byte[];
+                if (byte_arrPassword is null)
+                    password = "No Data";
+                else
+                {
+                    byte[] bytePassword = decrypt(byte_arrPassword, key.Substring(0, 11));
+                    password = System.Text.Encoding.Default.GetString(bytePassword, 0, bytePassword.Length);
+                }
 
-            byte[] byte_arrDate = regkey.GetValue("CAPITALfutures", "", RegistryValueOptions.None) as byte[];
-            if (byte_arrDate is null)
-                date = "No Data";
-            else
-            {
-                byte[] byteDate = decrypt(byte_arrDate, key.Substring(11, 10));
-                date = System.Text.Encoding.Default.GetString(byteDate, 0, byteDate.Length);
+                byte[] byte_arrDate = regkey.GetValue("CAPITALfutures", "", RegistryValueOptions.None) as byte[];
+                if (byte_arrDate is null)
+                    date = "No Data";
+                else
+                {
+                    byte[] byteDate = decrypt(byte_arrDate, key.Substring(11, 10));
+                    date = System.Text.Encoding.Default.GetString(byteDate, 0, byteDate.Length);
+                }
             }
         }
 
@@ -328,34 +336,35 @@ namespace ElsaVia
         public static void GetAccountInfoFromRegYUANTAfutures(string path, string key, out string account, out string password, out string date)
         {
             RegistryKey localmachine = Registry.CurrentUser;
-            RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true);
-            RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree);
-
-            byte[] bytes = regkey.GetValue("Account", "", RegistryValueOptions.None) as byte[];
-            if (bytes is null)
-                account = "No Data";
-            else
+            using (RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true))
+            using (RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree))
             {
-                byte[] byteAccount = decrypt(bytes, key.Substring(0, 11));
-                account = System.Text.Encoding.Default.GetString(byteAccount, 0, byteAccount.Length);
-            }
+                byte[] bytes = regkey.GetValue("Account", "", RegistryValueOptions.None) as byte[];
+                if (bytes is null)
+                    account = "No Data";
+                else
+                {
+                    byte[] byteAccount = decrypt(bytes, key.Substring(0, 11));
+                    account = System.Text.Encoding.Default.GetString(byteAccount, 0, byteAccount.Length);
+                }
 
-            byte[] byte_arrPassword = regkey.GetValue("Password", "", RegistryValueOptions.None) as byte[];
-            if (byte_arrPassword is null)
-                password = "No Data";
-            else
-            {
-                byte[] bytePassword = decrypt(byte_arrPassword, key.Substring(0, 11));
-                password = System.Text.Encoding.Default.GetString(bytePassword, 0, bytePassword.Length);
-            }
+                byte[] byte_arrPassword = regkey.GetValue("Password", "", RegistryValueOptions.None) as byte[];
+                if (byte_arrPassword is null)
+                    password = "No Data";
+                else
+                {
+                    byte[] bytePassword = decrypt(byte_arrPassword, key.Substring(0, 11));
+                    password = System.Text.Encoding.Default.GetString(bytePassword, 0, bytePassword.Length);
+                }
 
-            byte[] byte_arrDate = regkey.GetValue("YUANTAfutures", "", RegistryValueOptions.None) as byte[];
-            if (byte_arrDate is null)
-                date = "No Data";
-            else
-            {
-                byte[] byteDate = decrypt(byte_arrDate, key.Substring(21, 10));
-                date = System.Text.Encoding.Default.GetString(byteDate, 0, byteDate.Length);
+                byte[] byte_arrDate = regkey.GetValue("YUANTAfutures", "", RegistryValueOptions.None) as byte[];
+                if (byte_arrDate is null)
+                    date = "No Data";
+                else
+                {
+                    byte[] byteDate = decrypt(byte_arrDate, key.Substring(21, 10));
+                    date = System.Text.Encoding.Default.GetString(byteDate, 0, byteDate.Length);
+                }
             }
         }
 
@@ -370,34 +379,35 @@ namespace ElsaVia
         public static void GetAccountInfoFromRegKGIfutures(string path, string key, out string account, out string password, out string date)
         {
             RegistryKey localmachine = Registry.CurrentUser;
-            RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true);
-            RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree);
-
-            byte[] bytes = regkey.GetValue("Account", "", RegistryValueOptions.None) as byte[];
-            if (bytes is null)
-                account = "No Data";
-            else
+            using (RegistryKey software = localmachine.OpenSubKey("SOFTWARE", true))
+            using (RegistryKey regkey = software.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree))
             {
-                byte[] byteAccount = decrypt(bytes, key.Substring(0, 11));
-                account = System.Text.Encoding.Default.GetString(byteAccount, 0, byteAccount.Length);
-            }
+                byte[] bytes = regkey.GetValue("Account", "", RegistryValueOptions.None) as byte[];
+                if (bytes is null)
+                    account = "No Data";
+                else
+                {
+                    byte[] byteAccount = decrypt(bytes, key.Substring(0, 11));
+                    account = System.Text.Encoding.Default.GetString(byteAccount, 0, byteAccount.Length);
+                }
 
-            byte[] byte_arrPassword = regkey.GetValue("Password", "", RegistryValueOptions.None) as byte[];
-            if (byte_arrPassword is null)
-                password = "No Data";
-            else
-            {
-                byte[] bytePassword = decrypt(byte_arrPassword, key.Substring(0, 11));
-                password = System.Text.Encoding.Default.GetString(bytePassword, 0, bytePassword.Length);
-            }
+                byte[] byte_arrPassword = regkey.GetValue("Password", "", RegistryValueOptions.None) as byte[];
+                if (byte_arrPassword is null)
+                    password = "No Data";
+                else
+                {
+                    byte[] bytePassword = decrypt(byte_arrPassword, key.Substring(0, 11));
+                    password = System.Text.Encoding.Default.GetString(bytePassword, 0, bytePassword.Length);
+                }
 
-            byte[] byte_arrDate = regkey.GetValue("KGIfutures", "", RegistryValueOptions.None) as byte[];
-            if (byte_arrDate is null)
-                date = "No Data";
-            else
-            {
-                byte[] byteDate = decrypt(byte_arrDate, key.Substring(31, 10));
-                date = System.Text.Encoding.Default.GetString(byteDate, 0, byteDate.Length);
+                byte[] byte_arrDate = regkey.GetValue("KGIfutures", "", RegistryValueOptions.None) as byte[];
+                if (byte_arrDate is null)
+                    date = "No Data";
+                else
+                {
+                    byte[] byteDate = decrypt(byte_arrDate, key.Substring(31, 10));
+                    date = System.Text.Encoding.Default.GetString(byteDate, 0, byteDate.Length);
+                }
             }
         }
     }
