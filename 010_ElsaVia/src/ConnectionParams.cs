@@ -243,7 +243,7 @@ namespace ElsaVia
                 {
                     foreach (string str in logonserverfromserver1)
                     {
-                        if (str.StartsWith(ip1))
+                        if (str != null && str.StartsWith(ip1))
                         {
                             string[] ipencode=str.Split('\t');
                             if (ipencode.Length > 1)
@@ -265,7 +265,7 @@ namespace ElsaVia
                 {
                     foreach (string str in logonserverfromserver2)
                     {
-                        if (str.StartsWith(ip2))
+                        if (str != null && str.StartsWith(ip2))
                         {
                             string[] ipencode = str.Split('\t');
                             if (ipencode.Length > 1)
@@ -287,7 +287,7 @@ namespace ElsaVia
                 {
                     foreach (string str in logonserverfromserver1)
                     {
-                        if (str.StartsWith(ip1))
+                        if (str != null && str.StartsWith(ip1))
                         {
                             string[] ipencode = str.Split('\t');
                             if (ipencode.Length >2)
@@ -309,7 +309,7 @@ namespace ElsaVia
                 {
                     foreach (string str in logonserverfromserver2)
                     {
-                        if (str.StartsWith(ip2))
+                        if (str != null && str.StartsWith(ip2))
                         {
                             string[] ipencode = str.Split('\t');
                             if (ipencode.Length >2)
