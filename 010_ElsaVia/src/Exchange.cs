@@ -60,7 +60,7 @@ namespace ElsaVia
             _dayopenlocal = DateTimeUTC2Exchange(this.UTCDayOpen(utcnow.AddSeconds(1)));
             _daycloselocal = DateTimeUTC2Exchange(this.UTCDayClose(utcnow.AddMinutes(1)));
 
-            if (_dayopenlocal > utcclose)
+            if (_dayopenlocal > DateTimeUTC2Exchange(utcclose))
             {
                 _dayopenlocal = DateTimeUTC2Exchange(UTCDayOpen(utcopen.AddSeconds(1)));
                 _daycloselocal = DateTimeUTC2Exchange(UTCDayClose(utcopen.AddMinutes(1)));
@@ -95,9 +95,9 @@ namespace ElsaVia
             var times = exchangetimezone.Split(new Char[] { ',' });
 
 
-            TimeSpan timespan1 = new TimeSpan(int.Parse(times[0]) / 60, 0, 0);
-            utcWinterOffset = timespan1 + new TimeSpan(int.Parse(times[1]) / 60, 0, 0);
-            utcSummerOffset = timespan1 + new TimeSpan(int.Parse(times[6]) / 60, 0, 0);
+            TimeSpan timespan1 = new TimeSpan(0, int.Parse(times[0]), 0);
+            utcWinterOffset = timespan1 + new TimeSpan(0, int.Parse(times[1]), 0);
+            utcSummerOffset = timespan1 + new TimeSpan(0, int.Parse(times[6]), 0);
 
             int month = int.Parse(times[2]);
             int doweek = int.Parse(times[3]);
