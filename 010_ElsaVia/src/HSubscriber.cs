@@ -193,6 +193,7 @@ namespace ElsaVia
                     }
                     catch (Exception ex) {
                     System.Windows.Forms.MessageBox.Show(ex.ToString());
+                    return;
                     }
                     Request.SendRequest();
                 }
@@ -731,7 +732,7 @@ namespace ElsaVia
                 }
                 else
                     searchfilename = httpFileName;
-                if (TransParams.Symbol.ConnectionID == 1 && long.Parse(searchfilename.Substring(searchfilename.Length - 8)) < long.Parse(DateTime.Now.AddDays(-28).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo)) && Utils.GetFtpFile(DownloadDrive, admintext, Subscriber.ConnectionParams.Pws, searchfilename, out results) && !TransParams.Symbol.Name.Contains("TXF1-"))
+                if (TransParams.Symbol.ConnectionID == 1 && searchfilename.Length >= 8 && long.Parse(searchfilename.Substring(searchfilename.Length - 8)) < long.Parse(DateTime.Now.AddDays(-28).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo)) && Utils.GetFtpFile(DownloadDrive, admintext, Subscriber.ConnectionParams.Pws, searchfilename, out results) && !TransParams.Symbol.Name.Contains("TXF1-"))
                 {
                     _logger.LogText(string.Format("自遠端檔案回補: {0}", searchfilename));
                     AddCache(results);
@@ -740,7 +741,7 @@ namespace ElsaVia
                     return;
                 }
 
-                if (TransParams.Symbol.ConnectionID == 2 && long.Parse(searchfilename.Substring(searchfilename.Length - 8)) < long.Parse(DateTime.Now.AddDays(-(TransParams.Symbol.Status == 2990 ? 2 : 2)).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo)) && Utils.GetFtpFile(DownloadDrive, admintext, Subscriber.ConnectionParams.Pws, searchfilename, out results))
+                if (TransParams.Symbol.ConnectionID == 2 && searchfilename.Length >= 8 && long.Parse(searchfilename.Substring(searchfilename.Length - 8)) < long.Parse(DateTime.Now.AddDays(-(TransParams.Symbol.Status == 2990 ? 2 : 2)).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo)) && Utils.GetFtpFile(DownloadDrive, admintext, Subscriber.ConnectionParams.Pws, searchfilename, out results))
                 {
                     _logger.LogText(string.Format("自遠端檔案回補: {0}", searchfilename));
                     AddCache(results);
