@@ -156,12 +156,20 @@ namespace ElsaVia
 				_second = DateTime.UtcNow.Second;
 			}
 
-			if (_hour > 24 || _minute > 59 || _second > 59)
+			if (_hour > 23 || _minute > 59 || _second > 59)
 			{
 				_return_ = false;
 				_hour = DateTime.UtcNow.Hour;
 				_minute = DateTime.UtcNow.Minute;
 				_second = DateTime.UtcNow.Second;
+			}
+
+			if (_year < 1 || _year > 9999 || _month < 1 || _month > 12 || _day < 1 || _day > DateTime.DaysInMonth(_year, _month))
+			{
+				_return_ = false;
+				_year = DateTime.UtcNow.Year;
+				_month = DateTime.UtcNow.Month;
+				_day = DateTime.UtcNow.Day;
 			}
 
 			_return_dt = new DateTime(_year, _month, _day,
