@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows.Forms;
 
 using QuoteUtils;
@@ -146,7 +147,7 @@ namespace ElsaVia
                 }
                 value += vdr;
             }
-            for (int i = 0; i < addrs.Count; i++)
+            for (int i = 0; addrs != null && i < addrs.Count; i++)
             {
                 value += ",";
                 value += addrs[i];
@@ -722,6 +723,7 @@ namespace ElsaVia
                     ValidSession.Text = "";
                     break;
                 }
+                if (s.Length == 0) continue;
                 string[] se = s.Split('-');
                 if (se.Length != 2)
                 {
@@ -729,13 +731,16 @@ namespace ElsaVia
                     ValidSession.Text = "";
                     break;
                 }
-                if (se[0].Length != 4 || se[1].Length != 4)
+                int start, end;
+                if (se[0].Length != 4 || se[1].Length != 4
+                    || !int.TryParse(se[0], NumberStyles.None, CultureInfo.InvariantCulture, out start)
+                    || !int.TryParse(se[1], NumberStyles.None, CultureInfo.InvariantCulture, out end))
                 {
                     MessageBox.Show("有效時段的格式為HHMM-HHMM，並以分號區格多個時段", "格式錯誤");
                     ValidSession.Text = "";
                     break;
                 }
-                else if (int.Parse(se[1]) <= int.Parse(se[0]))
+                else if (end <= start)
                 {
                     MessageBox.Show("結束時段需大於開始時段", "格式錯誤");
                     ValidSession.Text = "";
