@@ -154,6 +154,7 @@ namespace ElsaVia
                     bar = Tick2Bar_Cum(bar, token, 0);
                 }
             }
+            if (bar.Close != 0D)
             dayBar.Add(string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}\t{11}\t{12}\t",
                             bar.Date.ToString().PadLeft(8, '0'),
                             bar.Open.ToString(),
