@@ -1294,7 +1294,7 @@ namespace ElsaVia.SymbolInfos
 		{
 			string option_first = _name.Substring(0,3);
 			option_type = "C";
-			_strike_price = ParseUtils.Tofloat(_name.Substring(3,5));
+			_strike_price = ParseUtils.Tofloat(_name.Substring(3,Math.Min(5,_name.Length -3)));
 			//data in 技術分析報價 and 相關市場連動報價
 			if( "TXO"!= option_first && "TX1"!= option_first && "TX2"!= option_first && "TX3"!= option_first && "TX4"!= option_first && "TX5"!= option_first && "TFO"!= option_first && "XIO"!= option_first && "TGO" != option_first)//相關市場報價
 			{
@@ -1420,11 +1420,11 @@ namespace ElsaVia.SymbolInfos
 			}
 			else if(ParseUtils.Toint(now_yyear.Substring(now_yyear.Length -1,1)) >  ParseUtils.Toint(_interval_option_year))//已解決跨年問題
 			{
-				year = DateTime.Now.Year+1;
+				year = DateTime.Now.Year + 10 - ParseUtils.Toint(now_yyear.Substring(now_yyear.Length -1,1)) + ParseUtils.Toint(_interval_option_year);
 			}
 			else
 			{
-				year = DateTime.Now.Year;
+				year = DateTime.Now.Year - ParseUtils.Toint(now_yyear.Substring(now_yyear.Length -1,1)) + ParseUtils.Toint(_interval_option_year);
 			}
 			_interval_date = String.Concat(year.ToString(),_interval_date,DateTime.DaysInMonth(year,ParseUtils.Toint(_interval_date)));
 		}
