@@ -46,9 +46,21 @@ namespace ElsaVia
             }
             else
             {
+                bool buffered = false;
                 lock (_lstQueues_buffer)
                 {
-                    _lstQueues_buffer.Enqueue(value);
+                    if (_activatebuffer)
+                    {
+                        _lstQueues_buffer.Enqueue(value);
+                        buffered = true;
+                    }
+                }
+                if (!buffered)
+                {
+                    lock (_lstQueues)
+                    {
+                        _lstQueues.Enqueue(value);
+                    }
                 }
             }
             this._evtAppend.Set();
@@ -69,6 +81,7 @@ namespace ElsaVia
                 throw new InvalidOperationException("Already running");
             }
             this._exitFlag = false;
+            this._evtExit.Reset();
             this._thdBackground.Start();
         }
 
@@ -100,7 +113,7 @@ namespace ElsaVia
         {
             T data;
             System.Threading.WaitHandle[] waitHandleArray = new System.Threading.WaitHandle[] { this._evtExit, this._evtAppend };
-            while (!this._exitFlag)
+            while (!this._exitFlag && this._thdBackground == System.Threading.Thread.CurrentThread)
             {
                 if ((this._lstQueues.Count == 0) && (System.Threading.WaitHandle.WaitAny(waitHandleArray, -1, true) == 0))
                 {
@@ -120,7 +133,10 @@ namespace ElsaVia
                             lock (_lstQueues_buffer)
                             {
                                 Queue<T> temp = new Queue<T>(_lstQueues_buffer);
-                                _lstQueues = temp;
+                                foreach (T item in temp)
+                                {
+                                    _lstQueues.Enqueue(item);
+                                }
                                 _lstQueues_buffer.Clear();
                                 _activatebuffer = false;
                                 if (this._lstQueues.Count > 0)
