@@ -109,7 +109,7 @@ namespace ElsaVia
 					}
 					else
 					{
-						_tradingtime.Add(i, tick_time[j] - 1);
+						_tradingtime.Add(i, j == 0 ? tick_time[j] - 1 - 60 * 24 * 7 : tick_time[j] - 1);
 					}
 				}
 				else if (j == trading_start.Count - 1 && i > trading_start[j])
