@@ -201,6 +201,7 @@ namespace ElsaVia
 			_endMinute = GetMinute(minutesFromSundayEnd);
 			if (_endHour == 0 && _endMinute == 0)
 			{
+				_enddayOfWeek = GetDayOfWeek(minutesFromSundayEnd - 1);
 				_endHour = 23;
 				_endMinute = 59;
 			}
