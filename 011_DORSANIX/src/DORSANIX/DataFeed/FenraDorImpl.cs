@@ -716,6 +716,7 @@ namespace LMAX.DataFeed
         private class HistoryTransactionParams : SymbolTransactionParams
         {
             private readonly IxteTo.DataFeeds.Sessions m_sessions;
+            private readonly string m_sessions_text;
             private readonly int m_req_id;
 
             public HistoryTransactionParams(int id, Instrument symbol, FieldType field, int _res, DateTime from, DateTime to, string _sessions)
@@ -726,6 +727,7 @@ namespace LMAX.DataFeed
                 To = to;
                 Resolution = _res;
                 m_sessions = SessionsParser.Parse(_sessions);
+                m_sessions_text = _sessions;
             }
 
             private DateTime From { get; set; }
@@ -745,7 +747,7 @@ namespace LMAX.DataFeed
 
             public override string ToString()
             {
-                return string.Format("{0}, From: {1}, To: {2}, Resolution: {3}", base.ToString(), From, To, Resolution);
+                return string.Format("{0}, From: {1}, To: {2}, Resolution: {3}, Sessions: {4}", base.ToString(), From, To, Resolution, m_sessions_text);
             }
 
             public override ITransaction CreateTransaction(int _id, FenraDorImpl _host)
@@ -1422,7 +1424,11 @@ namespace LMAX.DataFeed
                 try
                 {
                     ITransaction _trans;
-                    lock (this) _trans = m_transactions_by_id[_id];
+                    lock (this)
+                    {
+                        _trans = m_transactions_by_id[_id];
+                        m_transactions_by_id.Remove(_id);
+                    }
                     _trans.Remove(_id);
                     _check_for_disposed(_id, _trans);
                 }
@@ -1457,7 +1463,16 @@ namespace LMAX.DataFeed
                     m_transactions_by_request.Clear();
                 }
                 foreach (ITransaction _trans in _all)
-                    _trans.Dispose();
+                {
+                    try
+                    {
+                        _trans.Dispose();
+                    }
+                    catch (Exception _ex)
+                    {
+                        Trace.TraceError(_ex.ToString());
+                    }
+                }
                 Utils.CallGC();
             }
         }
