@@ -38,6 +38,7 @@ namespace LMAX.DataFeed
                 dlg.StartPosition = FormStartPosition.CenterScreen;
             }
 
+            using (dlg)
             if (DialogResult.OK == dlg.ShowDialog()
                 && m_params != dlg.Params)
             {
@@ -97,6 +98,7 @@ namespace LMAX.DataFeed
                             }
 
                             dispose_service();
+                            retry = true;
                             continue;
                         }
 
@@ -107,6 +109,10 @@ namespace LMAX.DataFeed
                         Trace.TraceError(err.ToString());
                         LogText(err.Message);
                         rethrow = err;
+                        if (retry)
+                        {
+                            break;
+                        }
                         continue;
                     }
                 }
