@@ -48,6 +48,7 @@ namespace LMAX.Server
 			if (!object.ReferenceEquals(null, m_updater))
 			{
 				m_updater.Dispose(5000);
+				m_updater = null;
 			}
 		}
 
@@ -84,6 +85,12 @@ namespace LMAX.Server
 			if (disposed) return;
 			disposed = true;
 			m_ctx.ConnectionStateChanged -= new TConnectionStateChanged(_ConnectionStateChanged);
+			_stop_req_timer();
+			ISession _session = m_ctx.Session;
+			if (!object.ReferenceEquals(null, _session))
+			{
+				_session.AccountStateUpdated -= new OnAccountStateEvent(_AccountStateUpdated);
+			}
 			base.Dispose();
 		}
 	}
