@@ -212,7 +212,10 @@ namespace LMAX.Server
 			catch (Exception)
 			{
 				Trace.TraceWarning("!!!ALARMA!!! _PositionChanged: position.InstrumentId = {0}", position.InstrumentId.ToString());
-				m_delayed_updates.Add(position);
+				lock (m_delayed_updates)
+				{
+					m_delayed_updates.Add(position);
+				}
 			}
 		}
 		protected override Position _update(Position entity)
