@@ -186,8 +186,11 @@ namespace LMAX.Server
 
             public void Logout()
             {
-                if (0 == --m_connection_cntr)
-                    _logout();
+                lock (accureLoginLocker)
+                {
+                    if (0 == --m_connection_cntr)
+                        _logout();
+                }
             }
 
 			public ConnectionState State { get { return m_current_connection; } }
@@ -222,13 +225,14 @@ namespace LMAX.Server
 
 				Trace.TraceInformation("Connection changed: from {0} to {1}", _old_state, _new_state);
 
-				if (object.ReferenceEquals(ConnectionStateChanged, null))
+				TConnectionStateChanged _event = ConnectionStateChanged;
+				if (object.ReferenceEquals(_event, null))
 					return;
 
 				Delegate[] _delegates;
 
 				lock (this)
-					_delegates = ConnectionStateChanged.GetInvocationList();
+					_delegates = _event.GetInvocationList();
 
 				foreach (Delegate _delegate in _delegates)
 				{
