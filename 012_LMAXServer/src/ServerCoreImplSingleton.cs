@@ -25,7 +25,10 @@ namespace LMAX.Server
 		{
 			lock(this)
 				if(0 == m_counter++)
-					Create();
+				{
+					try { Create(); }
+					catch { m_counter--; throw; }
+				}
 		}
 		private void Create()
 		{
