@@ -200,6 +200,7 @@ namespace LMAX.Server
 
 			void _on_connected ()
 			{
+				_on_disconnected ();
 				foreach ( var instrument in m_ctx.Symbology.Items )
 				{
 					m_my_requests.Add ( new RTDataRequest ( instrument, FieldType.BID_ASK ) );
@@ -245,16 +246,16 @@ namespace LMAX.Server
 
 			void _on_disconnected ()
 			{
-				try
+				foreach ( var req in m_my_requests )
 				{
-					foreach ( var req in m_my_requests )
+					try
 					{
 						m_ctx.Symbology.RT.UnSubscribeFromRT ( req, OnRT );
 					}
-				}
-				catch ( Exception _exception )
-				{
-					Trace.TraceError ( _exception.ToString () );
+					catch ( Exception _exception )
+					{
+						Trace.TraceError ( _exception.ToString () );
+					}
 				}
 				m_my_requests.Clear ();
 
@@ -596,6 +597,8 @@ namespace LMAX.Server
 				disposed = true;
 
 				m_ctx.ConnectionStateChanged -= _ConnectionStateChanged;
+				if ( m_ctx.State == ConnectionState.Connected )
+					m_ctx.Session.MarketDataChanged -= _MarketDataChanged;
 
 				lock ( m_pool )
 				{
@@ -942,7 +945,8 @@ namespace LMAX.Server
 
 				internal void SubscribeOnAsk ( TOnRealTime _value, bool _dont_fire )
 				{
-					OnAskEvent = ( TOnRealTime ) Delegate.Combine ( OnAskEvent, _value );
+					lock ( this )
+						OnAskEvent = ( TOnRealTime ) Delegate.Combine ( OnAskEvent, _value );
 					if ( !_dont_fire )
 						_refire ( _value, m_last_ask );
 				}
@@ -968,7 +972,8 @@ namespace LMAX.Server
 
 				internal void SubscribeOnBid ( TOnRealTime _value, bool _dont_fire )
 				{
-					OnBidEvent = ( TOnRealTime ) Delegate.Combine ( OnBidEvent, _value );
+					lock ( this )
+						OnBidEvent = ( TOnRealTime ) Delegate.Combine ( OnBidEvent, _value );
 					if ( !_dont_fire )
 						_refire ( _value, m_last_bid );
 				}
@@ -994,7 +999,8 @@ namespace LMAX.Server
 
 				internal void SubscribeOnAskBid ( TOnRealTime _value, bool _dont_fire )
 				{
-					OnAskBidEvent = ( TOnRealTime ) Delegate.Combine ( OnAskBidEvent, _value );
+					lock ( this )
+						OnAskBidEvent = ( TOnRealTime ) Delegate.Combine ( OnAskBidEvent, _value );
 					if ( !_dont_fire )
 						_refire ( _value, m_last_ask, m_last_bid );
 				}
@@ -1020,7 +1026,8 @@ namespace LMAX.Server
 
 				internal void SubscribeTrade ( TOnRealTime _value, bool _dont_fire )
 				{
-					OnTradeEvent = ( TOnRealTime ) Delegate.Combine ( OnTradeEvent, _value );
+					lock ( this )
+						OnTradeEvent = ( TOnRealTime ) Delegate.Combine ( OnTradeEvent, _value );
 					if ( !_dont_fire )
 						_refire ( _value, m_last_trade );
 				}
@@ -1031,12 +1038,14 @@ namespace LMAX.Server
 				{
 					add
 					{
-						m_on_dom_event = ( TOnDOM ) Delegate.Combine ( m_on_dom_event, value );
+						lock ( this )
+							m_on_dom_event = ( TOnDOM ) Delegate.Combine ( m_on_dom_event, value );
 						_refire ( value );
 					}
 					remove
 					{
-						m_on_dom_event = ( TOnDOM ) Delegate.Remove ( m_on_dom_event, value );
+						lock ( this )
+							m_on_dom_event = ( TOnDOM ) Delegate.Remove ( m_on_dom_event, value );
 					}
 				}
 
@@ -1044,12 +1053,14 @@ namespace LMAX.Server
 				{
 					add
 					{
-						m_on_sl_event = ( TOnStatusLine ) Delegate.Combine ( m_on_sl_event, value );
+						lock ( this )
+							m_on_sl_event = ( TOnStatusLine ) Delegate.Combine ( m_on_sl_event, value );
 						_refire ( value );
 					}
 					remove
 					{
-						m_on_sl_event = ( TOnStatusLine ) Delegate.Remove ( m_on_sl_event, value );
+						lock ( this )
+							m_on_sl_event = ( TOnStatusLine ) Delegate.Remove ( m_on_sl_event, value );
 					}
 				}
 
@@ -1345,6 +1356,8 @@ namespace LMAX.Server
 							else
 							{
 								Trace.TraceWarning ( "download from {0} was finished unsuccessfully after {1} attempt(s).", m_url, m_request_count );
+								m_complete = true;
+								m_parent.OnDataLoaded ();
 							}
 						}
 					}
@@ -1403,6 +1416,11 @@ namespace LMAX.Server
 						catch ( Exception _exception )
 						{
 							Trace.Fail ( _exception.ToString() );
+							if ( !m_complete )
+							{
+								m_complete = true;
+								m_parent.OnDataLoaded ();
+							}
 						}
 					}
 
@@ -1748,6 +1766,7 @@ namespace LMAX.Server
 					if ( disposed ) return false;
 					if ( m_params.ToIsNow
 						|| _req.ToIsNow
+						|| m_params.Sessions?.Text != _req.Sessions?.Text
 						) return false;
 					return true;
 				}
