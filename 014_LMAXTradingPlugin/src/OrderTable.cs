@@ -77,18 +77,21 @@ namespace LMAX.TradingPlugin
 
         public bool IsFinalizedOrder(string BrokerID)
         {
-            var finalized = System.DateTime.Now - finalize_interval;
-            var orders = new Dictionary<string, System.DateTime>(m_finalized_orders);
-            m_finalized_orders.Clear();
-            var res = false;
-            foreach (var ao in orders)
+            lock (m_active_orders)
             {
-                if (ao.Value > finalized)
-                    m_finalized_orders.Add(ao.Key, ao.Value);
-                if (ao.Key == BrokerID)
-                    res = true;
+                var finalized = System.DateTime.Now - finalize_interval;
+                var orders = new Dictionary<string, System.DateTime>(m_finalized_orders);
+                m_finalized_orders.Clear();
+                var res = false;
+                foreach (var ao in orders)
+                {
+                    if (ao.Value > finalized)
+                        m_finalized_orders.Add(ao.Key, ao.Value);
+                    if (ao.Key == BrokerID)
+                        res = true;
+                }
+                return res;
             }
-            return res;
         }
 
         public int OnAOState(Order _order, out SActiveOrder.eModeAction action)
@@ -153,7 +156,8 @@ namespace LMAX.TradingPlugin
 
         public void AddFinalizedBroker(string id)
         {
-            m_finalized_orders.Add(id, System.DateTime.Now);
+            lock (m_active_orders)
+                m_finalized_orders.Add(id, System.DateTime.Now);
         }
     }
 }
