@@ -391,7 +391,7 @@ namespace LMAX.TradingPlugin
         {
             if(!ReferenceEquals(null,m_adviser3))
             {
-                Trace.TraceInformation("OnOrderState MCID={0}, BRID={1}, Status={2} Action={3},  Category={4}, SPrice={4}, LPrice{5}, QTY={6}, FQTY={7}, AFP={8}, msg={9}", _mc_id, brok_id, status, order3.Action, order3.Category, order3.StopPrice, order3.LimitPrice, order3.Quantity, 0, 0, msg);
+                Trace.TraceInformation("OnOrderState MCID={0}, BRID={1}, Status={2} Action={3},  Category={4}, SPrice={5}, LPrice{6}, QTY={7}, FQTY={8}, AFP={9}, msg={10}", _mc_id, brok_id, status, order3.Action, order3.Category, order3.StopPrice, order3.LimitPrice, order3.Quantity, 0, 0, msg);
                 int mc_id = _mc_id;
                 if (mc_id <= 0) mc_id = m_Orders.GetMCID(brok_id);
                 
@@ -406,7 +406,7 @@ namespace LMAX.TradingPlugin
         {
             if (!ReferenceEquals(null, m_adviser3))
             {
-                Trace.TraceInformation("OnOrderState MCID={0}, BRID={1}, Status={2} Action={3},  Category={4}, SPrice={4}, LPrice{5}, QTY={6}, FQTY={7}, AFP={8}, msg={9}", mc_id, "", status, order3.Action, order3.Category, order3.StopPrice, order3.LimitPrice, order3.Quantity, 0, 0, msg);
+                Trace.TraceInformation("OnOrderState MCID={0}, BRID={1}, Status={2} Action={3},  Category={4}, SPrice={5}, LPrice{6}, QTY={7}, FQTY={8}, AFP={9}, msg={10}", mc_id, "", status, order3.Action, order3.Category, order3.StopPrice, order3.LimitPrice, order3.Quantity, 0, 0, msg);
                 m_adviser3.OnOrderState(Broker_symbol, account, mc_id, OrderUtils.NormalizeOrder3(order3), status, 0, 0.0, 0.0, mc_id.ToString(), msg);
             }
         }
