@@ -57,7 +57,7 @@ namespace PowerLanguage {
 			if (!Equals(null, m_default) && !m_default.Equals(default(T)))
 				fill_values(m_curValue, m_default);
 			else
-				m_curValue.Initialize();
+				Array.Clear(m_curValue, 0, m_curValue.Length);
 		}
 
         /// <summary>Save the current result value to the next buffer</summary>
