@@ -26,13 +26,14 @@ namespace PowerLanguage
         }
 
         /// <summary>
-        /// Compares IDs only, with no type check; the runtime-type check is done in Equals(object),
-        /// which calls this method once that check passes.
+        /// Compares the concrete runtime type and the ID; Equals(object) calls this method
+        /// after its own type check.
         /// </summary>
         public bool Equals(DrawingAbstract obj)
         {
             if (ReferenceEquals(null, obj)) return false;
             if (ReferenceEquals(this, obj)) return true;
+            if (obj.GetType() != GetType()) return false;
             return obj.m_id == m_id;
         }
 
