@@ -120,6 +120,7 @@ namespace PowerLanguage.Strategy.implementation
             if(disposed)return;
             disposed = true;
             m_strategies.Dispose();
+            m_data.Dispose();
         }
     }
 }
