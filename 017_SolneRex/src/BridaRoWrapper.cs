@@ -210,6 +210,12 @@ namespace SolneRex
                     pair.Value.m_subscribe.connect_loss_inactivate();
                     pair.Value.m_subscribe.Send("function=unsubscribe");
                     pair.Value.m_subscribe.Dispose();
+                    if (pair.Value.m_subscribeEx != null)
+                    {
+                        pair.Value.m_subscribeEx.connect_loss_inactivate();
+                        pair.Value.m_subscribeEx.Send("function=unsubscribe_time_sales");
+                        pair.Value.m_subscribeEx.Dispose();
+                    }
                 }
 
                 m_subscribtions.Clear();
@@ -275,7 +281,7 @@ namespace SolneRex
                     request.Append(ampersand);
                     request.Append(p.Key);
                     request.Append("=");
-                    request.Append(p.Value);
+                    request.Append(Uri.EscapeDataString(p.Value ?? ""));
                     ampersand = "&";
                 }
             }
@@ -1226,7 +1232,7 @@ namespace SolneRex
                         {
                             m_position_updates(account, hash, 0, price);
                             remove_position(TickersByHash[hash], hash.Split(new char[] { '.' })[0], hash);
-                            return;
+                            continue;
                         }
                         // else
                         int qty = -1;
@@ -1792,6 +1798,7 @@ namespace SolneRex
                                     string.Format("Synthetic Order ID = {0} have been changed to BridaRo ID = {1}", data.Key, id_new));
                             }
 
+                            m_unsubscriber(data.Value.Ticker, data.Value.SymbolHash.Split(new char[] { '.' }, 2)[0], data.Value.SymbolHash);
                             fire_order_state(data.Key, EOrderState.BrokerDenied, 0, true);
                         }
                     }
