@@ -61,6 +61,7 @@ namespace SolneRex {
         private static String productPIResolveModule = "ProductPathInfo.dll";
         
         private static BridaRoCoreImpl m_server = null;
+        private static bool m_resolveHooked = false;
         private static volatile int m_counter = 0;
 
         private BridaRoCoreImpl() {
@@ -74,6 +75,9 @@ namespace SolneRex {
         
         public static BridaRoCoreImpl Construct()
         {
+            lock (typeof(BridaRoCoreImpl)) {
+            if (!m_resolveHooked) {
+            m_resolveHooked = true;
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(
             (sender, args) =>
             {
@@ -91,14 +95,16 @@ namespace SolneRex {
                         
                         return Assembly.LoadFrom(location + (isBugSlayerClientResolver ? bugSlayerResolveModule : productPIResolveModule));
                     }
-                    else throw new ArgumentException();
+                    else return null;
                 }
                 catch (ArgumentException) { Trace.Assert(false, "ArgumentException. args.Name = ", args.Name); }
                 catch (Exception ex) { Trace.Assert(false, ex.Message); }
 
-                throw new Exception("Unknown error in AssemblyResolve.");
+                return null;
             }
             );
+            }
+            }
 
             lock (typeof(BridaRoCoreImpl)) {
                 if (object.ReferenceEquals(null, m_server))
