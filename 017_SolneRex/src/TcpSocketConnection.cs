@@ -43,8 +43,16 @@ namespace SolneRex {
 
         public void RestartService()
         {
+            Socket old_socket = m_socket;
             m_socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            Send(this_connection_request);
+            try
+            {
+                Send(this_connection_request);
+            }
+            finally
+            {
+                old_socket.Close();
+            }
         }
 
         public void StopService()
@@ -52,12 +60,12 @@ namespace SolneRex {
             try
             {
                 m_socket.Shutdown(SocketShutdown.Both);
-                m_socket.Close();
             }
             catch (Exception)
             {
 
             }
+            m_socket.Close();
         }
 
         private Socket TcpSocket
@@ -92,7 +100,10 @@ namespace SolneRex {
                     m_socket.Connect(m_host, m_port);
 
                     if (m_socket.Connected)
+                    {
                         status = true;
+                        start_receive();
+                    }
                 }
             }
             catch (Exception)
@@ -113,11 +124,11 @@ namespace SolneRex {
             
             try {
                 m_socket.Shutdown(SocketShutdown.Both);
-                m_socket.Close();
             }
             catch (Exception) {
 
             }
+            m_socket.Close();
         }
         
         private void start_receive() {
@@ -125,13 +136,15 @@ namespace SolneRex {
                 return;
 
             TcpSocket.BeginReceive(m_tcp_buffer, 0, m_tcp_buffer.Length, SocketFlags.None, 
-                new AsyncCallback(tcp_recieve_callback), null);
+                new AsyncCallback(tcp_recieve_callback), m_socket);
         }
         
         private void tcp_recieve_callback(IAsyncResult ar) 
         {
             try 
             {
+                if (ar.AsyncState != m_socket) // a socket closed by RestartService
+                    return;
                 if (check_connection_loss()) 
                     return;
 
