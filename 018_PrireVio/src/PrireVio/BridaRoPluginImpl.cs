@@ -328,7 +328,16 @@ namespace PrireVio
                         break;
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Trace.TraceError("!!! BridaRo !!! RequestUpdates({0}) exception: {1}", updateCat, ex.Message);
+                m_adviser3.OnMessage(
+                    ErrorProcessingActions.MTPA_ERROR_PROCESSING_ACTION_NONE,
+                    MTPA_MessageType.MTPA_MESSAGE_TYPE_ERROR,
+                    MTPA_ErrorCodes.MTPA_ERROR_CODE_UNEXPECTED,
+                    ex.Message
+                );
+            }
         }
 
         public MTPA_OrdrsProcessingBasis OrdresProcessingBasis
@@ -355,13 +364,16 @@ namespace PrireVio
 			try
 			{
 				Trace.TraceInformation("!!! BridaRo !!! Subscribe to {0}.", brokerSymbolName);
-				if (m_subscribes.ContainsKey(brokerSymbolName))
+				lock (m_subscribes)
 				{
-					m_subscribes[brokerSymbolName]++;
-				}
-				else
-				{
-				    m_subscribes.Add(brokerSymbolName, 1);
+					if (m_subscribes.ContainsKey(brokerSymbolName))
+					{
+						m_subscribes[brokerSymbolName]++;
+					}
+					else
+					{
+					    m_subscribes.Add(brokerSymbolName, 1);
+					}
 				}
 
 				m_client.DataSubscribe(construct_symbol(brokerSymbolName));
@@ -377,13 +389,17 @@ namespace PrireVio
 			try
 			{
 				Trace.TraceInformation("!!! BridaRo !!! Unsubscribe from {0}.", brokerSymbolName);
-				if (m_subscribes.ContainsKey(brokerSymbolName))
+				bool subscribed;
+				lock (m_subscribes)
 				{
-					if ((--m_subscribes[brokerSymbolName]) == 0)
+					subscribed = m_subscribes.ContainsKey(brokerSymbolName);
+					if (subscribed && (--m_subscribes[brokerSymbolName]) == 0)
 					{
 						m_subscribes.Remove(brokerSymbolName);
 					}
-
+				}
+				if (subscribed)
+				{
 					m_client.DataUnsubscribe( construct_symbol(brokerSymbolName) );
 				}
 			}
@@ -642,7 +658,12 @@ namespace PrireVio
 
 			try
 			{
-				if (m_subscribes.ContainsKey(tick.SymbolHash))
+				bool subscribed;
+				lock (m_subscribes)
+				{
+					subscribed = m_subscribes.ContainsKey(tick.SymbolHash);
+				}
+				if (subscribed)
 				{
 					if (m_log_prices)
 					{
@@ -925,6 +946,8 @@ namespace PrireVio
                         MTPA_ErrorCodes.MTPA_ERROR_CODE_NO_ERROR,
 						string.Format("Unsupported order category: {0}", order.Category.ToString())
                     );
+                    check_place_order_result(-1, account, brokerSymbolName, ref order);
+                    return -1;
                 }
 
                 int identifier = m_client.PlaceOrder(brokerSymbolName, account, getAPIorder(order));
@@ -1080,9 +1103,14 @@ namespace PrireVio
 
         private bool cancel_impl(int traderId, int orderID, string brokerSymbolName, string account)
         {
-            m_orders_modify[orderID].IgnoreCancel = true;
+            int nativeID;
+            lock (m_modify_locker)
+            {
+                m_orders_modify[orderID].IgnoreCancel = true;
+                nativeID = m_nativeID_vs_modID[orderID];
+            }
 
-            bool succ = m_client.CancelOrder(m_nativeID_vs_modID[orderID]);
+            bool succ = m_client.CancelOrder(nativeID);
 
             lock (m_modify_locker)
             {
