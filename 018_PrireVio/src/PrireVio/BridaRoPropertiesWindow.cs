@@ -27,17 +27,19 @@ namespace PrireVio
 
         public bool ShowProperties(ulong ParentHWND, MTPA_HOST_ITradingPlugin Host, MTPA_MCSymbolInfo2 MCSymbolInfo)
         {
-            BridaRoSettings connForm = new BridaRoSettings();
-            // Any result other than OK throws a COMException with HRESULT 1 and an empty message
-            // instead of returning false, and Host.ConnectionParams is left unchanged.
-            if (connForm.ShowDialog() == DialogResult.OK)
+            using (BridaRoSettings connForm = new BridaRoSettings())
             {
-                Host.ConnectionParams = connForm.GetSettings();
-            }
-            else
-            {
-                // cancel was pressed
-                throw new System.Runtime.InteropServices.COMException(string.Empty, 1);
+                // Any result other than OK throws a COMException with HRESULT 1 and an empty message
+                // instead of returning false, and Host.ConnectionParams is left unchanged.
+                if (connForm.ShowDialog() == DialogResult.OK)
+                {
+                    Host.ConnectionParams = connForm.GetSettings();
+                }
+                else
+                {
+                    // cancel was pressed
+                    throw new System.Runtime.InteropServices.COMException(string.Empty, 1);
+                }
             }
 
             return true;
@@ -69,11 +71,12 @@ namespace PrireVio
             {
                 // transform the input into a structure
                 default_params.m_IP = defaults[0];
-                // A read that succeeds can still hold a bad port: "abc" makes Parse throw
-                // FormatException and "70000" throws OverflowException.
-                default_params.m_port = ushort.Parse(defaults[1]);
+                // A read that succeeds can still hold a bad port such as "abc" or "70000";
+                // the fixed localhost port is used for it then.
+                ushort port;
+                default_params.m_port = ushort.TryParse(defaults[1], out port) ? port : (ushort)5333;
                 default_params.m_http_IP = defaults[2];
-                default_params.m_http_port = ushort.Parse(defaults[3]);
+                default_params.m_http_port = ushort.TryParse(defaults[3], out port) ? port : (ushort)8333;
             }
 
             Host.ConnectionParams = default_params;
