@@ -26,9 +26,9 @@ namespace PrireVio
         {
             lock (m_locker)
             {
-                if (m_count++ == 0)
+                if (m_count == 0)
                     m_host = new WeServiceHost();
-                return m_count;
+                return ++m_count;
             }
         }
 

@@ -42,6 +42,7 @@ namespace DalbeVia
 			catch (Exception ex)
 			{
 				Trace.Assert(false, ex.Message);
+				throw;
 			}
 		}
 
