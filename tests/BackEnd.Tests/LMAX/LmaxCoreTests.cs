@@ -86,6 +86,16 @@ namespace BackEnd.Tests.LMAX
         }
 
         [Fact]
+        public void Symbols_QuarterTickKeepsItsSize()
+        {
+            var book = new Com.Lmax.Api.OrderBook.Instrument(7, "Quarter", new Com.Lmax.Api.OrderBook.UnderlyingInfo("QT", "INDEX"),
+                new Com.Lmax.Api.OrderBook.ContractInfo(1m, 1m, "USD"), new Com.Lmax.Api.OrderBook.OrderBookInfo(0.25m),
+                new Com.Lmax.Api.OrderBook.CalendarInfo(null, new TimeSpan(8, 0, 0), new TimeSpan(16, 0, 0), new List<DayOfWeek> { DayOfWeek.Monday }, "Europe/London"));
+            var instr = new Instrument(book);
+            Assert.Equal(0.25m, instr.MinMove * instr.PriceScale);
+        }
+
+        [Fact]
         public void RealTime_TicksStatusLineAndDepth()
         {
             using (var proxy = new LMAXServerProxy(Lmax.Params("rt")))
