@@ -233,5 +233,41 @@ namespace BackEnd.Tests.LmaxFeed
             Assert.Equal(n, sink.Of("se_DataChanged", 1).Length);
             feed.Dispose();
         }
+
+        [Fact]
+        public void UnInitialize_AfterLogout_LetsEveryTransactionGo()
+        {
+            Realtime(1, "EUR/USD", DateTime.UtcNow.AddHours(1));
+            Realtime(2, "GBP/USD", DateTime.UtcNow.AddHours(1));
+            feed.Service.Connection.Logout();
+            feed.UnInitialize();
+        }
+
+        [Fact]
+        public void Realtime_SharedTransaction_UnadvisedIdCanBeAdvisedAgain()
+        {
+            var finish = DateTime.UtcNow.AddHours(1);
+            Realtime(1, "EUR/USD", finish);
+            Realtime(2, "EUR/USD", finish); // the same request: one transaction for both ids
+            feed.UnadviseTransaction(2);
+            Realtime(2, "EUR/USD", finish);
+            sink.WaitFor(() => sink.Of("Status", 2).Length > 1, "second advise of 2");
+        }
+
+        [Fact]
+        public void History_DaysWithOtherSessions_AreMadeWithTheirSessions()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-7);
+            int d1, t1, d2, t2;
+            Dates(day.AddDays(-9), out d1, out t1);
+            Dates(day, out d2, out t2);
+            // both at once: the second asks while the first still loads
+            feed.AdviseHistory(1, 1, 0, 0, "EUR/USD", "", 12, 1, 4, 201, 0, "", d1, t1, d2, t2, "", "", "");
+            feed.AdviseHistory(2, 2, 0, 0, "EUR/USD", "", 12, 1, 4, 201, 0, "", d1, t1, d2, t2, "session", "", "");
+            sink.WaitFor(() => sink.Of("se_Complete", 1).Length > 0 && sink.Of("se_Complete", 2).Length > 0, "history");
+            Func<int, long[]> times = id => sink.Of("se_DataChanged", id).SelectMany(Read<SBarEx2>).Select(b => b.Ticks).ToArray();
+            Assert.NotEmpty(times(2));
+            Assert.Empty(times(1).Intersect(times(2))); // without sessions the bars keep their own times
+        }
     }
 }
