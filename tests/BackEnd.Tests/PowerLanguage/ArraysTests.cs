@@ -48,6 +48,17 @@ namespace BackEnd.Tests.PowerLanguage
         }
 
         [Fact]
+        public void ArraySimpleStartsAgainFromTheDefaultOnRecalculation()
+        {
+            var host = new StudyHost(4);
+            var g = new Array2DSimple<int>(host, 2, 3);
+            host.Initialize();
+            g[0][1, 2] = 3;
+            host.Initialize();
+            Assert.Equal(0, g[0][1, 2]);
+        }
+
+        [Fact]
         public void LambdasAndConstant()
         {
             int v = 1;
