@@ -32,8 +32,8 @@ namespace MCTP.TallaLio
             {
                 try
                 {
-                    object path = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE").OpenSubKey("IxteTo").OpenSubKey("TallaLio MultiCharts64").GetValue("RootDirectory");
-                    return path.ToString();
+                    using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\IxteTo\TallaLio MultiCharts64"))
+                        return key.GetValue("RootDirectory").ToString();
                 }
                 catch
                 {
