@@ -128,6 +128,20 @@ namespace BackEnd.Tests.MCTP
         }
 
         [Fact]
+        public void VersionCheckComparesAnEntryWithoutUpdateStateAndRunsWithoutTheRootKey()
+        {
+            using (var s = new Session(false))
+            {
+                File.Copy(typeof(Ionic.Zip.ZipFile).Assembly.Location, s.Host.Root + "TallaLioMCTP.dll", true);
+                s.Run("version BK,99.0.0.0");
+                s.Wait(@"^version: pass=True dialog=True args=下單元件,1\.16\.0\.4ab8c0,99\.0\.0\.0,3,http");
+                Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\IxteTo\TallaLio MultiCharts", false);
+                s.Run("version BK,0.1.0.0,0");
+                s.Wait(@"^version: pass=True dialog=False args=下單元件,,0\.1\.0\.0,0,@");
+            }
+        }
+
+        [Fact]
         public void PluginAndPropertiesWindowNameTheirWindowAndTraderProperties()
         {
             using (var s = new Session(false))
