@@ -271,9 +271,10 @@ namespace CynoDor
                 return false;
 
             connParams.IP = values[0];
-            connParams.Port = ushort.Parse(values[1]);
+            ushort port;
+            connParams.Port = ushort.TryParse(values[1], out port) ? port : (ushort)5333;
             connParams.HttpIP = values[2];
-            connParams.HttpPort = ushort.Parse(values[3]);
+            connParams.HttpPort = ushort.TryParse(values[3], out port) ? port : (ushort)8333;
             return true;
         }
         #endregion
@@ -633,8 +634,8 @@ namespace CynoDor
 
         public void ShowProperties(int datafeed)
         {
-            BridaRoSettings dialog = new BridaRoSettings();
-            dialog.ShowDialog();
+            using (BridaRoSettings dialog = new BridaRoSettings())
+                dialog.ShowDialog();
         }
         public void AdviseConnectionsStatus(int datafeed, object pSink)
         {
