@@ -97,9 +97,10 @@ namespace PrireVio
             // vals follows the order of the requested keys, so index 0..3 maps to TCP address, TCP
             // port, HTTP address, HTTP port.
             this.m_settings.IP = vals[0];
-            this.m_settings.Port = UInt16.Parse(vals[1]);
+            UInt16 port;
+            this.m_settings.Port = UInt16.TryParse(vals[1], out port) ? port : (UInt16)5333;
             this.m_settings.HttpIP = vals[2];
-            this.m_settings.HttpPort = UInt16.Parse(vals[3]);
+            this.m_settings.HttpPort = UInt16.TryParse(vals[3], out port) ? port : (UInt16)8333;
          }
 
         /// <summary>
