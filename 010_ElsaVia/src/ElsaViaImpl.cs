@@ -59,6 +59,7 @@ namespace ElsaVia
         {
             Settings dialog = new Settings(ConnectionSettings);
             dialog.ShowDialog();
+            dialog.Dispose();
             if (dialog.Params != ConnectionSettings)
             {
                 ConnectionParams.SaveToStorage(dialog.Params);
