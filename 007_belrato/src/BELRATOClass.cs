@@ -674,7 +674,7 @@ namespace belrato
                     SymListRequestState state = new SymListRequestState();
                     m_SymListRequests[strSymbol] = state;
                     HttpWebRequest request =
-                        (HttpWebRequest)WebRequest.Create("http://extras.ddfplus.com/instruments/?lookup=" + strSymbol);
+                        (HttpWebRequest)WebRequest.Create("http://extras.ddfplus.com/instruments/?lookup=" + Uri.EscapeDataString(strSymbol));
                     request.AutomaticDecompression = DecompressionMethods.GZip;
                     state.request = request;
                     state.symbol = strSymbol;
@@ -1291,9 +1291,9 @@ namespace belrato
             RegistryKey root = null;
             try
             {
-                root = Registry.CurrentUser.OpenSubKey("Software", true);
-                RegistryKey bugslayer = root.OpenSubKey("IxteTo\\BugSlayer");
-                LostFolder = (string)bugslayer.GetValue("BugSlayer\\Log Directory");
+                using (root = Registry.CurrentUser.OpenSubKey("Software", true))
+                using (RegistryKey bugslayer = root.OpenSubKey("IxteTo\\BugSlayer"))
+                    LostFolder = (string)bugslayer.GetValue("BugSlayer\\Log Directory");
             }
             catch (Exception)
             {
