@@ -550,13 +550,13 @@ namespace Cube.Client.MPSNet
                     try
                     {
                         _Socket.Shutdown(SocketShutdown.Send);
-                        _Socket.Close();
                     }
                     catch (Exception)
                     {
                     }
                     finally
                     {
+                        _Socket.Close();
                         _Socket = null;
                     }
                 }
