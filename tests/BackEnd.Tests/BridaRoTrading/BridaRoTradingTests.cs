@@ -167,6 +167,14 @@ namespace BackEnd.Tests.BridaRoTrading
         }
 
         [Fact]
+        public void DefaultsTakeTheFixedPortForABadSavedOne()
+        {
+            Utils.SaveSettings(new[] { Utils.PropName_TCPPort }, new[] { "70000" });
+            Run("defaults");
+            Assert.Equal("connection params: tcp 127.0.0.1:5333 http 127.0.0.1:" + m_server.HttpPort, Wait("connection params"));
+        }
+
+        [Fact]
         public void ConnectFailsOnDeadPortsThenConnectsAndDisconnects()
         {
             Settings(FreePort(), FreePort());
@@ -264,6 +272,19 @@ namespace BackEnd.Tests.BridaRoTrading
             Assert.True(rejected < 0);
             Assert.Contains("MTA.XX.XX ACC1: buy market 1 limit=0 stop=0 REJECTED filled=0", WaitOrder(rejected, "REJECTED"));
             Assert.Contains(Lines("message error "), l => l.EndsWith("unknown item MTA.XX.XX"));
+        }
+
+        [Fact]
+        public void AMarketIfTouchedOrderIsRejectedNotSentAtMarket()
+        {
+            Connect();
+            Run("orders");
+            int id = 0;
+            var mit = new MTPA_SOrder3 { Action = MTPA_OrdrActn.MTPA_BUY, Category = MTPA_OrdrCtgry.MTPA_ORDER_MIT, Type = MTPA_OrdrType.MTPA_ORDER_TYPE_OPEN,
+                TIFType = MTPA_OrdrTimeInForce.MTPA_DAY, Quantity = 4, LimitPrice = 1 };
+            m_ui.Invoke((MethodInvoker)delegate { id = m_host.Plugin.PlaceOrder(0, Eni, "ACC1", null, mit); });
+            Assert.True(id < 0);
+            WaitOrder(id, "REJECTED");
         }
 
         [Fact]
