@@ -1426,7 +1426,7 @@ namespace ElsaVia
                 {
                     return true;
                 }
-                var i = m_params.validsession.Split(new char[] { ';' });
+                var i = m_params.validsession.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var twse in i)
                 {
                     var m = twse.Split(new char[] { '-' });
