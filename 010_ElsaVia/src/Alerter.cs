@@ -151,7 +151,7 @@ namespace ElsaVia
             {
                 if (m_params.validsession.Trim() == "")
                     return true;
-                string[] Alertsession = m_params.validsession.Split(';');
+                string[] Alertsession = m_params.validsession.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string line in Alertsession)
                 {
                     if (int.Parse(line.Split('-')[0]) <= int.Parse(string.Format("{0:Hmm}", _Time)) && int.Parse(line.Split('-')[1]) >= int.Parse(string.Format("{0:Hmm}", _Time)))
