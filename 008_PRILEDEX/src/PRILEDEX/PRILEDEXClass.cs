@@ -412,9 +412,9 @@ namespace PRILEDEX
 			string strLogRoot = null;
 			try
 			{
-				RegistryKey SoftwareKey = Registry.CurrentUser.OpenSubKey("Software", true);
-				RegistryKey IxteTo = SoftwareKey.OpenSubKey(@"IxteTo\BugSlayer");
-				strLogRoot = (string)(IxteTo.GetValue(@"BugSlayer\Log Directory"));
+				using (RegistryKey SoftwareKey = Registry.CurrentUser.OpenSubKey("Software", true))
+				using (RegistryKey IxteTo = SoftwareKey.OpenSubKey(@"IxteTo\BugSlayer"))
+					strLogRoot = (string)(IxteTo.GetValue(@"BugSlayer\Log Directory"));
 			}
 			catch (Exception)
 			{
