@@ -3,11 +3,15 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using BackEnd.Tests.CubeClient;
 using ElsaVia;
+using ElsaVia.SymbolInfos;
 using Host;
+using IxteTo.DataFeeds;
 using MpsServer;
 using Xunit;
 
@@ -188,6 +192,23 @@ namespace BackEnd.Tests.ElsaVia
                 close.AddMinutes(5).ToString("HH:mm", Inv) + "-" + close.AddMinutes(10).ToString("HH:mm", Inv));
             Run("rt 1 GC1 future tick trade CME " + Exch(close));
             Expect("SE_COMPLETE 1", 130000);
+        }
+
+        [Fact]
+        public void OptionListWithAFourCharacterSymbolAndANextYearCall()
+        {
+            // the lists are in once both connections are online; then an option list with a four-character symbol and a call
+            // of January next year (the year after in a year ending in 9, as a year digit 0 has no month code)
+            for (int i = 0; i < 100 && _all.Count(l => l.StartsWith("ConnectionStatus ") && l.EndsWith(" eCS_ONLINE")) < 2; i++)
+                Thread.Sleep(100);
+            int year = DateTime.Now.Year + (DateTime.Now.Year % 10 == 9 ? 2 : 1);
+            string call = "TXO18000A" + year % 10;
+            string list = ConnectionParams._get_dir_name() + "\\SymbolO.txt";
+            File.WriteAllText(list, "O|臺指選擇權.TXO|1\tTXO1|臺指\t" + call + "|臺指買權18000\r\n");
+            var info = new SupplierSymbols("", SymbolCategory.eSC_INDEXOPTION).GetInfo(call, SymbolCategory.eSC_INDEXOPTION);
+            File.Delete(list);
+            byte[] bytes = SymbolInfoPack.SymbolInfo2Bytes(new[] { info });
+            Assert.Equal(year + "0131", Encoding.Default.GetString(bytes, (int)Marshal.OffsetOf(typeof(SymbolInfo), "interval"), 8));
         }
     }
 }
