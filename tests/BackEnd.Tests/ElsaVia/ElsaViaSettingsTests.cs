@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -138,7 +139,9 @@ namespace BackEnd.Tests.ElsaVia
         public void QuoteStallSendsMailAndSms()
         {
             AlertSettings();
-            Start("connect", "rt 2 GC1 future tick trade CME");
+            DateTime now = DateTime.UtcNow.AddHours(8); // a session from now on, whatever the day (stalls alert in sessions only)
+            Start("connect", "session " + now.AddMinutes(-3).ToString("HH:mm", CultureInfo.InvariantCulture) + "-"
+                + now.AddHours(1).ToString("HH:mm", CultureInfo.InvariantCulture), "rt 2 GC1 future tick trade CME");
             Wait("^log: Connection 2, 啟動警示設定為3秒$");
             Run("stop 2");
             Wait("^SMS from alert to 0900000000: Connection 2, 最後收到 GC1 行情時間為.*行情已暫停超出使用者設定界限\\(3秒\\)$");

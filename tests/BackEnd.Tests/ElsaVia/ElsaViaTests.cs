@@ -102,16 +102,16 @@ namespace BackEnd.Tests.ElsaVia
         [Fact]
         public void HistoryTicksMinutesAndDaysWithTheSessions()
         {
-            DateTime now = DateTime.UtcNow.AddHours(8), from = now.AddMinutes(-13);
+            DateTime now = DateTime.UtcNow.AddHours(8), day = now.Date.AddDays(-1);
+            while (day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday)
+                day = day.AddDays(-1);
+            DateTime from = day.AddHours(20); // inside CME's session (a later end is cut to its close)
             Run("history 1 GC1 future tick " + Exch(from) + " " + Exch(from.AddMinutes(3)) + " CME");
             var ticks = Expect("SE_DATACHG 1 ").Split(' ');
             Assert.InRange(int.Parse(ticks[2]), 80, 92);
             Assert.Equal(from.ToString("HH:mm:00", Inv), ticks[4]);
             Expect("SE_COMPLETE 1");
 
-            DateTime day = now.Date.AddDays(-1);
-            while (day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday)
-                day = day.AddDays(-1);
             string txf = "TXF" + (char)('A' + now.Month - 1) + now.Year % 10;
             Run("history 2 " + txf + " future minute " + Exch(day) + " " + Exch(day.AddDays(1)));
             var minutes = Expect("SE_DATACHG 2 ").Split('|');
