@@ -210,5 +210,29 @@ namespace BackEnd.Tests.ElsaVia
             byte[] bytes = SymbolInfoPack.SymbolInfo2Bytes(new[] { info });
             Assert.Equal(year + "0131", Encoding.Default.GetString(bytes, (int)Marshal.OffsetOf(typeof(SymbolInfo), "interval"), 8));
         }
+
+        [Fact]
+        public void MinuteHistoryFromYesterdaysSessionEndsWithTodaysBars()
+        {
+            // the session opened 3 hours ago and the one before closed 23 hours ago
+            DateTime now = DateTime.UtcNow.AddHours(8);
+            Run("session " + now.AddHours(-3).ToString("HH:mm", Inv) + "-" + now.AddHours(1).ToString("HH:mm", Inv));
+            Run("history 5 GC1 future minute " + Exch(now.AddDays(-1).AddHours(-2)) + " " + Exch(now.AddMinutes(-10)) + " CME");
+            var bars = Expect("SE_DATACHG 5 ", 30000).Split('|');
+            DateTime last = DateTime.ParseExact(bars[bars.Length - 1].Substring(1, 19), "yyyy-MM-dd HH:mm:ss", Inv);
+            Assert.True(last > now.AddHours(-3), "last bar " + last);
+        }
+
+        [Fact]
+        public void TickTimesAndClosesOfTheSessions()
+        {
+            // Monday to Friday 08:45-13:45: a tick on Sunday goes back to Friday's close, one after a close to that close
+            var taifex = new TradingSessions("5:1965,2265,0,0,1;3405,3705,0,0,1;4845,5145,0,0,1;6285,6585,0,0,1;7725,8025,0,0,1;");
+            Assert.Equal(new DateTime(2026, 12, 18, 13, 44, 59), taifex.Fix2SessionTimeLocal(new DateTime(2026, 12, 20, 10, 0, 0)));
+            Assert.Equal(new DateTime(2026, 12, 21, 13, 44, 59), taifex.Fix2SessionTimeLocal(new DateTime(2026, 12, 21, 15, 0, 0)));
+            // Monday to Friday 08:00-24:00: a session closes the day it opens
+            var late = new TradingSessions("5:1920,2880,0,0,1;3360,4320,0,0,1;4800,5760,0,0,1;6240,7200,0,0,1;7680,8640,0,0,1;");
+            Assert.Equal(new DateTime(2026, 12, 21, 23, 59, 0), late.GetSessionCloseTime(new DateTime(2026, 12, 21, 10, 0, 0)));
+        }
     }
 }
