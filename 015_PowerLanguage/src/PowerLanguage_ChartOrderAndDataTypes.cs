@@ -1,6 +1,6 @@
 /*
- * The library's own types that its files use and that were missing, with the members the library,
- * its example and its users call.
+ * The library's chart point and text object, function base, order exit and parameters and data requests, with the
+ * members the library, its example and its users call.
  */
 using System;
 using System.Drawing;
