@@ -1334,7 +1334,7 @@ namespace PRILEDEX
 			OCO_OrderParams_Buy.m_Price1 = OCO_OrderParams_Sell.m_Price1 = INVALID_PRICE;
 			OCO_OrderParams_Buy.m_bEntry = OCO_OrderParams_Sell.m_bEntry = true;
 
-			int OCO_Index_Buy = -1, OCO_Index_Sell = -1;
+			int OCO_Index_Buy = INVALID_INDEX_ID, OCO_Index_Sell = INVALID_INDEX_ID;
 			OECRTData RTData = new OECRTData();
 			RTData.m_Ask = RTData.m_Bid = INVALID_PRICE;
 			if (CurPrices.ContainsKey(strContract))
@@ -1365,18 +1365,18 @@ namespace PRILEDEX
 				}
 			}
 
-			if (OCO_Index_Buy != -1 && OCO_Index_Sell != -1 
+			if (OCO_Index_Buy != INVALID_INDEX_ID && OCO_Index_Sell != INVALID_INDEX_ID 
 				&& OCO_OrderParams_Sell.m_Type != OCO_OrderParams_Buy.m_Type
 				&& OCO_OrderParams_Sell.m_bBuy != OCO_OrderParams_Buy.m_bBuy)
 			{
 				if (OCO_OrderParams_Sell.m_bEntry)
 				{
-					OCO_Index_Sell = -1;
+					OCO_Index_Sell = INVALID_INDEX_ID;
 				}
 				else
 				if (OCO_OrderParams_Buy.m_bEntry)
 				{
-					OCO_Index_Buy = -1;
+					OCO_Index_Buy = INVALID_INDEX_ID;
 				}
 			}
 
