@@ -884,8 +884,7 @@ namespace belrato
         public int RequestTicks(long TransID, string strContract, DateTime StartTime, DateTime FinishTime)
         {
             ddfplus.Historical.Client.Request pRequest = AssembleRequest(TransID, strContract, EHistoryRequestType.HT_Tick, StartTime, FinishTime);
-            int ret = StartHistoryRequest(TransID, pRequest);
-            return ret;
+            return StartHistoryRequest(TransID, pRequest);
         }
 
         //
@@ -898,8 +897,7 @@ namespace belrato
         public int RequestMinutes(long TransID, string strContract, DateTime StartTime, DateTime FinishTime)
         {
             ddfplus.Historical.Client.Request pRequest = AssembleRequest(TransID, strContract, EHistoryRequestType.HT_Minute, StartTime, FinishTime);
-            int ret = StartHistoryRequest(TransID, pRequest);
-            return ret;
+            return StartHistoryRequest(TransID, pRequest);
         }
 
         //
@@ -912,8 +910,7 @@ namespace belrato
         public int RequestDays(long TransID, string strContract, DateTime StartTime, DateTime FinishTime)
         {
             ddfplus.Historical.Client.Request pRequest = AssembleRequest(TransID, strContract, EHistoryRequestType.HT_Day, StartTime, FinishTime);
-            int ret = StartHistoryRequest(TransID, pRequest);
-            return ret;
+            return StartHistoryRequest(TransID, pRequest);
         }
 
         //

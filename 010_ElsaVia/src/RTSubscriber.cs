@@ -662,14 +662,12 @@ namespace ElsaVia
 
 		private SBar NewSBar()
 		{
-			SBar _struct = new SBar();
-			return _struct;
+			return new SBar();
 		}
 
 		private STick NewSTick()
 		{
-			STick _struct = new STick();
-			return _struct;
+			return new STick();
 		}
 
 		private void Initialize()

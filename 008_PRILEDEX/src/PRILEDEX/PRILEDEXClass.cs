@@ -884,36 +884,31 @@ namespace PRILEDEX
 		public int RequestFutureSymbolList(string strSymbol)
 		{
 			UpdateContractData(OECContractType.FutureContract);
-			int ret = RequestFutureContracts(strSymbol) ? RES_OK : RES_FAIL;
-			return ret;
+			return RequestFutureContracts(strSymbol) ? RES_OK : RES_FAIL;
 		}
 
 		public int RequestOptionSymbolList(string strSymbol)
 		{
 			UpdateContractData(OECContractType.OptionContract);
-			int ret = RequestOptionContracts(strSymbol) ? RES_OK : RES_FAIL;
-			return ret;
+			return RequestOptionContracts(strSymbol) ? RES_OK : RES_FAIL;
 		}
 
 		public int RequestForexSymbolList(string strSymbol)
 		{
 			UpdateContractData(OECContractType.ForexContract);
-			int ret = RequestForexContracts(strSymbol) ? RES_OK : RES_FAIL;
-			return ret;
+			return RequestForexContracts(strSymbol) ? RES_OK : RES_FAIL;
 		}
 
 		public int RequestEquitySymbolList(string strSymbol)
 		{
 			UpdateContractData(OECContractType.EquityContract);
-			int ret = RequestEquityContracts(strSymbol) ? RES_OK : RES_FAIL;
-			return ret;
+			return RequestEquityContracts(strSymbol) ? RES_OK : RES_FAIL;
 		}
 
 		public int RequestIndexSymbolList(string strSymbol)
 		{
 			UpdateContractData(OECContractType.IndexContract);
-			int ret = RequestIndexContracts(strSymbol) ? RES_OK : RES_FAIL;
-			return ret;
+			return RequestIndexContracts(strSymbol) ? RES_OK : RES_FAIL;
 		}
 
 		/// <summary>
