@@ -132,8 +132,7 @@ namespace ElsaVia
                         {
                             lock (_lstQueues_buffer)
                             {
-                                Queue<T> temp = new Queue<T>(_lstQueues_buffer);
-                                foreach (T item in temp)
+                                foreach (T item in _lstQueues_buffer)
                                 {
                                     _lstQueues.Enqueue(item);
                                 }
