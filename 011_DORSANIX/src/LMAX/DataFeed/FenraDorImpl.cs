@@ -716,7 +716,6 @@ namespace LMAX.DataFeed
         private class HistoryTransactionParams : SymbolTransactionParams
         {
             private readonly IxteTo.DataFeeds.Sessions m_sessions;
-            private readonly string m_sessions_text;
             private readonly int m_req_id;
 
             public HistoryTransactionParams(int id, Instrument symbol, FieldType field, int _res, DateTime from, DateTime to, string _sessions)
@@ -727,7 +726,6 @@ namespace LMAX.DataFeed
                 To = to;
                 Resolution = _res;
                 m_sessions = SessionsParser.Parse(_sessions);
-                m_sessions_text = _sessions;
             }
 
             private DateTime From { get; set; }
@@ -747,7 +745,7 @@ namespace LMAX.DataFeed
 
             public override string ToString()
             {
-                return string.Format("{0}, From: {1}, To: {2}, Resolution: {3}, Sessions: {4}", base.ToString(), From, To, Resolution, m_sessions_text);
+                return string.Format("{0}, From: {1}, To: {2}, Resolution: {3}, Sessions: {4}", base.ToString(), From, To, Resolution, m_sessions == null ? null : m_sessions.Text);
             }
 
             public override ITransaction CreateTransaction(int _id, FenraDorImpl _host)
