@@ -124,15 +124,7 @@ namespace BackEnd.Tests.MCTP
                 s.Wait(@"^version: pass=True dialog=False args=下單元件,1\.16\.0\.4ab8c0,0\.1\.0\.0,0,http");
                 s.Run("version BK,99.0.0.0,1");
                 s.Wait(@"^version: pass=False dialog=True args=下單元件,1\.16\.0\.4ab8c0,99\.0\.0\.0,1,http");
-            }
-        }
-
-        [Fact]
-        public void VersionCheckComparesAnEntryWithoutUpdateStateAndRunsWithoutTheRootKey()
-        {
-            using (var s = new Session(false))
-            {
-                File.Copy(typeof(Ionic.Zip.ZipFile).Assembly.Location, s.Host.Root + "TallaLioMCTP.dll", true);
+                // an entry without its update state is compared too; without the root key the default folder serves
                 s.Run("version BK,99.0.0.0");
                 s.Wait(@"^version: pass=True dialog=True args=下單元件,1\.16\.0\.4ab8c0,99\.0\.0\.0,3,http");
                 Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\IxteTo\TallaLio MultiCharts", false);
