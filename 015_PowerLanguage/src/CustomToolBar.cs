@@ -53,10 +53,10 @@ namespace PowerLanguage
 
         public void Free(CustomToolBar _tb)
         {
-            if (_tb.Release() == false)
-                return;
             lock(this)
             {
+                if (_tb.Release() == false)
+                    return;
                 m_tool_bars_per_chart.Remove(_tb.ChartHwnd);
             }
         }

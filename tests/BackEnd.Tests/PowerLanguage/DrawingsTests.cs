@@ -112,6 +112,12 @@ namespace BackEnd.Tests.PowerLanguage
             protected override void hide_control() { Calls.Enqueue("hide"); }
             protected override void show_control() { Calls.Enqueue("show"); }
             protected override void on_dock_changed(DockStyle style, bool before) { }
+            public CustomToolBarsPool Pool; public Thread Getter; public CustomToolBar Got;
+            protected override bool Dispose()
+            {
+                if (Pool != null) { Getter = new Thread(() => Got = Pool.Get(ChartHwnd)); Getter.Start(); Getter.Join(300); }
+                return base.Dispose();
+            }
         }
 
         class Pool : CustomToolBarsPool
@@ -136,9 +142,14 @@ namespace BackEnd.Tests.PowerLanguage
             Assert.Equal(new[] { "create", "hide", "destroy" }, tb.Calls);
             Assert.Equal(tb.Created, tb.Destroyed); // the host destroys the handle it was given
             Assert.True(tb.Disposed);
-            var again = pool.Get(new IntPtr(5));
+            var again = (Bar)pool.Get(new IntPtr(5));
             Assert.NotSame(tb, again);
+            again.Pool = pool; // a Get while the last Free disposes the toolbar gets a new one
             pool.Free(again);
+            again.Getter.Join();
+            Assert.NotSame(again, again.Got);
+            Assert.False(again.Got.Disposed);
+            pool.Free(again.Got);
         }
     }
 }
