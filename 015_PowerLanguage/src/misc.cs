@@ -483,10 +483,9 @@ namespace PowerLanguage
         public double Margin { get; private set; }
         public double PriceScale { get; private set; }
         /// <summary>
-        /// For example, a BigPointValue of 50 and a PriceScale of 0.01 give 5000. With a PriceScale
-        /// of 0 the double division returns infinity or NaN rather than throwing.
+        /// For example, a BigPointValue of 50 and a PriceScale of 0.01 give 0.5.
         /// </summary>
-        public double PointValue { get { return BigPointValue / PriceScale; } }
+        public double PointValue { get { return BigPointValue * PriceScale; } }
         /// <summary>
         /// For example, a PriceScale of 0.01 and a MinMove of 25 give 0.25.
         /// </summary>

@@ -43,7 +43,7 @@ namespace BackEnd.Tests.PowerLanguage
             var i = new Instrument("ESZ6", "CME", "ES", "E-mini", T0, T0, 0.01, 50, 25.7, new Resolution(EResolution.Minute, 1),
                 0, "feed", ESymbolCategory.Future, RequestTimeZone.Local, RequestQuoteField.Trade, "s", new DataRequest(), 0,
                 OptionType.Call, BuildVolumeOn.Volume, 0, 3, 0);
-            Assert.Equal(5000.0, i.PointValue, 9);
+            Assert.Equal(0.5, i.PointValue, 9);
             Assert.Equal(0.257, i.PriceStep, 9);
             var si = i.ASymbolInfo2;
             Assert.Equal(25, si.MinMove);
