@@ -894,7 +894,7 @@ namespace ElsaVia.fenviviaBase
         
         /// <summary>
         /// Binds to Equals(Instrument), so == compares name, type, exchange sessions, subscription
-        /// type and exchange name, not category or original field.
+        /// type, exchange name, category and original field.
         /// </summary>
         public static bool operator ==(Instrument left, Instrument right)
         {
@@ -1047,11 +1047,12 @@ namespace ElsaVia.fenviviaBase
             return Equals(name, Name) && stype == Type && exchange.Sessions._originsessions == Exchange.Sessions._originsessions && exchange.subscribetype_ == Exchange.subscribetype_;
         }
         /// <summary>
-        /// Checks name, type and exchange details first, then the exchange name.
+        /// Checks name, type, exchange details, category and original field first (the hash covers
+        /// the last two too), then the exchange name.
         /// </summary>
         public bool Equals(Instrument obj)
         {
-            if (!Equals(obj.Name, obj.Type, obj.Exchange))
+            if (!Equals(obj.Name, obj.Type, obj.Exchange) || obj.Category != Category || obj.FieldOrign != FieldOrign)
                 return false;
             return Equals(obj.Exchange.ExchangeName);            
         }

@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -141,6 +143,13 @@ namespace BackEnd.Tests.ElsaVia
             var t1 = Expect("SE_DATACHG 1 1 ");
             Run("rt 2 GC1 future tick bid CME");
             Expect("SE_DATACHG 2 1 ");
+            // the bid and the ask keep a subscriber each: keys that are equal hash the same
+            Run("rt 4 GC1 future tick ask CME");
+            Expect("SE_DATACHG 4 1 ");
+            object pool = typeof(ElsaViaImpl).GetField("m_pool", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_host.Feed);
+            var keys = ((IDictionary)pool.GetType().GetField("m_rt_subscribers2", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pool)).Keys.Cast<object>().ToArray();
+            Assert.Equal(3, keys.Length);
+            Assert.DoesNotContain(keys, a => keys.Any(b => a.Equals(b) && a.GetHashCode() != b.GetHashCode()));
             Run("rt 3 GC1 future minute trade CME");
             Expect("SE_DATACHG 3 ");
             var t2 = Expect("SE_DATACHG 1 1 ");
