@@ -105,6 +105,7 @@ namespace belrato
 
 		public ManualResetEvent Disconnecting = new ManualResetEvent(false);
 		private Object sl_lock = new Object();
+		private Object rt_lock = new Object();
 
         //
         // Constructor
@@ -145,18 +146,21 @@ namespace belrato
 
         private void UpdateRT()
         {
-            if ((m_RTData.Length > 0) && (null != OnPriceChanged))
+            lock (rt_lock)
             {
-                try
+                if ((m_RTData.Length > 0) && (null != OnPriceChanged))
                 {
-                    OnPriceChanged(m_RTData);
+                    try
+                    {
+                        OnPriceChanged(m_RTData);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    Array.Resize(ref m_RTData, 0);
                 }
-                catch (Exception)
-                {
-                }
-                Array.Resize(ref m_RTData, 0);
+                m_CurRTIndex = 0;
             }
-            m_CurRTIndex = 0;
         }
 
         static bool bInTimer = false;
@@ -991,6 +995,7 @@ namespace belrato
 
         void _client_NewQuote(object sender, ddfplus.Client.NewQuoteEventArgs e)
         {
+            lock (rt_lock)
             try
             {
                 ddfplus.Quote q = e.Quote;

@@ -14,6 +14,7 @@ namespace BackEnd.Tests.Belrato
     {
         public readonly BELRATOClass Api = new BELRATOClass();
         readonly List<string> events = new List<string>();
+        readonly Dictionary<string, uint> volumes = new Dictionary<string, uint>();
 
         public Feed(bool connect = true)
         {
@@ -22,7 +23,7 @@ namespace BackEnd.Tests.Belrato
             Api.OnConnectionLost += () => Add("lost");
             Api.OnDisconnected += () => Add("disconnected");
             Api.OnError += s => Add("OnError " + s);
-            Api.OnPriceChanged += d => { foreach (BCRTData q in d.Where(q => q.m_Symbol != null)) Add("price " + q.m_Symbol + (q.m_Bid < q.m_Ask && q.m_TotalVol > 0 ? "" : " bad")); };
+            Api.OnPriceChanged += d => { foreach (BCRTData q in d.Where(q => q.m_Symbol != null)) Add("price " + q.m_Symbol + (q.m_Bid < q.m_Ask && q.m_TotalVol > 0 && Follows(q) ? "" : " bad")); };
             Api.OnTicksReceived += (id, s, t, p, v) => Add(string.Format("ticks {0} {1} {2:s} {3}", id, s, t[0], t.Length > 50 && t.Zip(t.Skip(1), (a, b) => a <= b).All(x => x)));
             Api.OnMinutesReceived += (id, s, t, o, h, l, c, v) => Add(string.Format("minutes {0} {1} {2} {3:s} {4:s}", id, s, t.Length, t[0], t[t.Length - 1]));
             Api.OnDaysReceived += (id, s, t, o, h, l, c, v, oi) => Add(string.Format("days {0} {1} {2} {3:s} {4:s} {5}", id, s, t.Length, t[0], t[t.Length - 1], oi.All(x => x > 0)));
@@ -31,6 +32,15 @@ namespace BackEnd.Tests.Belrato
             Api.OnSymbolList += (s, e, l) => Add("list " + s + "|" + e + "|" + string.Join(",", l.Where(c => c.m_Symbol != null).Select(c => c.m_Symbol + "@" + c.m_ExchangeCode)));
             if (connect)
                 Assert.Equal(1, Api.Connect("", 0, "joe", "secret"));
+        }
+
+        // each quote's day volume is the last one's plus its trade: no quote of the symbol was lost between them
+        bool Follows(BCRTData q)
+        {
+            uint v;
+            bool follows = !volumes.TryGetValue(q.m_Symbol, out v) || v + q.m_LastVol == q.m_TotalVol;
+            volumes[q.m_Symbol] = q.m_TotalVol;
+            return follows;
         }
 
         void Add(string e)
@@ -149,6 +159,8 @@ namespace BackEnd.Tests.Belrato
                 Assert.True(f.Wait("price CL"));
                 Thread.Sleep(600);
                 Assert.Empty(f.Events("price ESZ26"));
+                f.Api.OnPriceChanged += d => Thread.Sleep(600); // a slow host: the quotes that arrive meanwhile are kept
+                Thread.Sleep(1500);
                 Assert.Empty(f.Events("price CL bad"));
             }
         }
