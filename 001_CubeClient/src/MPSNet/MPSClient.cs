@@ -23,6 +23,8 @@ namespace Cube.Client.MPSNet
             public Socket workSocket = null;
             public MPSClient MPSC = null;
             public MPSPacket packet = null;
+            // Header bytes received so far, -1 while waiting for the head mark.
+            public int HeaderSeek = -1;
             // Size of receive buffer.
             public const int BUFFER_SIZE = 4096;
             // Receive buffer.
@@ -891,13 +893,20 @@ namespace Cube.Client.MPSNet
                         if (so.packet == null)
                         {// HEADER
                             // Packet 頭檢核
-                            if (read == 1 && so.buffer[0] == 0xff)
+                            if (so.HeaderSeek < 0 && read == 1 && so.buffer[0] == 0xff)
                             {//收到頭標號, 進行查詢封包長度
+                                so.HeaderSeek = 0;
                                 s.BeginReceive(so.buffer, 0, 6, 0, new AsyncCallback(SocketAsync_Receive), so);
                                 return;
                             }
-                            else if (read == 6)
+                            else if (so.HeaderSeek >= 0 && (so.HeaderSeek += read) < 6)
+                            {//表頭未收齊, 續收其餘
+                                s.BeginReceive(so.buffer, so.HeaderSeek, 6 - so.HeaderSeek, 0, new AsyncCallback(SocketAsync_Receive), so);
+                                return;
+                            }
+                            else if (so.HeaderSeek == 6)
                             {
+                                so.HeaderSeek = -1;
                                 // Packet Type 檢核
                                 MPSPacket.PacketTypeEnum PacketTypeValue = (MPSPacket.PacketTypeEnum)so.buffer[0];
                                 if (PacketTypeValue >= MPSPacket.PacketTypeEnum.PT_CLIENT_MIN

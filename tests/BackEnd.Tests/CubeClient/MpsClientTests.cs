@@ -104,6 +104,31 @@ namespace BackEnd.Tests.CubeClient
             Assert.Contains("F|", two[0].DataString);
             Assert.False(two[1].IsSuccess);
             c.Close();
+
+            // through a link that hands on four bytes at a time the headers arrive in parts
+            var relay = new TcpListener(IPAddress.Loopback, 0);
+            relay.Start();
+            new Thread(() =>
+            {
+                using (var near = relay.AcceptTcpClient())
+                using (var far = new TcpClient("127.0.0.1", _server.Port))
+                {
+                    near.NoDelay = true;
+                    new Thread(() => { try { near.GetStream().CopyTo(far.GetStream()); } catch (Exception) { } }) { IsBackground = true }.Start();
+                    var buf = new byte[4096];
+                    try
+                    {
+                        for (int n; (n = far.GetStream().Read(buf, 0, buf.Length)) > 0; )
+                            for (int i = 0; i < n; i += 4) { near.GetStream().Write(buf, i, Math.Min(4, n - i)); Thread.Sleep(20); }
+                    }
+                    catch (Exception) { }
+                }
+            }) { IsBackground = true }.Start();
+            var slow = new MPSClient();
+            Assert.True(slow.Connect("127.0.0.1", ((IPEndPoint)relay.LocalEndpoint).Port, 5000), "connect in pieces");
+            Assert.StartsWith("ID=demo\tDate=", slow.Request("Logon:Signon", 11, "ID=demo\tPwd=pw", 5000).DataString);
+            slow.Close();
+            relay.Stop();
         }
 
         [Fact]
@@ -215,6 +240,7 @@ namespace BackEnd.Tests.CubeClient
             c.ConnectAsync("127.0.0.1", _server.Port);
             Assert.StartsWith("ID=demo", Take(answer, 8000));
             c.Close();
+
             ui.BeginInvoke((MethodInvoker)ui.Dispose); // the loop stays: on Mono ExitThread quits the first message loop of the process
         }
 
