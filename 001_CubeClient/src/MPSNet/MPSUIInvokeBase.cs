@@ -45,15 +45,13 @@ namespace Cube.Client.MPSNet
                         ((System.Windows.Forms.Control)_InvokeControl).BeginInvoke(caller);
                     else
                         ((System.Windows.Forms.Control)_InvokeControl).BeginInvoke(caller, param);
-                }
-                else
-                {
-                    if (param == null)
-                        caller.DynamicInvoke(null);
-                    else
-                        caller.DynamicInvoke(param);
+                    return;
                 }
             }
+            if (param == null)
+                caller.DynamicInvoke(null);
+            else
+                caller.DynamicInvoke(param);
         }
         protected void UIInvoke(Delegate caller)
         {

@@ -241,6 +241,14 @@ namespace BackEnd.Tests.CubeClient
             Assert.StartsWith("ID=demo", Take(answer, 8000));
             c.Close();
 
+            // without one a handler runs on the socket's thread: it may wait for the UI thread while that sets one
+            var free = new MPSClient();
+            var inside = new ManualResetEvent(false);
+            free.Connected += (s, e) => { inside.Set(); answer.Add(ui.BeginInvoke((MethodInvoker)delegate { }).AsyncWaitHandle.WaitOne(3000) ? "ui" : "deadlock"); };
+            ui.BeginInvoke((MethodInvoker)delegate { inside.WaitOne(5000); free.InvokeControl = ui; });
+            free.ConnectAsync("127.0.0.1", _server.Port);
+            Assert.Equal("ui", Take(answer, 8000));
+            free.Close();
             ui.BeginInvoke((MethodInvoker)ui.Dispose); // the loop stays: on Mono ExitThread quits the first message loop of the process
         }
 
