@@ -449,7 +449,10 @@ namespace belrato
 					if( m_SymListRequests.Count == 0 && m_ExchListRequests.Count == 0 ) {
 						return;
 					}
-					if( Disconnecting.WaitOne( 1 ) ) return; 
+					if( Disconnecting.WaitOne( 1 ) ) {
+						( (SymListRequestState)asynchronousResult.AsyncState ).allDone.Set();
+						return;
+					}
 
 					SymListRequestState state = (SymListRequestState)asynchronousResult.AsyncState;
 					HttpWebRequest request = state.request;
@@ -459,6 +462,7 @@ namespace belrato
 					state.responseStream.BeginRead(state.bufferRead, 0, 1048576, new AsyncCallback(ReadCallBack), state);
 				}
 				catch( WebException e ) {
+					( (SymListRequestState)asynchronousResult.AsyncState ).allDone.Set();
 					Log( "RespCallback WebException raised! " + e.Message );
 				}
 				catch( Exception ) {

@@ -76,11 +76,14 @@ namespace BackEnd.Tests.Belrato
             Api.SendRTRequests();
         }
 
-        public void Disconnect()
+        // whether StartDisconnect returned 1 within 5 s
+        public bool Disconnect()
         {
-            for (int i = 0; i < 100 && Api.StartDisconnect() != 1; i++)
+            bool done = false;
+            for (int i = 0; i < 100 && !(done = Api.StartDisconnect() == 1); i++)
                 Thread.Sleep(50);
             Api.Disconnect();
+            return done;
         }
 
         public void Dispose()
@@ -245,7 +248,7 @@ namespace BackEnd.Tests.Belrato
             }
         }
 
-        // the same lookup twice, and a lookup after a reconnect, are both answered
+        // the same lookup twice, and a lookup after a reconnect, are both answered; a disconnect ends with a lookup unanswered or failed
         [Fact]
         public void LookupAgainAndAfterReconnect()
         {
@@ -263,6 +266,13 @@ namespace BackEnd.Tests.Belrato
                 f.Api.Connect("", 0, "joe", "secret");
                 f.Api.RequestSymbolList("NQ", "");
                 Assert.True(f.Wait("list NQ||NQZ26@GLOBEX"));
+                f.Api.RequestSymbolList("ES", "");
+                Assert.True(f.Disconnect()); // the answer still on its way
+                f.Api.Connect("", 0, "joe", "secret");
+                WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", 1); // the service cannot be reached
+                f.Api.RequestSymbolList("GC", "");
+                Thread.Sleep(500);
+                Assert.True(f.Disconnect());
             }
         }
     }
