@@ -1,6 +1,8 @@
+using System.Text;
 using System.Windows.Forms;
 using Com.Lmax.Api;
 using LMAX.Common;
+using Microsoft.Win32;
 using Xunit;
 
 namespace BackEnd.Tests.LMAX
@@ -26,6 +28,14 @@ namespace BackEnd.Tests.LMAX
             Assert.Equal("other", reloaded.UserName);
             Assert.Equal(saved.Url, reloaded.Url);
             Assert.True(reloaded.CacheDownloadedFiles && reloaded.UseHeartbeats);
+
+            // the registry holds them protected for the user; a value saved in the clear before still loads
+            using (var rk = Registry.CurrentUser.CreateSubKey(ProductPathInfo.ProductPathInfo.RegisterPath + @"\LMAX\BackEndTests"))
+            {
+                Assert.NotEqual(reloaded.AsString(), Encoding.UTF8.GetString(Assert.IsType<byte[]>(rk.GetValue("LoginSettings"))));
+                rk.SetValue("LoginSettings", saved.AsString());
+            }
+            Assert.Equal(saved, ParamsStorage.Load("BackEndTests"));
 
             // an empty URL is filled from the product type's default
             using (var dlg = new LoginParamsDlg(new LoginParams("", "u", "p", ProductType.Live), "BackEndTests", "LMAX Settings", false))

@@ -5,14 +5,16 @@
  * a new LoginParams from them, saves it under the same context and writes back the per-product
  * default server map. That map, DefaultConfigVSUrl, is read from its own registry value when the
  * dialog is built and fills the URL box when the URL is empty or the user picks another connection
- * type. Both stores serialise through Utils.FromString and AsString, and after logging any failure
- * they fall back to built-in defaults.
+ * type. Both stores serialise through Utils.FromString and AsString (the login settings protected
+ * for the current user), and after logging any failure they fall back to built-in defaults.
  */
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Com.Lmax.Api.Account;
@@ -134,8 +136,9 @@ namespace LMAX.Common
 namespace LMAX.Common
 {
     /// <summary>
-    /// Each context gets its own subkey under RegPath, and that subkey holds one string value with
-    /// the serialised LoginParams.
+    /// Each context gets its own subkey under RegPath, and that subkey holds one binary value with
+    /// the serialised LoginParams, protected for the current user (a string value saved unprotected
+    /// before is read as it is).
     /// </summary>
     public static class ParamsStorage
     {
@@ -154,6 +157,7 @@ namespace LMAX.Common
                     if ((rk != null))
                     {
                         object o = rk.GetValue(c_registry_key);
+                        if (o is byte[]) o = Encoding.UTF8.GetString(ProtectedData.Unprotect((byte[])o, null, DataProtectionScope.CurrentUser));
                         if (!string.IsNullOrEmpty(o.ToString()))
                         {
                             return Utils.FromString<LoginParams>(o.ToString());
@@ -184,7 +188,7 @@ namespace LMAX.Common
             {
                 using (RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegPath + @"\" + _sub_key))
                 {
-                    if (rk != null) rk.SetValue(c_registry_key, _val.AsString());
+                    if (rk != null) rk.SetValue(c_registry_key, ProtectedData.Protect(Encoding.UTF8.GetBytes(_val.AsString()), null, DataProtectionScope.CurrentUser));
                 }
             }
             catch (Exception e)
