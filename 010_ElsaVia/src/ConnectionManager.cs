@@ -401,6 +401,12 @@ namespace ElsaVia
                                     }
                                 }
                             }
+                            else if (m_dont_reconnect1)
+                            {
+                                m_ReconnectTimer1.Stop();
+                                m_ReconnectTimer1.Dispose();
+                                m_ReconnectTimer1 = null;
+                            }
                             else
                             {
                                 reconnect(_mpsc.id);
@@ -441,6 +447,12 @@ namespace ElsaVia
                                     }
                                 }
                             } 
+                            else if (m_dont_reconnect2)
+                            {
+                                m_ReconnectTimer2.Stop();
+                                m_ReconnectTimer2.Dispose();
+                                m_ReconnectTimer2 = null;
+                            }
                             else
                             {
                                 reconnect(_mpsc.id);
@@ -480,7 +492,7 @@ namespace ElsaVia
                 }
                 if (_id == m_mpsc1.id)
                 {
-                    if (!m_mpsc1.Ocx.IsConnect)
+                    if (!m_mpsc1.Ocx.IsConnect && !m_dont_reconnect1)
                     {
                         m_params = m_master.ConnectionSettings;
                         if (m_params.kwaylogoncheck)
@@ -496,7 +508,7 @@ namespace ElsaVia
                 } 
                 else if (_id == m_mpsc2.id)
                 {
-                    if (!m_mpsc2.Ocx.IsConnect)
+                    if (!m_mpsc2.Ocx.IsConnect && !m_dont_reconnect2)
                     {
                         m_params = m_master.ConnectionSettings;
                         if (m_params.kwaylogoncheck)

@@ -99,6 +99,12 @@ namespace BackEnd.Tests.ElsaVia
             Run("settings " + _server.Port + " demo pw");
             Run("reconnect 1");
             Expect("log: Connection 1, Logon success.");
+            // a drop starts the 10 s reconnect timers; the user's disconnect stops them
+            _server.Stop();
+            Expect("log: Connection 1, Offline.");
+            Run("disconnect 1");
+            Run("disconnect 2");
+            Assert.Throws<Xunit.Sdk.XunitException>(() => Expect("log: Connection ", 12000, "ReConnecting ...127.0.0.1"));
         }
 
         [Fact]
