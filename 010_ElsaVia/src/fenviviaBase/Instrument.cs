@@ -465,14 +465,20 @@ namespace ElsaVia.fenviviaBase
                 {
                     if (cubesymbollist.TryGetValue(symbolName.Substring(0, symbolName.Length - 3) + "1", out value))
                     {                        
-                        // Only a root entry without '|' is rewritten; an entry containing '|' is
-                        // returned exactly as stored.
+                        // A root entry without '|' loses its final character; one with '|' loses
+                        // the four-digit month before it and the tick step after it.
                         if (value.Split('|').Length == 1)
                         {
                             // Drops the entry's final character and appends ParseUtils.xyy2yymm of
                             // the three-character month part, so "X.ES1" becomes "X.ES" followed
                             // by that conversion.
                             value = value.Substring(0, value.Length - 1) + ParseUtils.xyy2yymm(symbolName.Substring(symbolName.Length - 3));
+                        }
+                        else
+                        {
+                            // "X.ES.2403|4" becomes "X.ES." followed by that conversion.
+                            string tmp = value.Split('|')[0];
+                            value = tmp.Substring(0, tmp.Length - 4) + ParseUtils.xyy2yymm(symbolName.Substring(symbolName.Length - 3));
                         }
                         return value;                       
                     }

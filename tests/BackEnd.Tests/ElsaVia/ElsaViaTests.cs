@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -138,6 +139,10 @@ namespace BackEnd.Tests.ElsaVia
             DateTime day = DateTime.UtcNow.AddHours(8).Date;
             Run("history 4 ES1 future day " + Exch(day.AddDays(-10)) + " " + Exch(day.AddDays(-1).AddHours(12)) + " CME");
             Assert.InRange(int.Parse(Expect("SE_DATACHG 4 ", 30000).Split(' ')[2]), 6, 8);
+            // a month-code contract takes the month of its root's entry (as the server's list gives it) and drops its tick step
+            var roots = new Dictionary<string, string> { { "COMEX.GC.1", "COMEX.F.GC.2701|1" } };
+            var name = typeof(ElsaViaImpl).Assembly.GetType("ElsaVia.fenviviaBase.Instrument").GetMethod("GetCubeSymbolName", new[] { typeof(string), roots.GetType() });
+            Assert.Equal("COMEX.F.GC.2612", name.Invoke(null, new object[] { "COMEX.GC.Z26", roots }));
         }
 
         [Fact]
