@@ -214,8 +214,9 @@ namespace Fenvivia
             }
             catch (Exception)
             {
-
-
+                // a named component whose local version cannot be read or compared is offered the update
+                if (!string.IsNullOrEmpty(strComponentName))
+                    this._compareResult = -1;
             }
         }
         //返回值0 一樣新1是自已新,-1 server 上新

@@ -124,12 +124,13 @@ namespace BackEnd.Tests.MCTP
                 s.Wait(@"^version: pass=True dialog=False args=下單元件,1\.16\.0\.4ab8c0,0\.1\.0\.0,0,http");
                 s.Run("version BK,99.0.0.0,1");
                 s.Wait(@"^version: pass=False dialog=True args=下單元件,1\.16\.0\.4ab8c0,99\.0\.0\.0,1,http");
-                // an entry without its update state is compared too; without the root key the default folder serves
+                // an entry without its update state is compared too; without the root key the default folder serves,
+                // and a component missing there is offered the update
                 s.Run("version BK,99.0.0.0");
                 s.Wait(@"^version: pass=True dialog=True args=下單元件,1\.16\.0\.4ab8c0,99\.0\.0\.0,3,http");
                 Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\IxteTo\TallaLio MultiCharts", false);
-                s.Run("version BK,0.1.0.0,0");
-                s.Wait(@"^version: pass=True dialog=False args=下單元件,,0\.1\.0\.0,0,@");
+                s.Run("version BK,0.1.0.0,1");
+                s.Wait(@"^version: pass=False dialog=True args=下單元件,,0\.1\.0\.0,1,@");
             }
         }
 
