@@ -595,11 +595,11 @@ namespace belrato
 							int count = 0;
 							foreach( XmlNode node in instrNodes ) {
 								if( node.Attributes["symbol_ddf"] != null ) {
-									string req = node.Attributes["guid"].Value + 
-										" base_code= " + node.Attributes["base_code"].Value + 
+									string req = GetAttrAsStr(node, "guid") + 
+										" base_code= " + GetAttrAsStr(node, "base_code") + 
 										" symbol_ddf= " + node.Attributes["symbol_ddf"].Value + 
-                                        " exchange= " + node.Attributes["exchange_channel"].Value +
-                                        " exchangemic= " + node.Attributes["exchange"].Value +
+                                        " exchange= " + GetAttrAsStr(node, "exchange_channel") +
+                                        " exchangemic= " + GetAttrAsStr(node, "exchange") +
                                         " mc_exch= " + GetMCExchangeName(GetAttrAsStr(node, "exchange_channel"), GetAttrAsStr(node, "exchange"));
 									Log( req );
 

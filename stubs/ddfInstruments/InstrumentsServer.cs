@@ -2,7 +2,8 @@
 // proxy on 127.0.0.1 (WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port)), so no request leaves this
 // machine; the wildcard prefix lets it take the absolute addresses a proxy is sent, and it answers loopback clients
 // only. It answers `?lookup=<part of a symbol>`, `?exchange=<channel>` or `?exchangemic=<MIC>` with
-// <instruments><instrument .../>...</instruments> from its own instrument list.
+// <instruments><instrument .../>...</instruments> from its own instrument list, in which one instrument has no
+// exchange MIC (^EURUSD).
 using System;
 using System.Linq;
 using System.Net;
@@ -27,6 +28,7 @@ namespace ddfInstruments
             new[] { "IBM", "IBM", "NYSE", "XNYS", "International Business Machines", "", "1", "1", "2", "" },
             new[] { "MSFT", "MSFT", "NASDAQ", "XNAS", "Microsoft Corp", "", "1", "1", "2", "" },
             new[] { "SPY", "SPY", "AMEX", "XASE", "SPDR S&P 500 ETF Trust", "", "1", "1", "2", "" },
+            new[] { "^EURUSD", "EURUSD", "FOREX", "", "Euro / US Dollar", "", "1", "1", "5", "" },
         };
 
         readonly HttpListener listener = new HttpListener();
@@ -73,8 +75,10 @@ namespace ddfInstruments
                 (lookup == null || i[0].IndexOf(lookup, StringComparison.OrdinalIgnoreCase) >= 0)
                 && (exchange == null || i[2] == exchange) && (mic == null || i[3] == mic)))
             {
-                xml.AppendFormat("<instrument guid=\"ddf-{0}\" base_code=\"{1}\" symbol_ddf=\"{0}\" exchange_channel=\"{2}\" exchange=\"{3}\" symbol_description=\"{4}\"",
-                    i[0], i[1], i[2], i[3], System.Security.SecurityElement.Escape(i[4]));
+                xml.AppendFormat("<instrument guid=\"ddf-{0}\" base_code=\"{1}\" symbol_ddf=\"{0}\" exchange_channel=\"{2}\" symbol_description=\"{3}\"",
+                    i[0], i[1], i[2], System.Security.SecurityElement.Escape(i[4]));
+                if (i[3].Length > 0)
+                    xml.AppendFormat(" exchange=\"{0}\"", i[3]);
                 if (i[5].Length > 0)
                     xml.AppendFormat(" symbol_ddf_expire_month=\"{0}\" symbol_expire=\"{1}\"", i[5], i[9]);
                 xml.AppendFormat(" point_value=\"{0}\" tick_increment=\"{1}\" unit_code=\"{2}\" />\n", i[6], i[7], i[8]);

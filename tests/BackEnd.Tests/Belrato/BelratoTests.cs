@@ -242,9 +242,11 @@ namespace BackEnd.Tests.Belrato
             {
                 f.Api.RequestSymbolList("ES", "");
                 f.Api.RequestSymbolList("*", "NYMEX");
+                f.Api.RequestSymbolList("EUR", "");
                 Assert.True(f.Wait("list ES||ESZ26@GLOBEX,ESH27@GLOBEX"));
                 Assert.True(f.Wait("list |NYMEX|CLF27@NYMEX,NGF27@NYMEX"));
                 Assert.True(f.Wait("list |NYMEX|"));
+                Assert.True(f.Wait("list EUR||^EURUSD@FOREX")); // an instrument without an exchange MIC
             }
         }
 
