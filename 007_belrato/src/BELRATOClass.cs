@@ -628,6 +628,7 @@ namespace belrato
 								}
 							}
 
+							Array.Resize( ref outData, count );
 							if( null != OnSymbolList ) {
 								OnSymbolList( 
 									state.symbol, 

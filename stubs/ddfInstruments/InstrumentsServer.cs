@@ -2,8 +2,8 @@
 // proxy on 127.0.0.1 (WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port)), so no request leaves this
 // machine; the wildcard prefix lets it take the absolute addresses a proxy is sent, and it answers loopback clients
 // only. It answers `?lookup=<part of a symbol>`, `?exchange=<channel>` or `?exchangemic=<MIC>` with
-// <instruments><instrument .../>...</instruments> from its own instrument list, in which one instrument has no
-// exchange MIC (^EURUSD).
+// <instruments><instrument .../>...</instruments> from its own instrument list, in which one instrument has no ddf
+// symbol (QM) and one no exchange MIC (^EURUSD).
 using System;
 using System.Linq;
 using System.Net;
@@ -22,6 +22,7 @@ namespace ddfInstruments
             new[] { "LEG27", "LE", "CME", "XCME", "Live Cattle Feb 2027", "G", "400", "25", "3", "2027-02-26" },
             new[] { "CLF27", "CL", "NYMEX", "XNYM", "Crude Oil Jan 2027", "F", "1000", "1", "2", "2026-12-21" },
             new[] { "NGF27", "NG", "NYMEX", "XNYM", "Natural Gas Jan 2027", "F", "10000", "1", "3", "2026-12-29" },
+            new[] { "", "QM", "NYMEX", "XNYM", "E-mini Crude Oil Jan 2027", "F", "500", "25", "3", "2026-12-17" },
             new[] { "GCG27", "GC", "COMEX", "XCEC", "Gold Feb 2027", "G", "100", "10", "2", "2027-02-24" },
             new[] { "VXF27", "VX", "CFE", "XCBF", "VIX Futures Jan 2027", "F", "1000", "5", "2", "2027-01-20" },
             new[] { "RSF27", "RS", "WCE", "XWCE", "Canola Jan 2027", "F", "20", "10", "2", "2027-01-14" },
@@ -75,8 +76,10 @@ namespace ddfInstruments
                 (lookup == null || i[0].IndexOf(lookup, StringComparison.OrdinalIgnoreCase) >= 0)
                 && (exchange == null || i[2] == exchange) && (mic == null || i[3] == mic)))
             {
-                xml.AppendFormat("<instrument guid=\"ddf-{0}\" base_code=\"{1}\" symbol_ddf=\"{0}\" exchange_channel=\"{2}\" symbol_description=\"{3}\"",
-                    i[0], i[1], i[2], System.Security.SecurityElement.Escape(i[4]));
+                xml.AppendFormat("<instrument guid=\"ddf-{0}\" base_code=\"{1}\" exchange_channel=\"{2}\" symbol_description=\"{3}\"",
+                    i[0].Length > 0 ? i[0] : i[1], i[1], i[2], System.Security.SecurityElement.Escape(i[4]));
+                if (i[0].Length > 0)
+                    xml.AppendFormat(" symbol_ddf=\"{0}\"", i[0]);
                 if (i[3].Length > 0)
                     xml.AppendFormat(" exchange=\"{0}\"", i[3]);
                 if (i[5].Length > 0)

@@ -29,7 +29,7 @@ namespace BackEnd.Tests.Belrato
             Api.OnDaysReceived += (id, s, t, o, h, l, c, v, oi) => Add(string.Format("days {0} {1} {2} {3:s} {4:s} {5}", id, s, t.Length, t[0], t[t.Length - 1], oi.All(x => x > 0)));
             Api.OnHistoryRequestCompleted += (id, s) => Add("completed " + id + " " + s);
             Api.OnHistoryRequestCanceled += (id, s) => Add("canceled " + id + " " + s);
-            Api.OnSymbolList += (s, e, l) => Add("list " + s + "|" + e + "|" + string.Join(",", l.Where(c => c.m_Symbol != null).Select(c => c.m_Symbol + "@" + c.m_ExchangeCode)));
+            Api.OnSymbolList += (s, e, l) => Add("list " + s + "|" + e + "|" + string.Join(",", l.Select(c => c.m_Symbol + "@" + c.m_ExchangeCode)));
             if (connect)
                 Assert.Equal(1, Api.Connect("", 0, "joe", "secret"));
         }
@@ -244,7 +244,7 @@ namespace BackEnd.Tests.Belrato
                 f.Api.RequestSymbolList("*", "NYMEX");
                 f.Api.RequestSymbolList("EUR", "");
                 Assert.True(f.Wait("list ES||ESZ26@GLOBEX,ESH27@GLOBEX"));
-                Assert.True(f.Wait("list |NYMEX|CLF27@NYMEX,NGF27@NYMEX"));
+                Assert.True(f.Wait("list |NYMEX|CLF27@NYMEX,NGF27@NYMEX")); // and no empty record for QM, which has no ddf symbol
                 Assert.True(f.Wait("list |NYMEX|"));
                 Assert.True(f.Wait("list EUR||^EURUSD@FOREX")); // an instrument without an exchange MIC
             }
