@@ -148,6 +148,7 @@ namespace belrato
         {
             lock (rt_lock)
             {
+                Array.Resize(ref m_RTData, m_CurRTIndex);
                 if ((m_RTData.Length > 0) && (null != OnPriceChanged))
                 {
                     try

@@ -23,7 +23,7 @@ namespace BackEnd.Tests.Belrato
             Api.OnConnectionLost += () => Add("lost");
             Api.OnDisconnected += () => Add("disconnected");
             Api.OnError += s => Add("OnError " + s);
-            Api.OnPriceChanged += d => { foreach (BCRTData q in d.Where(q => q.m_Symbol != null)) Add("price " + q.m_Symbol + (q.m_Bid < q.m_Ask && q.m_TotalVol > 0 && Follows(q) ? "" : " bad")); };
+            Api.OnPriceChanged += d => { foreach (BCRTData q in d) Add("price " + q.m_Symbol + (q.m_Bid < q.m_Ask && q.m_TotalVol > 0 && Follows(q) ? "" : " bad")); };
             Api.OnTicksReceived += (id, s, t, p, v) => Add(string.Format("ticks {0} {1} {2:s} {3}", id, s, t[0], t.Length > 50 && t.Zip(t.Skip(1), (a, b) => a <= b).All(x => x)));
             Api.OnMinutesReceived += (id, s, t, o, h, l, c, v) => Add(string.Format("minutes {0} {1} {2} {3:s} {4:s}", id, s, t.Length, t[0], t[t.Length - 1]));
             Api.OnDaysReceived += (id, s, t, o, h, l, c, v, oi) => Add(string.Format("days {0} {1} {2} {3:s} {4:s} {5}", id, s, t.Length, t[0], t[t.Length - 1], oi.All(x => x > 0)));
@@ -165,6 +165,7 @@ namespace BackEnd.Tests.Belrato
                 f.Api.OnPriceChanged += d => Thread.Sleep(600); // a slow host: the quotes that arrive meanwhile are kept
                 Thread.Sleep(1500);
                 Assert.Empty(f.Events("price CL bad"));
+                Assert.Empty(f.Events("price  bad")); // no empty record beside the quotes
             }
         }
 
