@@ -11,6 +11,8 @@ namespace SolneRex {
         private readonly string m_host;
         private readonly int m_port;
         private StringBuilder m_recieved_data = new StringBuilder();
+        private readonly Decoder m_utf8 = Encoding.UTF8.GetDecoder(); // keeps a character split across reads
+        private readonly char[] m_chars = new char[Encoding.UTF8.GetMaxCharCount(MTcpBufferSize)];
 
         private OnData m_on_data_event = null;
         private OnDataByID m_on_data_byID = null;
@@ -45,6 +47,8 @@ namespace SolneRex {
         {
             Socket old_socket = m_socket;
             m_socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            m_recieved_data = new StringBuilder(); // a line the old socket left unfinished
+            m_utf8.Reset();
             try
             {
                 Send(this_connection_request);
@@ -189,11 +193,13 @@ namespace SolneRex {
         
         private void process_data(int bytes) {
 
-            m_recieved_data.Append(
-                    System.Text.Encoding.UTF8.GetString(m_tcp_buffer, 0, bytes)
-                );
+            m_recieved_data.Append(m_chars, 0, m_utf8.GetChars(m_tcp_buffer, 0, bytes, m_chars, 0));
             System.Diagnostics.Trace.Assert(bytes <= MTcpBufferSize, "Message buffer overflow." );
-            string data_completed = m_recieved_data.ToString();
+            string data_received = m_recieved_data.ToString();
+            int end = data_received.LastIndexOf("\r\n", StringComparison.Ordinal) + 2; // whole lines only, the rest waits for the next read
+            if (end < 2)
+                return;
+            string data_completed = data_received.Substring(0, end);
 
             if (m_id >= 0 & m_on_data_byID != null)
                 m_on_data_byID(m_id, data_completed);
@@ -201,7 +207,7 @@ namespace SolneRex {
             else if (m_on_data_event != null)
                 m_on_data_event(data_completed);
 
-            m_recieved_data = new StringBuilder();
+            m_recieved_data = new StringBuilder(data_received.Substring(end));
         }
         
         public void Send(string s) {

@@ -108,6 +108,27 @@ namespace BackEnd.Tests.SolneRex
         }
 
         [Fact]
+        public void ALineSplitAcrossReadsComesWhole()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            Type type = typeof(BridaRoCoreImpl).Assembly.GetType("SolneRex.TcpSocketConnection");
+            var tcp = (IDisposable)Activator.CreateInstance(type, "127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port,
+                new OnData(d => Add("data " + d)), new OnConnectionLoss(() => { }));
+            type.GetMethod("Send").Invoke(tcp, new object[] { "function=subscribe_portfolio_balance|item=ACC1" });
+            using (var server = listener.AcceptSocket())
+            {
+                byte[] line = System.Text.Encoding.UTF8.GetBytes("ACC1|100|\u20ac|0\r\n");
+                server.Send(line, 10, System.Net.Sockets.SocketFlags.None);   // up to the euro sign's first byte
+                Thread.Sleep(300);
+                server.Send(line, 10, line.Length - 10, System.Net.Sockets.SocketFlags.None);
+                Assert.Equal("data ACC1|100|\u20ac|0\r\n", Wait("data"));
+            }
+            tcp.Dispose();
+            listener.Stop();
+        }
+
+        [Fact]
         public void HistoryBarsAndTicksForEachFrequency()
         {
             var got = new Dictionary<int, List<BarData>>();
