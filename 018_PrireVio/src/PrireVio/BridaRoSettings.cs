@@ -50,10 +50,14 @@ namespace PrireVio
 
         private void button_Apply_Click(object sender, EventArgs e)
         {
-            // Apply runs before save so the store receives the edited values; if a parse fails,
-            // nothing is saved.
+            // Apply runs before save so the store receives the edited values; a port that is empty,
+            // not a number or above 65535 keeps the dialog open, and nothing is applied or saved.
+            UInt16 port;
+            if (!UInt16.TryParse(this.textBox_Port.Text, out port) || !UInt16.TryParse(this.textBox_httpPort.Text, out port))
+                return;
             this.apply_setting();
             this.save_settings();
+            this.DialogResult = DialogResult.OK;
         }
 
         private void init_settings()
@@ -67,8 +71,7 @@ namespace PrireVio
         private void apply_setting()
         {
             this.m_settings.IP = this.textBox_IP.Text;
-            // Parse throws on empty text or a value above 65535, e.g. "70000". The IP fields
-            // assigned before the failing parse stay changed.
+            // The click handler has checked both ports, so neither Parse throws.
             this.m_settings.Port = UInt16.Parse(this.textBox_Port.Text);
             this.m_settings.HttpIP = this.textBox_httpIP.Text;
             this.m_settings.HttpPort = UInt16.Parse(this.textBox_httpPort.Text);
@@ -216,7 +219,7 @@ namespace PrireVio
             // 
             // button_Apply
             // 
-            this.button_Apply.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.button_Apply.DialogResult = System.Windows.Forms.DialogResult.None;
             this.button_Apply.Location = new System.Drawing.Point(186, 151);
             this.button_Apply.Name = "button_Apply";
             this.button_Apply.Size = new System.Drawing.Size(75, 23);

@@ -317,6 +317,9 @@ namespace BackEnd.Tests.BridaRo
         {
             Thread ui;
             Form dlg = OpenDialog(() => m_feed.ShowProperties(0), out ui);
+            dlg.Invoke((MethodInvoker)(() => { Find(dlg, "textBox_httpPort").Text = "abc"; ((Button)Find(dlg, "button_Apply")).PerformClick(); }));
+            Assert.False(ui.Join(500));   // a port that is no number keeps the dialog open and saves nothing
+            Assert.Contains("HttpPort=" + m_server.HttpPort, File.ReadAllLines(Utils.SettingsFile));
             dlg.Invoke((MethodInvoker)(() => { Find(dlg, "textBox_httpPort").Text = "18444"; ((Button)Find(dlg, "button_Apply")).PerformClick(); }));
             Assert.True(ui.Join(10000));
             string[] values;
