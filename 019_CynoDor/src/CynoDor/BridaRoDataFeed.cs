@@ -223,6 +223,9 @@ namespace CynoDor
                     }
                     catch (System.Exception) 
                     {
+                        // an attempt that throws, e.g. with the service gone, failed: the next one starts over
+                        if (m_connectionState == Common.EConnectionStates.ST_CONNECTING)
+                            m_connectionState = Common.EConnectionStates.ST_NOT_CONNECTED;
                     }
                 }
                 Thread.Sleep(100);

@@ -190,6 +190,22 @@ namespace BackEnd.Tests.BridaRo
             return f.Controls.Find(name, true).Single();
         }
 
+        // the feed's channel to the service breaks, as when the service goes away
+        static void Break(BridaRoDataFeed feed)
+        {
+            object client = typeof(BridaRoDataFeed).GetField("m_client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(feed);
+            client.GetType().GetMethod("Abort").Invoke(client, null);
+        }
+
+        // such a feed can neither unregister nor release the service host: done here
+        static void Forget(BridaRoDataFeed feed)
+        {
+            Assert.ThrowsAny<Exception>(() => feed.Unadvise());
+            new PrireVio.BridaRoServerHost().Unadvise();
+            var clients = (IDictionary)typeof(DalbeVia.BridaRoService).GetField("m_clients", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            lock (clients) clients.Remove(typeof(BridaRoDataFeed).GetField("m_client_id", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(feed));
+        }
+
         [Fact]
         public void AdviseConnectsPartlyThenFullyAndUnadvises()
         {
@@ -202,6 +218,17 @@ namespace BackEnd.Tests.BridaRo
             Assert.Equal("connection eCS_ONLINE", Wait("connection", 3));
             Wait("statusline 1");
             Unadvise();   // the managed sinks are not COM objects: no FinalReleaseComObject on them
+        }
+
+        [Fact]
+        public void AConnectAttemptThatThrowsIsMadeAgain()
+        {
+            Advise();
+            Break(m_feed);   // the attempt throws
+            m_feed.AdviseStatusLine(1, 0, 0, "ENI", Eni, 0, 1, (int)Resolution.eR_TICK, (int)Field.eF_TRADE, 0, "MTA", "", "");
+            Assert.Equal("connection eCS_OFFLINE", Wait("connection", 2));
+            m_advised = false;
+            Forget(m_feed);
         }
 
         [Fact]
