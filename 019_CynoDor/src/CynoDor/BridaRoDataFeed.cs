@@ -333,6 +333,7 @@ namespace CynoDor
                             if (m_connectionState == Common.EConnectionStates.ST_TCP_AVAILABLE)
                             { // requests are available only by HTTP
                                 m_inputQueue.Enqueue(hreq);
+                                Thread.Sleep(100); // not at once again: it waits for the other side
                                 continue;
                             }
 
@@ -358,6 +359,7 @@ namespace CynoDor
                             if (m_connectionState == Common.EConnectionStates.ST_HTTP_AVAILABLE)
                             { // requests are available only by TCP
                                 m_inputQueue.Enqueue(rreq);
+                                Thread.Sleep(100); // not at once again: it waits for the other side
                                 continue;
                             }
                             Symbol sym = new Symbol();
@@ -423,6 +425,7 @@ namespace CynoDor
                             if (m_connectionState == Common.EConnectionStates.ST_TCP_AVAILABLE)
                             { // requests are available only by HTTP
                                 m_inputQueue.Enqueue(sreq);
+                                Thread.Sleep(100); // not at once again: it waits for the other side
                                 continue;
                             }
                             m_client.SearchSymbols(sreq.m_pattern);
