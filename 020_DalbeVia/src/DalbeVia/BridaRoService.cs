@@ -92,7 +92,10 @@ namespace DalbeVia
 						{
 							m_impl.Disconnect();
 							if (m_idle_timer != null)
+							{
 								m_idle_timer.Dispose();
+								m_idle_timer = null;   // 017 keeps this session's handlers, which reset the timer
+							}
 						}
 					}
 				}

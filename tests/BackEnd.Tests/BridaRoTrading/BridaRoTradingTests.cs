@@ -335,6 +335,11 @@ namespace BackEnd.Tests.BridaRoTrading
         [Fact]
         public void BalancePositionsAndOpenProfitUpdates()
         {
+            Connect();   // a session that took quotes and ended: its quote handler stays with the core
+            Run("subscribe " + Eni);
+            Run("disconnect");
+            Run("uninit");
+            Clear();
             Connect();
             Run("balance");
             Assert.Equal("account ACC1 cash balance = 100000", Wait("account ACC1 cash"));
