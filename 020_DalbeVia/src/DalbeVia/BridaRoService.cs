@@ -399,7 +399,11 @@ namespace DalbeVia
 					}
 					catch (Exception ex)
 					{
-						client.Value.OnHistoryTicks(reqId, new HTick[] {});
+						try
+						{
+							client.Value.OnHistoryTicks(reqId, new HTick[] {});
+						}
+						catch (Exception) { } // this client's channel failed: the next ones still get their ticks
 						Trace.Assert(false, ex.Message);
 					}
 				}

@@ -240,6 +240,9 @@ namespace BackEnd.Tests.BridaRo
         [Fact]
         public void HistoryBarsDailyAndIntradayAndTicks()
         {
+            var gone = new BridaRoDataFeed();   // a client of the service before this one, its channel broken
+            gone.Advise(this);
+            Break(gone);
             Advise();
             DateTime now = DateTime.UtcNow;
             Request(1, Resolution.eR_DAY, 1, (int)Field.eF_TRADE, now.AddDays(-30), now.AddMinutes(-1));
@@ -259,6 +262,7 @@ namespace BackEnd.Tests.BridaRo
             Assert.All(daily, b => Assert.True(b.Low <= b.Close && b.Close <= b.High && b.TotalVolume > 0));
             Assert.All(intraday, b => Assert.True(b.Low <= b.Open && b.Open <= b.High));
             Assert.All(ticks, t => Assert.True(t.Price > 0 && Utils.JulianDate2DateTime(t.Date, t.Time) <= now));
+            Forget(gone);
         }
 
         [Fact]
