@@ -333,7 +333,6 @@ namespace CynoDor
                             if (m_connectionState == Common.EConnectionStates.ST_TCP_AVAILABLE)
                             { // requests are available only by HTTP
                                 m_inputQueue.Enqueue(hreq);
-                                Thread.Sleep(100); // not at once again: it waits for the other side
                                 continue;
                             }
 
@@ -359,7 +358,6 @@ namespace CynoDor
                             if (m_connectionState == Common.EConnectionStates.ST_HTTP_AVAILABLE)
                             { // requests are available only by TCP
                                 m_inputQueue.Enqueue(rreq);
-                                Thread.Sleep(100); // not at once again: it waits for the other side
                                 continue;
                             }
                             Symbol sym = new Symbol();
@@ -425,7 +423,6 @@ namespace CynoDor
                             if (m_connectionState == Common.EConnectionStates.ST_TCP_AVAILABLE)
                             { // requests are available only by HTTP
                                 m_inputQueue.Enqueue(sreq);
-                                Thread.Sleep(100); // not at once again: it waits for the other side
                                 continue;
                             }
                             m_client.SearchSymbols(sreq.m_pattern);

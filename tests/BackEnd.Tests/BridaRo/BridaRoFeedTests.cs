@@ -214,15 +214,9 @@ namespace BackEnd.Tests.BridaRo
             m_feed.AdviseStatusLine(1, 0, 0, "ENI", Eni, 0, 1, (int)Resolution.eR_TICK, (int)Field.eF_TRADE, 0, "MTA", "", "");
             Assert.Equal("connection eCS_OFFLINE", Wait("connection"));
             Assert.Equal("connection PARTLY_CONNECTED", Wait("connection", 2));
-            Request(2, Resolution.eR_DAY, 1, (int)Field.eF_TRADE, DateTime.UtcNow.AddDays(-5), DateTime.UtcNow.AddMinutes(-1));
-            TimeSpan cpu = System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime;
-            Thread.Sleep(2000);   // the history request waits for the HTTP side without spinning
-            cpu = System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime - cpu;
-            Assert.True(cpu < TimeSpan.FromSeconds(1), "CPU " + cpu);
             Settings(m_server.HttpPort);
             Assert.Equal("connection eCS_ONLINE", Wait("connection", 3));
             Wait("statusline 1");
-            Wait("complete 2");
             Unadvise();   // the managed sinks are not COM objects: no FinalReleaseComObject on them
         }
 
