@@ -381,6 +381,7 @@ namespace CynoDor
                                     Utils.DateTime2JulianDate(DateTime.UtcNow, out date, out time);
                                     m_sink.Status((int)rreq.Id, /* RT detailed progress message */1, date, time, /* start progress */1);
 
+                                    lock (m_rt_requests) // the output thread and the caller's unadvise read the requests too
                                     if (m_rt_requests.ContainsKey(rreq.HashString()))
                                         m_rt_requests[rreq.HashString()].Add(rreq);
                                     else
@@ -402,6 +403,7 @@ namespace CynoDor
                                 else
                                 { // RT Quotes request
                                     m_logger.LogText(string.Format("Stop real time data for {0}-{1}-{2} (id={3})", rreq.Symbol, rreq.Exchange, rreq.Description, rreq.Id));
+                                    lock (m_rt_requests)
                                     if (m_rt_requests.ContainsKey(rreq.HashString()))
                                     {
                                         if (m_rt_requests[rreq.HashString()].Count == 1)
@@ -458,7 +460,9 @@ namespace CynoDor
                         if (newItem.GetType() == typeof(RealTimeData))
                         {
                             RealTimeData data = newItem as RealTimeData;
-                            List<RealTimeRequest> rt_reqs = m_rt_requests[data.m_symbol_hash].Where(req => req.Field == data.m_field || req.bStatusLine).ToList();
+                            List<RealTimeRequest> rt_reqs;
+                            lock (m_rt_requests)
+                                rt_reqs = m_rt_requests[data.m_symbol_hash].Where(req => req.Field == data.m_field || req.bStatusLine).ToList();
                             if (null != rt_reqs)
                             {
                                 foreach (RealTimeRequest rt_req in rt_reqs)
@@ -499,7 +503,9 @@ namespace CynoDor
                         else if (newItem.GetType() == typeof(SLData))
                         {
                             SLData data = newItem as SLData;
-                            List<RealTimeRequest> rt_reqs = m_rt_requests[data.SymbolHash].Where(req => req.bStatusLine).ToList<RealTimeRequest>();
+                            List<RealTimeRequest> rt_reqs;
+                            lock (m_rt_requests)
+                                rt_reqs = m_rt_requests[data.SymbolHash].Where(req => req.bStatusLine).ToList<RealTimeRequest>();
                             if (null != rt_reqs)
                             {
                                 foreach (RealTimeRequest rt_req in rt_reqs)
@@ -937,6 +943,7 @@ namespace CynoDor
             try
             {
                 RealTimeRequest del_request = null;
+                lock (m_rt_requests)
                 foreach (var rt_req in m_rt_requests)
                 {
                     foreach (var request in rt_req.Value)
