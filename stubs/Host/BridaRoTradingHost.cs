@@ -42,13 +42,14 @@ namespace Host
                 BridaRoFeedHost.Settings(5333, 8333, WCFConfiguration.DefaultServicePort);
             // the host's user: answers the settings dialog a moment after it opens
             var timer = new Timer { Interval = 300, Enabled = true };
+            BridaRoSettings answered = null;
             timer.Tick += (s, e) =>
             {
                 var dlg = Application.OpenForms.OfType<BridaRoSettings>().FirstOrDefault();
                 if (dlg == null || !dlg.Visible) return;
                 Print("dialog '{0}': {1}:{2} {3}:{4}", dlg.Text, dlg.Controls["textBox_IP"].Text, dlg.Controls["textBox_Port"].Text,
                     dlg.Controls["textBox_httpIP"].Text, dlg.Controls["textBox_httpPort"].Text);
-                if (answer[0] != "ok")
+                if (answer[0] != "ok" || dlg == answered) // still open after its Apply (a bad port): the user cancels it
                 {
                     dlg.Close();
                     return;
@@ -56,6 +57,7 @@ namespace Host
                 string[] boxes = { "textBox_IP", "textBox_Port", "textBox_httpIP", "textBox_httpPort" };
                 for (int i = 1; i < answer.Length && i <= boxes.Length; i++)
                     dlg.Controls[boxes[i - 1]].Text = answer[i];
+                answered = dlg;
                 ((Button)dlg.Controls["button_Apply"]).PerformClick();
             };
             Plugin = new BridaRoPluginImpl();
