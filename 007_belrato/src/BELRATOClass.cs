@@ -494,7 +494,7 @@ namespace belrato
         {
             if (node.Attributes[name] != null)
             {
-                return double.Parse(node.Attributes[name].Value);
+                return double.Parse(node.Attributes[name].Value, System.Globalization.CultureInfo.InvariantCulture);
             }
             return 0;
         }
@@ -503,7 +503,7 @@ namespace belrato
         {
             if (node.Attributes[name] != null)
             {
-                return int.Parse(node.Attributes[name].Value);
+                return int.Parse(node.Attributes[name].Value, System.Globalization.CultureInfo.InvariantCulture);
             }
             return 0;
         }
@@ -512,7 +512,7 @@ namespace belrato
         {
             if (node.Attributes[name] != null)
             {
-                System.DateTime date = System.DateTime.Parse(node.Attributes[name].Value);
+                System.DateTime date = System.DateTime.Parse(node.Attributes[name].Value, System.Globalization.CultureInfo.InvariantCulture);
                 if ((date < new System.DateTime(2000, 1, 1)) || (date > new System.DateTime(2078, 1, 1)))
                 {
                     date = new System.DateTime(0);

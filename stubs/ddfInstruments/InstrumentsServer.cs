@@ -3,7 +3,7 @@
 // machine; the wildcard prefix lets it take the absolute addresses a proxy is sent, and it answers loopback clients
 // only. It answers `?lookup=<part of a symbol>`, `?exchange=<channel>` or `?exchangemic=<MIC>` with
 // <instruments><instrument .../>...</instruments> from its own instrument list, in which one instrument has no ddf
-// symbol (QM) and one no exchange MIC (^EURUSD).
+// symbol (QM), one no exchange MIC (^EURUSD) and one a point value with decimals (ZQ).
 using System;
 using System.Linq;
 using System.Net;
@@ -23,6 +23,7 @@ namespace ddfInstruments
             new[] { "CLF27", "CL", "NYMEX", "XNYM", "Crude Oil Jan 2027", "F", "1000", "1", "2", "2026-12-21" },
             new[] { "NGF27", "NG", "NYMEX", "XNYM", "Natural Gas Jan 2027", "F", "10000", "1", "3", "2026-12-29" },
             new[] { "", "QM", "NYMEX", "XNYM", "E-mini Crude Oil Jan 2027", "F", "500", "25", "3", "2026-12-17" },
+            new[] { "ZQF27", "ZQ", "GBLX", "XCBT", "30 Day Fed Funds Jan 2027", "F", "4166.67", "25", "4", "2027-01-29" },
             new[] { "GCG27", "GC", "COMEX", "XCEC", "Gold Feb 2027", "G", "100", "10", "2", "2027-02-24" },
             new[] { "VXF27", "VX", "CFE", "XCBF", "VIX Futures Jan 2027", "F", "1000", "5", "2", "2027-01-20" },
             new[] { "RSF27", "RS", "WCE", "XWCE", "Canola Jan 2027", "F", "20", "10", "2", "2027-01-14" },

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -248,6 +249,22 @@ namespace BackEnd.Tests.Belrato
                 Assert.True(f.Wait("list |NYMEX|CLF27@NYMEX,NGF27@NYMEX")); // and no empty record for QM, which has no ddf symbol
                 Assert.True(f.Wait("list |NYMEX|"));
                 Assert.True(f.Wait("list EUR||^EURUSD@FOREX")); // an instrument without an exchange MIC
+                // the service's numbers and dates are read the same under a locale with a decimal comma
+                var zq = new BCContractData();
+                f.Api.OnSymbolList += (s, e, l) => { if (s == "ZQ") zq = l[0]; };
+                CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("fr-FR");
+                try
+                {
+                    f.Api.RequestSymbolList("ZQ", "");
+                    Assert.True(SpinWait.SpinUntil(() => zq.m_Symbol == "ZQF27", 5000));
+                }
+                finally
+                {
+                    CultureInfo.DefaultThreadCurrentCulture = null;
+                }
+                Assert.Equal(4166.67, zq.m_PointValue);
+                Assert.Equal(25, zq.m_TickIncr);
+                Assert.Equal(new DateTime(2027, 1, 29), zq.m_ExpDate);
             }
         }
 
